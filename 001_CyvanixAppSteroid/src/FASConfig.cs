@@ -116,9 +116,10 @@ namespace Cyvanix.AppSteroid
         public bool useBadgeCount=true;
 
         /// <summary>
-        /// Never assigned in this class, so it stays null until other code sets it.
+        /// Loaded from the FASSettings resource when first read.
         /// </summary>
-        public static FASConfig Instance;
+        public static FASConfig Instance { get { return instance ?? (instance = Resources.Load<FASConfig>(fasSettingAssetName)); } }
+        private static FASConfig instance;
 
         /// <summary>
         /// The name, folder and extension together make the asset file name, e.g. "FASSettings" +

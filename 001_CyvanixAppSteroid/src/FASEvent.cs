@@ -175,7 +175,7 @@ namespace Cyvanix.AppSteroid
         {
             // Logged before the empty check, so empty and null messages are also logged at DEBUG
             // level.
-            if (FASConfig.Instance.logLevel == FASConfig.LogLevel.DEBUG)
+            if (FASConfig.Instance.logLevel == FAS.LogLevels.Verbose)
                 Debug.Log("=========  Notificatioin  =========\n" + message);
 
             if (string.IsNullOrEmpty(message))
@@ -209,7 +209,7 @@ namespace Cyvanix.AppSteroid
                             // Error logs are written when the level is ERROR or any level ordered
                             // below it, which includes DEBUG. A parse error raises no event, not
                             // even OnNotificationError.
-                            if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.ERROR)
+                            if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                                 Debug.LogError("FASEvent : " + err.ToString());
                         }	
                     }
@@ -384,12 +384,12 @@ namespace Cyvanix.AppSteroid
                                 {
                                     OnTapDirectMessageCreated(dm);
                                 }
-                                if (FASConfig.Instance.logLevel == FASConfig.LogLevel.DEBUG)
+                                if (FASConfig.Instance.logLevel == FAS.LogLevels.Verbose)
                                     Debug.Log("Direct Message : Subject : " + dm.Subject + ", Text : "+ dm.Text);
                             }
                             else
                             {
-                                if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.ERROR)
+                                if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                                     Debug.LogError(e.ToString());
                             }
                         });

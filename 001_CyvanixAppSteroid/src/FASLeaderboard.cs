@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Cyvanix.AppSteroid.MiniJSON;
 using Cyvanix.AppSteroid.Models;
 using Cyvanix.AppSteroid.Services;
 using UnityEngine;

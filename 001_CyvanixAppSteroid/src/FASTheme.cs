@@ -182,7 +182,7 @@ namespace Cyvanix.AppSteroid
 				// so this call's callback can run as well as the later one's.
 				if (root ["error"] != null) {
 					FASUtility.GetSkin(error =>{
-						if(error != null && FASConfig.Instance.logLevel <= FASLogLevel.Error){
+						if(error != null && FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
 							Debug.LogError("FASTheme GetSkin : "+ error.ToString());
 						}
 						SetUp(callback,3f);

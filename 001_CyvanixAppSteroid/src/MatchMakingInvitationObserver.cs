@@ -109,7 +109,7 @@ public class MatchMakingInvitationObserver : MonoBehaviour
                 FASMatchMaking.GetMatch(invitation.Match.Id, (match, error) => {
                     if (error == null) {
                         if (match.Status == Match.Statuses.Waiting || match.Status == Match.Statuses.Inviting) {
-                            if (behavior == FASMatchMaking.IncomingMatchMakingInvitationBehavior.ShowInvitationDialog) {
+                            if (behavior == FASMatchMaking.IncomingMatchMakingInvitationBehavior.Ask) {
                                 DialogManager.Instance.SetLabel(FASText.Get("Accept"), FASText.Get("Decline"), FASText.Get("Close"));
                                 // %gametitle is replaced a second time in case the user name
                                 // brings in that placeholder.

@@ -142,7 +142,7 @@ public class RemoteNotificationAndroid : MonoBehaviour
 	{
 		this.HasError = true;
 		this.Error = error;
-		if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error) {
+		if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 			Debug.LogError(error);
 		}
 

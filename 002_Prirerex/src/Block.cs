@@ -1,5 +1,4 @@
 using UnityEngine;
-using AppSteroidAndroid;
 
 
 
@@ -27,7 +26,9 @@ public class Block : MonoBehaviour {
 		CHAR_BLACK,
 		CROSS,
 		PLUS,
-		NUM
+		NUM,
+		MIKA = CHAR_101, REI = CHAR_102, YUKI = CHAR_103, RIYO = CHAR_104, KAZEHA = CHAR_105, SAKI = CHAR_106,	// キャラ名での別名
+		SIGEHIRA = CHAR_121, NOBUSIGE = CHAR_122, KURENAI = CHAR_123
 	};
 	 /// <summary>
 	 /// The range constants below rely on enum order: RED..YELLOW are indices 0-4,

@@ -164,7 +164,7 @@ public class CyvanixManager : MonoBehaviour {
         if (useUser == null) GetSineInAccount();// ログイン確認
 
         // リーダーボードでユーザーのスコア情報を取得
-        FASLeaderboard.GetUserScores(leaderboard1ID, useUser.Id, Leaderboard.UsedScoreTypes.BEST, (scores, meta, error) =>
+        FASLeaderboard.GetUserScores(leaderboard1ID, useUser.Id, Leaderboard.UsedScoreTypes.BestScore, (scores, meta, error) =>
         {
             // The score codes are: the best value on success, -1 when the user has no score, and
             // -2 on error.
@@ -193,7 +193,7 @@ public class CyvanixManager : MonoBehaviour {
         });
     }
     //ランキング取得
-    public void GetUserRankAndHiScore(FASLeaderboard.Period fasPeriod = FASLeaderboard.Period.WEEKLY)
+    public void GetUserRankAndHiScore(FASLeaderboard.Period fasPeriod = FASLeaderboard.Period.Weekly)
     {
         if (useUser == null) 
         {

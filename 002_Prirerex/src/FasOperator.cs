@@ -159,13 +159,13 @@ public static class FasOperator
 			switch (period)
 			{
 			case FasPeriod.DAY:
-				fasP = Cyvanix.AppSteroid.FASLeaderboard.Period.DAY;
+				fasP = Cyvanix.AppSteroid.FASLeaderboard.Period.Daily;
 				break;
 			case FasPeriod.WEEK:
-				fasP = Cyvanix.AppSteroid.FASLeaderboard.Period.WEEK;
+				fasP = Cyvanix.AppSteroid.FASLeaderboard.Period.Weekly;
 				break;
 			default:
-				fasP = Cyvanix.AppSteroid.FASLeaderboard.Period.WHOLE;
+				fasP = Cyvanix.AppSteroid.FASLeaderboard.Period.Whole;
 				break;
 			}
 

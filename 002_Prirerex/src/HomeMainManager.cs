@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-using AppSteroids.IMobileSdk;  // アフィリエイト広告
 using UnityEngine.SceneManagement;  // シーンマネージメント
 
 /// <summary>

@@ -3,7 +3,7 @@
 //*******************************************************
 using UnityEngine;
 using Lobby;
-using DataBase;
+using static DataBase;
 using UnityEngine.UI;
 
 /// <summary>

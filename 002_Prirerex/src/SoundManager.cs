@@ -9,6 +9,8 @@ using Prirerex;
 /// </summary>
 public class SoundManager{
 
+	public static SoundManager instance { get { return Singleton<SoundManager>.instance; } }
+
 	/// <summary>
 	/// One registry entry. clip stays null until the first play, then holds the loaded asset for
 	/// reuse.

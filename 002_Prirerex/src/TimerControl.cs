@@ -263,7 +263,7 @@ public class TimerControl : MonoBehaviour {
         uiFiverGauge.fillAmount = (fiver_time / FIVER_TIME_LIMIT);
 		// Relies on the declaration order of MainControl.STEP. The full-gauge marker shows only in
 		// steps before FIVAR_TIME_START.
-		if (fiver_time >= FIVER_TIME_LIMIT && (int)control.step <(int)MainControl.STEP.FIVAR_TIME_START) {
+		if (fiver_time >= FIVER_TIME_LIMIT && (int)control.step <(int)MainControl.STEP.FIVER_TIME_CUTIN) {
             objOnFiver.SetActive(true);
         }else{
             objOnFiver.SetActive(false);

@@ -41,7 +41,7 @@ namespace Cyvanix.AppSteroid.Models
 			try {
 				IDictionary result = (IDictionary)Json.Deserialize (json);
 				if (result [ "error" ] != null) {
-					if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error) {
+					if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 						Debug.LogError (json);
 					}
 					error = Error.ParseJson (json);
@@ -62,7 +62,7 @@ namespace Cyvanix.AppSteroid.Models
 						UserAgreementStatus.ParseUserAgreementStatusDictionary (userAgreementStatusDict, out error);
 				}
 			} catch (Exception e) {
-				if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error) {
+				if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 					Debug.LogError ("Failed to parse access token response: " + e.Message);
 				}
 				error = new Error (Error.ErrorCode.InvalidJson, e);

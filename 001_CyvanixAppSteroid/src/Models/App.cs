@@ -71,7 +71,7 @@ namespace Cyvanix.AppSteroid.Models
 
 				if (error != null) {
 
-					if (FASConfig.Instance.logLevel <= FAS.LogLevel.ERROR) {
+					if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 						UnityEngine.Debug.LogError(json);
 					}
 					

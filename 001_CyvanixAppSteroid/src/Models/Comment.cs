@@ -206,7 +206,7 @@ namespace Cyvanix.AppSteroid.Models {
                 Comment info = ParseJsonDictionary(dict, out error);
 
                 if (error != null) {
-                    if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error)
+                    if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                         Debug.LogError(json);
                     return null;
                 } else {
@@ -266,7 +266,7 @@ namespace Cyvanix.AppSteroid.Models {
                     Comment info = ParseJsonDictionary(comment, out error);
                     if (error != null) {
                         comments.Clear();
-                        if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error)
+                        if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                             Debug.LogError(json);
                         return false;
                     }

@@ -76,7 +76,7 @@ namespace Cyvanix.AppSteroid.Models {
 
                 creative = Creative.ParseDictionary(dict, out error);
                 if(error != null) {
-                    if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error)
+                    if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                         Debug.LogError(json);
                     return null;
                 } else {

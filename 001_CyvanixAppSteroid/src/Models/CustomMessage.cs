@@ -76,7 +76,7 @@ namespace Cyvanix.AppSteroid.Models
                 // An "error" key marks a server error reply; it is logged at Error level and
                 // parsed into an Error.
                 if( dict["error"] != null ) {
-					if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error)
+					if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
 						UnityEngine.Debug.LogError("CustomMessage : "+json);
                     error = Error.ParseJson( json );
                     return null;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Cyvanix.AppSteroid.Util;
 namespace Cyvanix.AppSteroid.Models
 {
     /// <summary>
@@ -61,7 +62,7 @@ namespace Cyvanix.AppSteroid.Models
                 if (error != null)
                 {
                     // The raw JSON is logged only when the configured level lets errors through.
-                    if (FASConfig.Instance.logLevel <= LogLevel.ERROR)
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                         Debug.LogError(json);
                     return null;
                 }

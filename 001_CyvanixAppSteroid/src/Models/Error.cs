@@ -144,6 +144,12 @@ namespace Cyvanix.AppSteroid.Models
             this.exception = exception;
         }
 
+        public Error(Error.ErrorCode code, string detail)
+        {
+            this.Code = (int)code;
+            this.Detail = detail;
+        }
+
         /// <summary>
         /// 取得错误代码
         /// </summary>
@@ -224,10 +230,10 @@ namespace Cyvanix.AppSteroid.Models
             {
 				// Unparsable bodies are logged and returned as Code -1 with the raw JSON as
 				// Detail. They are never thrown.
-				Debug.LogException(e);
+				UnityEngine.Debug.LogException(e);
                 error.Code = -1;
                 error.Detail = json;
-				Debug.LogError ("Error Parse Json : " + json);
+				UnityEngine.Debug.LogError ("Error Parse Json : " + json);
                 return error;
             }
         }

@@ -49,7 +49,7 @@ namespace Cyvanix.AppSteroid.Models
                 //如果解析出错，则直接打印错误日志并返回null
                 if (error != null)
                 {
-                    if (FASConfig.Instance.logLevel <= LogLevel.ERROR)
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                         Debug.LogError(json);
                     return null;
                 }

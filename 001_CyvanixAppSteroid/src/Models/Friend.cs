@@ -130,7 +130,7 @@ namespace Cyvanix.AppSteroid.Models
                 friend = ParseFriendDict(dict, out error);
                 if (error != null)
                 {
-                    if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.Debug)
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Verbose)
                     {
                         Debug.LogError(json);
                     }

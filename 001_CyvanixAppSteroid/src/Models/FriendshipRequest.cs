@@ -58,7 +58,7 @@ namespace Cyvanix.AppSteroid.Models
                 friendrequest = ParseFriendshipDictionary(dict, out error);
                 if (error != null)
                 {
-                    if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.Debug)
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Verbose)
                     {
                         Debug.LogError(json);
                     }

@@ -58,7 +58,7 @@ namespace Cyvanix.AppSteroid.Models
 				gameEvent = ParseEventDict(dict, out error);
 				if(error != null){
 		#if DEBUG
-					if(FASConfig.Instance.logLevel <= LogLevels.Error){
+					if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
 						Debug.LogError(json);
 					}
 		#endif

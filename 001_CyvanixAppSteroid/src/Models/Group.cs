@@ -81,7 +81,7 @@ namespace Cyvanix.AppSteroid.Models
 				group = Group.ParseGroupDictionary( dict, out error);
 				if(error != null){
 		#if DEBUG
-					if(FASConfig.Instance.logLevel <= LogLevels.Error){
+					if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
 						Debug.LogError( json );
 					}
 		#endif

@@ -38,7 +38,7 @@ namespace Cyvanix.AppSteroid.Models
 				GroupConference = ParseGroupConferenceDictionary( dict, out error);
 				if(error != null){
 		#if DEBUG
-					if(FASConfig.Instance.logLevel <= LogLevels.Error){
+					if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
 						Debug.LogError( json );
 					}
 		#endif

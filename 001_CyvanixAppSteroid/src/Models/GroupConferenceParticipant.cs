@@ -40,7 +40,7 @@ namespace Cyvanix.AppSteroid.Models
 				GroupConference = ParseGroupConferenceParticipantDictionary( dict, out error);
 				if(error != null){
 		#if DEBUG
-					if(FASConfig.Instance.logLevel <= LogLevels.Error){
+					if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
 						Debug.LogError( json );
 					}
 		#endif
@@ -117,7 +117,7 @@ namespace Cyvanix.AppSteroid.Models
 					if(error != null){
 						participants.Clear();
 		#if DEBUG
-						if(FASConfig.Instance.logLevel <= LogLevels.Error){
+						if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
 							Debug.LogError( json );
 						}
 		#endif

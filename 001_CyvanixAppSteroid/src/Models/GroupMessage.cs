@@ -114,7 +114,7 @@ namespace Cyvanix.AppSteroid.Models
 				groupMessage = ParseGroupMessageDictionary( dict, out error);
 				if(error != null){
 		#if DEBUG
-					if(FASConfig.Instance.logLevel <= LogLevels.Error){
+					if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
 						Debug.LogError( json );
 					}
 		#endif
@@ -233,7 +233,7 @@ namespace Cyvanix.AppSteroid.Models
 					if(error != null){
 						groupMessages.Clear();
 		#if DEBUG
-						if(FASConfig.Instance.logLevel <= LogLevels.Error){
+						if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
 							Debug.LogError( json );
 						}
 		#endif

@@ -37,7 +37,7 @@ namespace Cyvanix.AppSteroid.Models
             KeyValue keyValue;
             try
             {
-                if (FASConfig.Instance.logLevel <= Log.LOG_LEVEL.DEBUG) Debug.Log(json);
+                if (FASConfig.Instance.logLevel <= FAS.LogLevels.Verbose) Debug.Log(json);
                 IDictionary d = (IDictionary)Json.Deserialize(json);
                 keyValue = ParseKeyValueDict(d, out error);
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Cyvanix.AppSteroid.Internal;
 using Cyvanix.AppSteroid.Util;
 using UnityEngine;
 
@@ -56,7 +55,7 @@ namespace Cyvanix.AppSteroid.Models
 				} else {
 					Leaderboard = ParseLeaderboardDictionary (dict, out error);
 					if (error != null) {
-						if (FASConfig.Instance.logLevel <= LogLevel.ERROR) {
+						if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 							Debug.LogError (json);
 						}
 						return null;
@@ -149,7 +148,7 @@ namespace Cyvanix.AppSteroid.Models
 						Leaderboard board = ParseLeaderboardDictionary (ent, out error);
 						if (error != null) {
 							leaderboards.Clear ();
-							if (FASConfig.Instance.logLevel <= LogLevel.ERROR) {
+							if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 								Debug.LogError (json);
 							}
 							return false;

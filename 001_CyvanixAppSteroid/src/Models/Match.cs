@@ -53,7 +53,7 @@ namespace Cyvanix.AppSteroid.Models
                 }
                 match = ParseMatchDictionary(dict, out error);
                 if (error != null) {
-                    if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.Warning) {
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Warning) {
                         Debug.LogError(json);
                     }
                     return null;
@@ -183,7 +183,7 @@ namespace Cyvanix.AppSteroid.Models
                     var match = ParseMatchDictionary(v, out error);
                     if (error != null) {
                         matches.Clear();
-                        if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.Warning) {
+                        if (FASConfig.Instance.logLevel <= FAS.LogLevels.Warning) {
                             Debug.LogError(json);
                         }
                         return false;

@@ -57,7 +57,7 @@ namespace Cyvanix.AppSteroid.Models
                 }
                 invitation = ParseMatchMakingInvitationDictonary(dict, out error);
                 if (error != null) {
-                    if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.Warning) {
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Warning) {
                         UnityEngine.Debug.LogError(json);
                     }
                     return null;

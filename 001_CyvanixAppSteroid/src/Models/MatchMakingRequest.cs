@@ -52,7 +52,7 @@ namespace Cyvanix.AppSteroid.Models
 				}
 				mr = ParseMatchMakingRequestDictionary(dict, out error);
 				if (error != null) {
-					if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.Warning) {
+					if (FASConfig.Instance.logLevel <= FAS.LogLevels.Warning) {
 						Debug.LogError(json);
                     }
 					return null;

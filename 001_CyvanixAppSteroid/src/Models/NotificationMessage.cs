@@ -50,7 +50,7 @@ namespace Cyvanix.AppSteroid.Models
     public static NotificationMessage ParseJsonV02(string json, out Error error)
     {
       try{
-        if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Debug){
+        if(FASConfig.Instance.logLevel <= FAS.LogLevels.Verbose){
             Debug.Log("ParseJsonV02\n" + json);
         }
         

@@ -46,7 +46,7 @@ namespace Cyvanix.AppSteroid.Models
         }else{
           notificationRegistryInformation = ParseNotificationRegistryInformationDictionary(dict, out error);
           if(error != null){
-            if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error){
+            if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
               Debug.LogError(json);
             }
             return null;

@@ -54,7 +54,7 @@ namespace Cyvanix.AppSteroid.Models
         }else{
           Player = ParsePlayerDictionary(dict, out error);
           if(error != null){
-            if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error){
+            if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
               Debug.LogError(json);
             }
             return null;

@@ -45,7 +45,7 @@ namespace Cyvanix.AppSteroid.Models
 				}
 				rank = ParseRankDictionary(dict , out error);
 				if(error != null) {
-					if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error) {
+					if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 						Debug.LogError(json);
 					}
 					return null;
@@ -127,7 +127,7 @@ namespace Cyvanix.AppSteroid.Models
 					if(error != null) {
 						//エラー
 						ranking.Clear();
-						if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error) {
+						if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 							Debug.LogError(json);
 						}
 						return false;

@@ -72,7 +72,7 @@ namespace Cyvanix.AppSteroid.Models
 
 				if (error != null)
 				{
-                    if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.ERROR)
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
 					    UnityEngine.Debug.LogError(json);
 					return null;
 				}
@@ -196,7 +196,7 @@ namespace Cyvanix.AppSteroid.Models
 					if (error != null)
 					{
 						scores.Clear();
-                        if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.ERROR)
+                        if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                             UnityEngine.Debug.LogError(json);
 						return false;
 					}

@@ -58,7 +58,7 @@ namespace Cyvanix.AppSteroid.Models
         if (error != null)
         {
           // The raw JSON is logged only when logLevel is at or before Error in the enum's order.
-          if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error)
+          if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
           {
             UnityEngine.Debug.LogError(json);
           }

@@ -54,7 +54,7 @@
 
         if (error != null)
         {
-          if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error)
+          if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
           {
             UnityEngine.Debug.LogError(json);
           }

@@ -84,7 +84,7 @@ namespace Cyvanix.AppSteroid.Models
                 {
                     // The raw response is logged only when the configured level lets errors
                     // through.
-                    if (FASConfig.Instance.logLevel <= LogManager.LogLevel.ERROR)
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                     {
                         UnityEngine.Debug.LogError(json);
                     }

@@ -108,7 +108,7 @@ namespace Cyvanix.AppSteroid.Models
                 if (error != null)
                 {
                     // The raw response is logged only when error logging is enabled.
-                    if (FASConfig.Instance.logLevel <= LogManager.LogLevel.ERROR)
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                     {
                         UnityEngine.Debug.LogError(json);
                     }
@@ -183,7 +183,7 @@ namespace Cyvanix.AppSteroid.Models
 					if (error != null)
 					{
 						users.Clear();
-                        if (FASConfig.Instance.logLevel <= LogManager.LogLevel.ERROR)
+                        if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                         {
                             UnityEngine.Debug.LogError(json);
                         }

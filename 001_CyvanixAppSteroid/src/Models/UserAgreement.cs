@@ -42,7 +42,7 @@ namespace Cyvanix.AppSteroid.Models
                 // Errors come through error, not exceptions, so both must be checked.
                 if (error != null)
                 {
-                    if (FASConfig.Instance.logLevel <= LogManager.LogLevel.ERROR)
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                     {
                         UnityEngine.Debug.LogError(json);
                     }

@@ -18,7 +18,7 @@ namespace Cyvanix.AppSteroid.Models
                 var dict = (IDictionary)Json.Deserialize(json);
                 if (dict["error"] != null)
                 {
-                    if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.ERROR)
+                    if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                     {
                         Debug.LogError(json);
                     }

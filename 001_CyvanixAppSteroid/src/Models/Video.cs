@@ -104,7 +104,7 @@ namespace Cyvanix.AppSteroid.Models
 				video = ParseVideoDictionary(dictionary,out error);
 				
 				if(error != null){
-					if(FASConfig.Instance.logLevel <= FASLogger.LogLevel.Error){
+					if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
 						// Only the raw JSON is logged. The error itself goes back through the out
 						// parameter.
 						UnityEngine.Debug.LogError(json);
@@ -205,7 +205,7 @@ namespace Cyvanix.AppSteroid.Models
 					Video video = ParseVideoDictionary(videoDictionary,out error);
 					if(error != null){
 						videos.Clear();
-						if(FASConfig.Instance.logLevel <= FASLogger.LogLevel.Error){
+						if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
 							UnityEngine.Debug.LogError(json);
 						}
 						return false;

@@ -82,7 +82,7 @@ namespace Cyvanix.AppSteroid.Services
     		// The environment switch picks the production ad host only for PRODUCTION; every other
     		// environment goes to the sandbox host.
     		request.Url = FAS.SchemeHttps + "://"
-    			+ ((FASConfig.Instance.environment == FAS.Environment.PRODUCTION) ? AdEndPointProduction : AdEndPointDevelopment) + "/" + "sessions";
+    			+ ((FASConfig.Instance.environment == FAS.ProvisioningEnvironment.Production) ? AdEndPointProduction : AdEndPointDevelopment) + "/" + "sessions";
 			
 			WebClientRunner.Post(request, (response) =>
 			{
@@ -90,7 +90,7 @@ namespace Cyvanix.AppSteroid.Services
 				{
 					error = new Error(response);
 
-					if (FASConfig.Instance.logLevel <= FAS.LogLevel.ERROR)
+					if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
 					{
 						UnityEngine.Debug.LogError("Ad GenerateSession Error : " + response.Status + " " + response.Text);
 					}
@@ -162,7 +162,7 @@ namespace Cyvanix.AppSteroid.Services
 			// becomes "creative_type=video". A count of 5 appends "&count=5"; a null count leaves
 			// it out.
 			request.Url = FAS.SchemeHttps + "://"
-				+ ((FASConfig.Instance.environment == FAS.Environment.PRODUCTION) ? AdEndPointProduction : AdEndPointDevelopment) + "/creatives"
+				+ ((FASConfig.Instance.environment == FAS.ProvisioningEnvironment.Production) ? AdEndPointProduction : AdEndPointDevelopment) + "/creatives"
 				+ "?creative_type=" + creativeType.ToString().ToLower()
 				+ ((count == null) ? string.Empty : "&count=" + count);
 
@@ -211,7 +211,7 @@ namespace Cyvanix.AppSteroid.Services
 			request.Fields.Add("_method", "put");
 
 			request.Url = FAS.SchemeHttps + "://"
-				+ ((FASConfig.Instance.environment == FAS.Environment.PRODUCTION) ? AdEndPointProduction : AdEndPointDevelopment)
+				+ ((FASConfig.Instance.environment == FAS.ProvisioningEnvironment.Production) ? AdEndPointProduction : AdEndPointDevelopment)
 				+ "/" + "creatives" + "/"                                 // "/creatives"
 				+ creativeId                                              // "/12"
 				+ "/listed";                                               // "/listed"
@@ -258,7 +258,7 @@ namespace Cyvanix.AppSteroid.Services
 			request.Fields.Add("_method", "put");
 
 			request.Url = FAS.SchemeHttps + "://"
-				+ ((FASConfig.Instance.environment == FAS.Environment.PRODUCTION) ? AdEndPointProduction : AdEndPointDevelopment)
+				+ ((FASConfig.Instance.environment == FAS.ProvisioningEnvironment.Production) ? AdEndPointProduction : AdEndPointDevelopment)
 				+ "/" + "creatives" + "/"                                 // "/creatives"
 				+ creativeId                                              // "/12"
 				+ "/played";                                               // "/played"
@@ -303,7 +303,7 @@ namespace Cyvanix.AppSteroid.Services
 			request.Fields.Add("_method", "put");
 
 			request.Url = FAS.SchemeHttps + "://"
-				+ ((FASConfig.Instance.environment == FAS.Environment.PRODUCTION) ? AdEndPointProduction : AdEndPointDevelopment)
+				+ ((FASConfig.Instance.environment == FAS.ProvisioningEnvironment.Production) ? AdEndPointProduction : AdEndPointDevelopment)
 				+ "/" + "creatives" + "/"                                 // "/creatives"
 				+ creativeId                                              // "/12"
 				+ "/app_detail";                                          // "/app_detail"
@@ -347,7 +347,7 @@ namespace Cyvanix.AppSteroid.Services
 			request.Fields.Add("_method", "put");
 
 			request.Url = FAS.SchemeHttps + "://"
-				+ ((FASConfig.Instance.environment == FAS.Environment.PRODUCTION) ? AdEndPointProduction : AdEndPointDevelopment)
+				+ ((FASConfig.Instance.environment == FAS.ProvisioningEnvironment.Production) ? AdEndPointProduction : AdEndPointDevelopment)
 				+ "/" + "creatives" + "/"                                 // "/creatives"
 				+ creativeId                                              // "/12"
 				+ "/converted";                                           // "/converted"

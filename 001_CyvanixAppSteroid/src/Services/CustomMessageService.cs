@@ -131,7 +131,7 @@ namespace Cyvanix.AppSteroid.Services
                 // the body text.
                 if(response.Status != 200 && response.Status != 201) {
                     error = new Error( response.Status, response.Text );
-					if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error){
+					if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
                     	Debug.LogError(error.ToString());
 					}
                 } else {
@@ -192,7 +192,7 @@ namespace Cyvanix.AppSteroid.Services
             FAS.Instance.WWWRunner.DoRequest( request, delegate( WWWRequest response ) {
                 if( response.Status != 200 && response.Status != 201) {
                     error = new Error( response.Status, response.Text );
-					if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error){
+					if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
                     	Debug.LogError(error.ToString());
 					}
                     // On an HTTP failure the callback gets an empty list, not null, so callers can

@@ -80,7 +80,7 @@ namespace Cyvanix.AppSteroid.Services
             Error error = null;
             ListMeta meta = null;
 
-            new Thread(() =>
+            new System.Threading.Thread(() =>
             {
                 if (response.Status == WebExceptionStatus.Success)
                 {

@@ -479,7 +479,7 @@ namespace Cyvanix.AppSteroid.Services
 			ListMeta meta = null;
 			Error error = null;
 
-			Thread thread = new Thread(new ThreadStart(() => {
+			System.Threading.Thread thread = new System.Threading.Thread(new ThreadStart(() => {
 				if (response.Status != WebExceptionStatus.Success) {
 					groups = new List<Group>();
 					error = new Error(response);

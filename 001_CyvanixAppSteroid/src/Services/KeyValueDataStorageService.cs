@@ -62,7 +62,7 @@ namespace Cyvanix.AppSteroid.Services
 					// Only keys missing locally are written, marked sync=1. A local row that
 					// already exists is kept even when the backend value differs.
 					foreach (KeyValue kv in keyValueList) {
-						if (FASConfig.Instance.logLevel <= LogLevel.DEBUG ) {
+						if (FASConfig.Instance.logLevel <= FAS.LogLevels.Verbose ) {
 							Debug.Log (kv.ToString ());
 						}
 						// Single quotes are doubled so a key stays inside the SQL literal, e.g.
@@ -88,7 +88,7 @@ namespace Cyvanix.AppSteroid.Services
 					// Any failure, including opening the file, gives this one error code. Rows
 					// written before the failure stay in the file.
 					error = new Error(Error.ErrorCode.AccessingLoacalDatabaseFailed,Error.ErrorCode.AccessingLoacalDatabaseFailed.ToString());
-					if (FASConfig.Instance.logLevel <= LogLevel.ERROR) {
+					if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 						Debug.LogError ("Database error.");
 					}
 					if (db != null) {
@@ -326,7 +326,7 @@ namespace Cyvanix.AppSteroid.Services
 				db.Close();
 			} catch {
 				error = new Error(Error.ErrorCode.AccessingLoacalDatabaseFailed,Error.ErrorCode.AccessingLoacalDatabaseFailed.ToString());
-				if (FASConfig.Instance.logLevel <= LogLevel.ERROR) {
+				if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 					Debug.LogError ("Database error.");
 				}
 				if (db != null) {
@@ -394,7 +394,7 @@ namespace Cyvanix.AppSteroid.Services
 				db.Close();
 			} catch {
 				error = new Error(Error.ErrorCode.AccessingLoacalDatabaseFailed,Error.ErrorCode.AccessingLoacalDatabaseFailed.ToString());
-				if (FASConfig.Instance.logLevel <= LogLevel.ERROR) {
+				if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 					Debug.LogError ("Database error.");
 				}
 				if (db != null) {

@@ -100,14 +100,14 @@ namespace Cyvanix.AppSteroid.Services
       {
         if (response.Status != System.Net.WebExceptionStatus.Success)
         {
-          if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Error){
+          if(FASConfig.Instance.logLevel <= FAS.LogLevels.Error){
             Debug.LogError("#####  Register error ¥n" + response.Text);
           }
           error = new Error(response);
         }
         else
         {
-          if(FASConfig.Instance.logLevel <= FASConfig.LogLevel.Debug){
+          if(FASConfig.Instance.logLevel <= FAS.LogLevels.Verbose){
             Debug.Log("#####  Register success ¥n" + response.Text);
           }
           informationRegisterdTime = NotificationRegistryInformation.ParseJson(response.Text, out error);

@@ -154,7 +154,7 @@ namespace Cyvanix.AppSteroid.Services
 				{
 					error = new Error((int)response.Status, response.Text);
 
-					if (FASConfig.Instance.logLevel <= FASConfig.LogLevel.ERROR)
+					if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
 						UnityEngine.Debug.LogError(error.ToString());
 				}
 				else

@@ -136,7 +136,7 @@ namespace Cyvanix.AppSteroid.Services
 				signUpProccessIsRunning = false;
 				if (response.Status != WebExceptionStatus.Success)
 				{
-					if((int)FASConfig.Instance.logLevel <= (int)LogLevel.Error)
+					if((int)FASConfig.Instance.logLevel <= (int)FAS.LogLevels.Error)
 					{
 						Debug.LogError("SignUp Error : " + response.Status);
 					}
@@ -157,7 +157,7 @@ namespace Cyvanix.AppSteroid.Services
 					client.User = User.ParseJson(response.Text, out error);
 
 					// ローカルデータベースにユーザー情報を保持する
-					if((int)FASConfig.Instance.logLevel <= (int)LogLevel.Developmental)
+					if((int)FASConfig.Instance.logLevel <= (int)FAS.LogLevels.Verbose)
                     {
                         Debug.Log("#########  SaveSignUpUser");
                     }
@@ -591,7 +591,7 @@ namespace Cyvanix.AppSteroid.Services
 					url: url,
 					headers: headers,
 					method: Method.POST,
-					post: form.data
+					param: form.data
 				);
 
 				SnsAccount snsAccount = null;
@@ -656,7 +656,7 @@ namespace Cyvanix.AppSteroid.Services
 				url: FAS.SchemeHttps + "://" + FAS.Host + "/account/sns_accounts/" + id,
 				headers: headers,
 				method: Method.POST,
-				post: form.data
+				param: form.data
 			);
 			
 			Error error = null;
@@ -844,7 +844,7 @@ namespace Cyvanix.AppSteroid.Services
 				url:FAS.SchemeHttps + "://" + FAS.Host + "/account/user",
 				headers: headers,
 				method: Method.POST,
-				post: wwwForm.data
+				param: wwwForm.data
 			);
 
 			User user = null;

@@ -53,7 +53,7 @@ namespace Cyvanix.AppSteroid.Services
 			// an error, or once with the parsed settings and null.
 			WebClientRunner.Get (request, (response) => {
 				if (response.Status != WebExceptionStatus.Success) {
-					if (FASConfig.Instance.logLevel <= FASLogger.LogLevel.Error) {
+					if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error) {
 						Debug.LogError ("GetAppPreference Error : " + response.Status + ", " + response.Text);
 					}
 					error = new Error (response);
@@ -129,14 +129,14 @@ namespace Cyvanix.AppSteroid.Services
 			// Only the Development environment adds the query string. Every other value hits the
 			// bare provisioning endpoint.
 			string url = FAS.ProvisioningEndPoint + (environment == FAS.ProvisioningEnvironment.Development ? "?environment=development" : string.Empty);
-			WWWRequest request = new WWWRequest(url, request_header, WWWRequest.Method.GET);
+			WWWRequest request = new WWWRequest(url, request_header, Method.GET);
 			FAS.Instance.WWWRunner.DoRequest(request, (response)=>
 			{
 				// Only 200 counts as success. A 201 or any other status goes to the error branch
 				// with a null host for all three hosts.
 				if (response.Status != 200)
 				{
-					if (FASConfig.Instance.logLevel <= FASLogger.LogLevel.Error)
+					if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
 					{
 						Debug.LogError("GetProvisioning Error : " + response.Text);
 					}
@@ -210,7 +210,7 @@ namespace Cyvanix.AppSteroid.Services
 			// platform whatever the runtime is.
 			request_header.Add(FAS.HeaderSDKVersion, FAS.PlatformAndroid + "/" + FAS.Version);
 			
-			WWWRequest request = new WWWRequest(FAS.SchemeHttps + "://" + FAS.Host + "/user_agreement",request_header,WWWRequest.Method.GET);
+			WWWRequest request = new WWWRequest(FAS.SchemeHttps + "://" + FAS.Host + "/user_agreement",request_header,Method.GET);
 			
 			FAS.Instance.WWWRunner.DoRequest (request, delegate(WWWRequest response) {
 				if (response.Status != 200) {
@@ -311,7 +311,7 @@ namespace Cyvanix.AppSteroid.Services
 			WWWForm arguments = new WWWForm ();
 			arguments.AddField ("_method", "put");
 
-			WWWRequest request = new WWWRequest (FAS.SchemeHttps + "://" + FAS.Host + "/user_agreement/decline", request_header, WWWRequest.Method.POST, arguments.data);
+			WWWRequest request = new WWWRequest (FAS.SchemeHttps + "://" + FAS.Host + "/user_agreement/decline", request_header, Method.POST, arguments.data);
 
 			FAS.Instance.WWWRunner.DoRequest (request, delegate(WWWRequest response) {
 				if (response.Status == 200) {
@@ -370,7 +370,7 @@ namespace Cyvanix.AppSteroid.Services
 
 			WWWRequest request = new WWWRequest(
 				FAS.SchemeHttps + "://" + FAS.Host + "/deleted_resources?page=" + page.ToString () + "&offset_date=" + offsetDate.ToString ("O") + "&resource_type=" + Uri.EscapeDataString (resourceType),
-				request_header, WWWRequest.Method.GET);
+				request_header, Method.GET);
 			
 			FAS.Instance.WWWRunner.DoRequest (request, delegate(WWWRequest response) {
 				// Both 200 and 201 are accepted as success here.

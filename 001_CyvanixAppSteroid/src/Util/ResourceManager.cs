@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using System.IO;
-using Cyvanix.AppSteroid.Events;
 using Cyvanix.AppSteroid.Util;
 using System.Linq;
 
@@ -703,7 +702,7 @@ namespace Cyvanix.AppSteroid.Util
 			{
 				try
 				{
-					if (FASConfig.Instance.logLevel == FASConfig.FASLogLevel.All)
+					if (FASConfig.Instance.logLevel == FAS.LogLevels.Verbose)
 					{
 						Debug.Log("##### ReleaseOldTextures : " + sortedTextures[i].Key + " " + sortedTextures[i].Value.lastAccessAt);
 					}
@@ -757,7 +756,7 @@ namespace Cyvanix.AppSteroid.Util
 
 				if (pair.Value.autoRelease)
 				{
-					if (FASConfig.Instance.logLevel == FASConfig.FASLogLevel.All)
+					if (FASConfig.Instance.logLevel == FAS.LogLevels.Verbose)
 					{
 						Debug.Log("ReleaseOldMaskedTextures : " + sortedTextures[i].Value);
 					}

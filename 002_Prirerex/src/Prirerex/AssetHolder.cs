@@ -1,6 +1,6 @@
 namespace Prirerex
 {
-	using Logger;
+	using Prirerex;
 
 	using System;
 	using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Threading;
-using Log = Logger.Log;
+using Log = Prirerex.Log;
 
 namespace Prirerex
 {

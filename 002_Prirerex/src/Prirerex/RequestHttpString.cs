@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Log = Logger.Log;
+using Log = Prirerex.Log;
 
 namespace Prirerex
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Log = Logger.Log;
+using Log = Prirerex.Log;
 
 namespace Prirerex
 {

@@ -1,6 +1,6 @@
 namespace Prirerex.Asset
 {
-	using Logger;
+	using Prirerex;
 
 	using System;
 	using System.Collections.Generic;

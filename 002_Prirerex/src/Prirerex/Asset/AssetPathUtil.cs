@@ -3,7 +3,7 @@ namespace Prirerex.Asset
 	using System;
 	using System.Collections.Generic;
 
-	using Logger;
+	using Prirerex;
 
 	/// <summary>
 	/// アセットパスユーティリティ。

@@ -4,7 +4,7 @@ namespace Prirerex.Asset
 
 	using UnityEngine;
 
-	using Logger;
+	using Prirerex;
 
 	/// <summary>
 	/// アセットリソース。
@@ -148,7 +148,7 @@ namespace Prirerex.Asset
 		{
 			Log.Assert(isInitialized, "初期化完了していない");
 			// The cache check is enabled only for bundle mapping with caching on.
-			bool cachingcheck = (setting.mappingType == AssetResourceSetting.Mapping.AssetBundle) && containerFactory.assetBundleContainerFactory.useCaching;
+			bool cachingcheck = (setting.mappingType == MappingType.AssetBundle) && containerFactory.assetBundleContainerFactory.useCaching;
 			return new AssetBundleCaching(containerFactory.assetBundleContainerFactory.assetBundleTable, containerLoaderPriv, cachingcheck);
 		}
 	

@@ -64,7 +64,7 @@ namespace Cyvanix.AppSteroid.UI
 
         private void GetCreative ()
         {
-            FASAdvertisement.GetCreatives (Creative.CreativeType.Image,1,this.OnGetCreatives);
+            FASAdvertisement.GetCreatives (Creative.CreativeType.Banner,1,this.OnGetCreatives);
         }
 
         private void OnGetCreatives (System.Collections.Generic.IList<Cyvanix.AppSteroid.Models.Creative> creatives, Cyvanix.AppSteroid.Models.Error error)
@@ -98,7 +98,7 @@ namespace Cyvanix.AppSteroid.UI
 
             // A screen taller than wide gets the portrait image, otherwise landscape, including
             // when width and height are equal.
-            string imgUrl = Screen.height > Screen.width ? this.Creative.Banner.GetImageUrl(Cyvanix.AppSteroid.Models.BannerImage.OrientationType.portrait) : this.Creative.Banner.GetImageUrl(Cyvanix.AppSteroid.Models.BannerImage.OrientationType.landscape);
+            string imgUrl = Screen.height > Screen.width ? this.Creative.Banner.GetImageUrl(Cyvanix.AppSteroid.Models.BannerImage.OrientationType.Portrait) : this.Creative.Banner.GetImageUrl(Cyvanix.AppSteroid.Models.BannerImage.OrientationType.Landscape);
             if (!string.IsNullOrEmpty(imgUrl))
             {
                 this.bannerImage.fade = false;

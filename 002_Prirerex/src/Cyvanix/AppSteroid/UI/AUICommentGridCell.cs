@@ -35,7 +35,7 @@ namespace Cyvanix.AppSteroid.UI {
 			}
             // Processed videos show their video thumbnail; every other state, including
             // still-processing video, uses the image thumbnail.
-            if (this.Comment.VideoState == Comment.VideoStatus.Processed)
+            if (this.Comment.VideoState == Comment.VideoStatus.Ready)
             {
                 this.image.delayCount = delayCount;
                 this.image.Set(this.Comment.Video.ThumbnailUrl);

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using Cyvanix.AppSteroid.Models;
 using Cyvanix.AppSteroid.Util;
-using Logger = Cyvanix.AppSteroid.Util.Logger;
 
 namespace Cyvanix.AppSteroid.UI
 {
@@ -232,7 +231,7 @@ namespace Cyvanix.AppSteroid.UI
                     }
                 }
                                                        );
-                if (FASConfig.Instance.logLevel <= LogLevel.ERROR)
+                if (FASConfig.Instance.logLevel <= FAS.LogLevels.Error)
                 {
                     Debug.LogError(error.ToString());
                 }

@@ -1,0 +1,14 @@
+namespace Prirerex
+{
+	/// <summary>
+	/// Why an HTTP request failed.
+	/// </summary>
+	public enum RequestHttpErrorType
+	{
+		None,
+		Abort,
+		Connection,
+		Timeout,
+		DataConvertError,
+	}
+}

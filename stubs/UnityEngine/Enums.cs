@@ -1,0 +1,125 @@
+// Unity engine stand-in for the engine's enums (members with Unity's real names and values).
+using System;
+
+namespace UnityEngine
+{
+	public enum RuntimePlatform
+	{
+		OSXEditor = 0,
+		OSXPlayer = 1,
+		WindowsEditor = 7,
+		IPhonePlayer = 8,
+		Android = 11,
+		LinuxEditor = 16,
+	}
+
+	public enum SystemLanguage
+	{
+		Afrikaans = 0,
+		Arabic = 1,
+		Basque = 2,
+		Belarusian = 3,
+		Bulgarian = 4,
+		Catalan = 5,
+		Chinese = 6,
+		Czech = 7,
+		Danish = 8,
+		Dutch = 9,
+		English = 10,
+		Estonian = 11,
+		Faroese = 12,
+		Finnish = 13,
+		French = 14,
+		German = 15,
+		Greek = 16,
+		Hebrew = 17,
+		Hungarian = 18,
+		Icelandic = 19,
+		Indonesian = 20,
+		Italian = 21,
+		Japanese = 22,
+		Korean = 23,
+		Latvian = 24,
+		Lithuanian = 25,
+		Norwegian = 26,
+		Polish = 27,
+		Portuguese = 28,
+		Romanian = 29,
+		Russian = 30,
+		SerboCroatian = 31,
+		Slovak = 32,
+		Slovenian = 33,
+		Spanish = 34,
+		Swedish = 35,
+		Thai = 36,
+		Turkish = 37,
+		Ukrainian = 38,
+		Vietnamese = 39,
+		ChineseSimplified = 40,
+		ChineseTraditional = 41,
+		Unknown = 42,
+	}
+
+	public enum DeviceOrientation
+	{
+		Unknown = 0,
+		Portrait = 1,
+		PortraitUpsideDown = 2,
+		LandscapeLeft = 3,
+		LandscapeRight = 4,
+		FaceUp = 5,
+		FaceDown = 6,
+	}
+
+	public enum ScreenOrientation
+	{
+		Unknown = 0,
+		Portrait = 1,
+		PortraitUpsideDown = 2,
+		LandscapeLeft = 3,
+		LandscapeRight = 4,
+		AutoRotation = 5,
+	}
+
+	public enum LogType
+	{
+		Error = 0,
+		Assert = 1,
+		Warning = 2,
+		Log = 3,
+		Exception = 4,
+	}
+
+	public enum NetworkReachability
+	{
+		NotReachable = 0,
+		ReachableViaCarrierDataNetwork = 1,
+		ReachableViaLocalAreaNetwork = 2,
+	}
+
+	public enum KeyCode
+	{
+		None = 0,
+		Escape = 27,
+		UpArrow = 273,
+	}
+
+	public enum FontStyle
+	{
+		Normal = 0,
+		Bold = 1,
+	}
+
+	[Flags]
+	public enum HideFlags
+	{
+		None = 0,
+		HideAndDontSave = 61,
+	}
+
+	public enum SendMessageOptions
+	{
+		RequireReceiver = 0,
+		DontRequireReceiver = 1,
+	}
+}
