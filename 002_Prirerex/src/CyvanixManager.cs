@@ -35,6 +35,7 @@ public class CyvanixManager : MonoBehaviour {
 
     // Use this for initialization
     void Start () {
+        FAS.Init();
         CheckUserAccount();
     }
 

@@ -1,4 +1,4 @@
-// Unity engine stand-in for the asset types: Texture, Texture2D, TextureFormat, Sprite, Font, Material, Shader, AudioClip.
+// Unity engine stand-in for the asset types: Texture, Texture2D, TextureFormat, Cubemap, Sprite, Font, Material, Shader, AudioClip.
 // A texture keeps its size, its pixels and the image file it was loaded from (no decoding);
 // a blank asset is made with the parameterless constructor and named by its loader.
 using System;
@@ -39,10 +39,6 @@ namespace UnityEngine
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height)
 		{
 			mipChain = mipmap;
-		}
-
-		internal Texture2D() : this(4, 4)
-		{
 		}
 
 		public override int width { get { return m_Width; } }

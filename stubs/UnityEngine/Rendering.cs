@@ -5,24 +5,26 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		Material m_SharedMaterial;
-		[NonSerialized] Material m_Material;	// this renderer's own copy, made on first use
+		Material m_Material;
+		[NonSerialized] bool m_Instanced;
 
+		// The first read puts a copy of the shared material in this renderer's slot, so changes to it
+		// touch this renderer alone (a clone starts from that copy and makes its own).
 		public Material material
 		{
 			get
 			{
-				if (m_Material == null)
+				if (!m_Instanced)
 				{
-					if (m_SharedMaterial == null)
-						m_SharedMaterial = new Material(new Shader()) { name = "Sprites-Default" };
-					m_Material = new Material(m_SharedMaterial.shader);
-					m_Material.CopyPropertiesFromMaterial(m_SharedMaterial);
-					m_Material.name = m_SharedMaterial.name + " (Instance)";
+					Material shared = m_Material ?? new Material(new Shader()) { name = "Sprites-Default" };
+					m_Material = new Material(shared.shader);
+					m_Material.CopyPropertiesFromMaterial(shared);
+					m_Material.name = shared.name + " (Instance)";
+					m_Instanced = true;
 				}
 				return m_Material;
 			}
-			set { m_SharedMaterial = m_Material = value; }
+			set { m_Material = value; m_Instanced = true; }
 		}
 	}
 

@@ -25,6 +25,11 @@ namespace UnityEngine
 		/// <summary>Registers an object (a prefab) under a Resources path (not a Unity member: the host does it).</summary>
 		public static void Register(string path, Object asset) { registered[path] = asset; }
 
+		/// <summary>Says which kind of asset a folder holds, so that an untyped Load of art or sound there
+		/// gives a blank placeholder (not a Unity member: the host knows its project's assets).</summary>
+		public static void RegisterPlaceholders(string folder, Type type) { placeholders[folder.TrimEnd('/') + "/"] = type; }
+		static readonly Dictionary<string, Type> placeholders = new Dictionary<string, Type>();
+
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static Object Load(string path, Type type)
@@ -94,7 +99,8 @@ namespace UnityEngine
 			{
 				string file = FindFile(path, null);
 				if (file != null) return new TextAsset(File.ReadAllBytes(file)) { name = name };
-				return null;
+				KeyValuePair<string, Type> folder = placeholders.FirstOrDefault(p => path.StartsWith(p.Key));
+				return folder.Key == null || type != typeof(Object) ? null : LoadFile(path, folder.Value);
 			}
 			if (blankTypes.Contains(type))
 			{

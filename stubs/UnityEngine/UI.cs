@@ -18,6 +18,7 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public abstract class Graphic : UIBehaviour
 	{
 		static Material s_DefaultMaterial;
@@ -142,33 +143,25 @@ namespace UnityEngine.UI
 		public Color32 color;
 	}
 
-	// The mesh of a graphic, kept as a list of vertices and the triangles over them.
+	// The mesh of a graphic, kept as a triangle stream (three vertices a triangle, in drawing order).
 	public class VertexHelper
 	{
 		readonly List<UIVertex> vertices = new List<UIVertex>();
-		readonly List<int> indices = new List<int>();
 
 		public void Clear()
 		{
 			vertices.Clear();
-			indices.Clear();
 		}
 
-		// Three vertices a triangle, in drawing order.
 		public void GetUIVertexStream(List<UIVertex> stream)
 		{
 			stream.Clear();
-			foreach (int i in indices)
-				stream.Add(vertices[i]);
+			stream.AddRange(vertices);
 		}
 
 		public void AddUIVertexTriangleStream(List<UIVertex> verts)
 		{
-			foreach (UIVertex v in verts)
-			{
-				indices.Add(vertices.Count);
-				vertices.Add(v);
-			}
+			vertices.AddRange(verts);
 		}
 	}
 

@@ -1,6 +1,7 @@
 // Unity engine stand-in: WWW and WWWForm doing real HTTP(S) (file:// reads a file). Certificates are
 // checked as usual; a self-signed one is trusted only when its file is named by the host
-// (WWW.TrustCertificate or the UNITY_TRUSTED_CERT variable), as a device with it installed would.
+// (WWW.TrustCertificate or the UNITY_TRUSTED_CERT variable), as a device with it installed would:
+// for WWW and for the class library's web requests (the SDK's WebClient) alike.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,6 +29,13 @@ namespace UnityEngine
 		public static void TrustCertificate(string certificateFile)
 		{
 			lock (trusted) trusted.Add(X509CertificateLoader.LoadCertificateFromFile(certificateFile));
+			System.Net.ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) => IsTrusted(cert, errors);
+		}
+
+		static bool IsTrusted(X509Certificate cert, SslPolicyErrors errors)
+		{
+			if (errors == SslPolicyErrors.None) return true;
+			lock (trusted) return cert != null && trusted.Any(t => t.GetCertHashString() == cert.GetCertHashString());
 		}
 
 		static HttpClient Client
@@ -38,11 +46,7 @@ namespace UnityEngine
 				string env = Environment.GetEnvironmentVariable("UNITY_TRUSTED_CERT");
 				if (!string.IsNullOrEmpty(env) && File.Exists(env)) TrustCertificate(env);
 				HttpClientHandler handler = new HttpClientHandler();
-				handler.ServerCertificateCustomValidationCallback = (msg, cert, chain, errors) =>
-				{
-					if (errors == SslPolicyErrors.None) return true;
-					lock (trusted) return cert != null && trusted.Any(t => t.Thumbprint == cert.Thumbprint);
-				};
+				handler.ServerCertificateCustomValidationCallback = (msg, cert, chain, errors) => IsTrusted(cert, errors);
 				return client = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(100) };
 			}
 		}
