@@ -15,6 +15,9 @@ namespace Player
 			Application.DataFolder = dataFolder;
 			string resources = Path.Combine(AppContext.BaseDirectory, "Resources");
 			if (!Resources.Folders.Contains(resources)) Resources.Folders.Add(resources);
+			// What the project's art and sound folders hold, so their untyped loads give blank assets.
+			Resources.RegisterPlaceholders("Sound", typeof(AudioClip));
+			Resources.RegisterPlaceholders("Fonts", typeof(Font));
 			SceneManager.Register(HomeMainScene.Name, HomeMainScene.Build);
 			SceneManager.Register(SplashScene.Name, SplashScene.Build);
 			SceneManager.Register(TitleScene.Name, TitleScene.Build);

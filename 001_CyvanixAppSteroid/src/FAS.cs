@@ -73,7 +73,7 @@ namespace Cyvanix.AppSteroid
 
 		public static readonly uint DefaultPageNumber = 1;
 
-		public static readonly string ProvisioningEndPoint = "https://provisioning.appsdk.example/";
+		public static string ProvisioningEndPoint = "https://provisioning.appsdk.example/";
 
 		public static FAS Instance
 		{

@@ -23,19 +23,13 @@ namespace Player.Scenes
 			Kit.Set(manager, "sceneAL", lobby.AddComponent<AudioListener>());
 			Kit.Set(manager, "lobbyStateManager", state);
 			state.charaGetLv = slotGetLevels;
-			GameObject eventSystem = new GameObject("EventSystem");
-			eventSystem.AddComponent<UnityEngine.EventSystems.EventSystem>();
-			Kit.Set(manager, "objEventSystem", eventSystem);
+			Kit.Set(manager, "objEventSystem", Kit.EventSystem());
 
 			GameObject body;
 			// Main lobby
 			UIViewController main = Kit.View("LobbyMain", lobby, out body);
 			manager.objLobbyMain = main.gameObject;
-			UISpriteNum level = Kit.Obj("Level", body).AddComponent<UISpriteNum>();
-			GameObject holder;
-			level.arrNums = Kit.Objects(Kit.Digits("Digits", level.gameObject, 3, out holder));
-			level.numSprites = Kit.DigitSprites();
-			state.uiLvNum = level;
+			state.uiLvNum = Level(body);
 			UILevelGauge gauge = Kit.Obj("ExpGauge", body).AddComponent<UILevelGauge>();
 			gauge.imgGauge = Kit.Gauge("Exp", gauge.gameObject);
 			state.uiLevelGauge = gauge;
@@ -136,6 +130,17 @@ namespace Player.Scenes
 			Kit.Set(tutorial, "objNextLeft", Kit.Obj("NextLeft", input));
 			Kit.Set(tutorial, "sprites", Kit.Sprites("tutorial", 24));
 			manager.objTutorial = tutorialObj;
+		}
+
+		/// <summary>The player level in number sprites (UISpriteNum).</summary>
+		public static UISpriteNum Level(GameObject parent)
+		{
+			GameObject holder;
+			GameObject[] digits = Kit.Objects(Kit.Digits("Level", parent, 3, out holder));
+			UISpriteNum level = holder.AddComponent<UISpriteNum>();
+			level.arrNums = digits;
+			level.numSprites = Kit.DigitSprites();
+			return level;
 		}
 
 		/// <summary>The hearts: five images, the "xN" count above five, the time to the next heart, the effects.</summary>

@@ -22,7 +22,7 @@ namespace Player.Scenes
 			cameraObj.tag = "MainCamera";
 			cameraObj.AddComponent<Camera>();
 			cameraObj.transform.position = new Vector3(0f, 0f, -10f);
-			Kit.EventSystem(null);
+			Kit.EventSystem();
 			GameObject work = new GameObject("Work");
 
 			GameObject main = new GameObject("mainObject");
@@ -207,10 +207,7 @@ namespace Player.Scenes
 			result.txt_GetExp = Kit.Text("GotExp", body);
 			result.txt_HiScoreWeek = Kit.Text("WeekHighScore", body);
 			result.txt_HiScore = Kit.Text("HighScore", body);
-			GameObject holder;
-			UISpriteNum level = Kit.Obj("Level", body).AddComponent<UISpriteNum>();
-			level.arrNums = Kit.Objects(Kit.Digits("Digits", level.gameObject, 3, out holder));
-			level.numSprites = Kit.DigitSprites();
+			LobbyScene.Level(body);
 			UILevelGauge gauge = Kit.Obj("ExpGauge", body).AddComponent<UILevelGauge>();
 			gauge.imgGauge = Kit.Gauge("Exp", gauge.gameObject);
 			ui.uiHartView = LobbyScene.Hart(body);

@@ -18,7 +18,7 @@ namespace Player.Scenes
 			Kit.Image("TitleLogo", body, Kit.Sprite("title_logo"));
 			Kit.Button("LobbyButton", body, manager.GoToLobby);
 			Kit.Button("TwitterButton", body, manager.OpenTwitter);
-			Kit.EventSystem(null);
+			Kit.EventSystem();
 		}
 	}
 }

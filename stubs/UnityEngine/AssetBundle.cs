@@ -92,6 +92,7 @@ namespace UnityEngine
 
 	public static class Caching
 	{
+		static readonly object gate = new object();	// WWW stores from a worker thread
 		static long maxSpace = 4L * 1024 * 1024 * 1024;
 
 		public static bool ready { get { return true; } }
@@ -100,23 +101,27 @@ namespace UnityEngine
 		public static long maximumAvailableDiskSpace
 		{
 			get { return maxSpace; }
-			set { maxSpace = value; Trim(null); }
+			set { lock (gate) { maxSpace = value; Trim(null); } }
 		}
 
 		// True when this URL and version are cached; that also marks them as just used.
 		public static bool MarkAsUsed(string url, Hash128 hash)
 		{
 			string file = CacheFile(url, hash);
-			if (!File.Exists(file))
-				return false;
-			File.SetLastWriteTimeUtc(file, DateTime.UtcNow);
-			return true;
+			lock (gate)
+			{
+				if (!File.Exists(file))
+					return false;
+				File.SetLastWriteTimeUtc(file, DateTime.UtcNow);
+				return true;
+			}
 		}
 
 		/// <summary>The cached bundle data, or null (for WWW.LoadFromCacheOrDownload).</summary>
 		internal static byte[] Load(string url, Hash128 hash)
 		{
-			return MarkAsUsed(url, hash) ? File.ReadAllBytes(CacheFile(url, hash)) : null;
+			lock (gate)
+				return MarkAsUsed(url, hash) ? File.ReadAllBytes(CacheFile(url, hash)) : null;
 		}
 
 		/// <summary>Keeps downloaded bundle data (for WWW.LoadFromCacheOrDownload); other versions of the URL are dropped.</summary>
@@ -124,12 +129,15 @@ namespace UnityEngine
 		{
 			string file = CacheFile(url, hash);
 			string dir = Path.GetDirectoryName(file);
-			if (Directory.Exists(dir))
-				foreach (string old in Directory.GetFiles(dir))
-					File.Delete(old);
-			Directory.CreateDirectory(dir);
-			File.WriteAllBytes(file, data);
-			Trim(file);
+			lock (gate)
+			{
+				if (Directory.Exists(dir))
+					foreach (string old in Directory.GetFiles(dir))
+						File.Delete(old);
+				Directory.CreateDirectory(dir);
+				File.WriteAllBytes(file, data);
+				Trim(file);
+			}
 		}
 
 		static string Root { get { return Path.Combine(Application.temporaryCachePath, "UnityCache"); } }

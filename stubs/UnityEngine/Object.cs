@@ -112,6 +112,7 @@ namespace UnityEngine
 			List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
 			GameObject clone = CloneObjects(source, parent, map, pairs, top);
 			foreach (KeyValuePair<Component, Component> p in pairs) CopyFields(p.Key, p.Value, map);
+			foreach (KeyValuePair<Component, Component> p in pairs) Engine.ComponentAdded(p.Value);
 			return clone;
 		}
 

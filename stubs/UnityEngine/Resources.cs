@@ -126,6 +126,7 @@ namespace UnityEngine
 		internal TextAsset(byte[] data) { this.data = data; }
 		public string text { get { return Encoding.UTF8.GetString(data); } }
 		public byte[] bytes { get { return data; } }
+		public override string ToString() { return text; }
 	}
 
 	public class ScriptableObject : Object

@@ -79,7 +79,8 @@ namespace UnityEngine
 			}
 		}
 		public Texture2D textureNonReadable { get { return texture; } }
-		public AssetBundle assetBundle { get { return done && errorText == null ? AssetBundle.LoadFromMemory(data) : null; } }
+		AssetBundle bundle;
+		public AssetBundle assetBundle { get { return done && errorText == null ? bundle ?? (bundle = AssetBundle.LoadFromMemory(data)) : null; } }
 		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
 		public void Dispose() {}
 
@@ -88,7 +89,26 @@ namespace UnityEngine
 
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
 		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return LoadFromCacheOrDownload(url, hash, 0); }
-		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return new WWW(url); }
+		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return new WWW(url, hash); }
+
+		// LoadFromCacheOrDownload: from Caching when it holds this URL's version, else downloaded; a bundle that
+		// loads is kept in Caching before the request counts as done (the crc is not checked).
+		WWW(string url, Hash128 hash)
+		{
+			this.url = url;
+			byte[] cached = Caching.Load(url, hash);
+			if (cached != null) { data = cached; done = true; return; }
+			WWW download = new WWW(url);
+			Task.Run(() =>
+			{
+				System.Threading.SpinWait.SpinUntil(() => download.done);
+				data = download.data;
+				errorText = download.errorText;
+				headers = download.headers;
+				if (errorText == null && AssetBundle.LoadFromMemory(data) != null) Caching.Store(url, hash, data);
+				done = true;
+			});
+		}
 
 		void Start(string target, byte[] postData, Dictionary<string, string> requestHeaders)
 		{

@@ -28,8 +28,8 @@ namespace Cyvanix.AppSteroid.Services
 			GenerateSession(false, callback);
 		}
 
-		static readonly string AdEndPointProduction = "ad.service.example";
-		static readonly string AdEndPointDevelopment = "ad.sandbox.service.example";
+		public static string AdEndPointProduction = "ad.service.example";
+		public static string AdEndPointDevelopment = "ad.sandbox.service.example";
 
 		/// <summary>
 		/// Opens an ad session and passes its id to the callback. On failure the id is null and an

@@ -1381,7 +1381,7 @@ namespace Cyvanix.AppSteroid.Services
 		/// <returns>処理が成功すればtrue、失敗すればfalse。</returns>
 		public bool SaveSignUpUser(User user)
 		{
-			if (Application.platform == RuntimePlatform.OSXEditor ||
+			if (Application.isEditor ||
 			    Application.platform == RuntimePlatform.OSXPlayer)
 			{
 				// Appends to the existing list and rewrites all of it. The same user saved twice

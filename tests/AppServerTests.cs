@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using AppServer;
+using Cyvanix.AppSteroid;
+using Cyvanix.AppSteroid.Models;
+using Cyvanix.AppSteroid.Services;
+using Cyvanix.AppSteroid.Util;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The AppServer stand-in in-process on a free port, with the game's seed and a few boards for the
+/// ranking rules; the SDK pointed at it as the player points it.
+/// </summary>
+public class AppServerFixture : IDisposable
+{
+	public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "prirerex-tests-appserver-" + Guid.NewGuid().ToString("N"));
+	readonly Action stop;
+
+	public AppServerFixture()
+	{
+		JsonObject seed = JsonNode.Parse(File.ReadAllText(AppServerHost.DefaultSeedFile)).AsObject();
+		foreach (string[] b in new[] {
+			new[] { "report_board", "best_score", "false" },
+			new[] { "lowest_time", "best_score", "true" },
+			new[] { "last_play", "recent_score", "false" },
+			new[] { "paged_board", "best_score", "false" } })
+		{
+			seed["leaderboards"].AsArray().Add(new JsonObject { ["id"] = b[0], ["name"] = b[0], ["used_score_type"] = b[1], ["ascend"] = b[2] == "true" });
+		}
+		string seedFile = DataFolder + "-seed.json";
+		File.WriteAllText(seedFile, seed.ToJsonString());
+		string url, certFile;
+		(url, certFile, stop) = AppServerHost.Start(0, seedFile);
+
+		WWW.TrustCertificate(certFile);
+		FAS.ProvisioningEndPoint = url + "/provisioning";
+		AdvertisementService.AdEndPointProduction = AdvertisementService.AdEndPointDevelopment = new Uri(url).Authority;
+	}
+
+	public void Dispose()
+	{
+		stop();
+	}
+}
+
+[Collection("Engine")]
+public class AppServerTests : IClassFixture<AppServerFixture>
+{
+	public AppServerTests(AppServerFixture server)
+	{
+		Application.DataFolder = server.DataFolder;
+	}
+
+	/// <summary>Runs frames in real time until the callback answers; gives what it was called with.</summary>
+	static T Call<T>(Action<Action<T>> start)
+	{
+		bool done = false;
+		T result = default(T);
+		start(r => { result = r; done = true; });
+		Assert.True(Engine.Run(30f, () => done), "no answer in time");
+		return result;
+	}
+
+	/// <summary>FAS boots once a process, as the game starts it: provisioning, sign-up or log-in, then the per-login fetches.</summary>
+	static void Boot()
+	{
+		FAS.Init();
+		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn() && FAS.OfficialUser != null && !string.IsNullOrEmpty(FAS.AdSessionId)), "FAS did not boot");
+	}
+
+	static User SignUpAndLogIn(string name)
+	{
+		var (user, error) = Call<(User, Error)>(cb => FASUser.SignUp(name, (u, e) => cb((u, e))));
+		Assert.Null(error);
+		Assert.Null(Call<Error>(cb => FASUser.RelogIn(cb)));
+		return FASUser.LoadSignedUpUsers().Last(u => u.Id == user.Id);
+	}
+
+	static void LogInAs(User saved)
+	{
+		FASUser.LogOut();
+		Assert.Null(Call<Error>(cb => FASUser.LogIn(saved.Id, saved.Token, cb)));
+		Assert.Equal(saved.Id, FAS.CurrentUser.Id);
+	}
+
+	static Score Report(string board, int value)
+	{
+		var (score, error) = Call<(Score, Error)>(cb => FASLeaderboard.ReportScore(board, value, (s, e) => cb((s, e))));
+		Assert.Null(error);
+		return score;
+	}
+
+	static IList<Score> Ranking(string board, FASLeaderboard.Period period)
+	{
+		var (scores, meta, error) = Call<(IList<Score>, ListMeta, Error)>(cb => FASLeaderboard.GetRanking(board, period, (s, m, e) => cb((s, m, e))));
+		Assert.Null(error);
+		return scores;
+	}
+
+	static Rank UserRank(string board, string userId, FASLeaderboard.Period period)
+	{
+		var (rank, error) = Call<(Rank, Error)>(cb => FASLeaderboard.GetUserRank(board, userId, period, (r, e) => cb((r, e))));
+		Assert.Null(error);
+		return rank;
+	}
+
+	[Fact]
+	public void BootSignsUpAndFetchesWhatALoginNeeds()
+	{
+		Boot();
+		Assert.Contains(FASUser.LoadSignedUpUsers(), u => u.Id == FAS.CurrentUser.Id && u.Token == FAS.CurrentUser.Token);
+		Assert.True(FAS.OfficialUser.Official);
+		Assert.Equal("Prirerex Official", FAS.OfficialUser.Name);
+		Assert.Equal("Prirerex", FAS.AppPreference.Title);
+		Assert.Equal("Player", FASConfig.Instance.defaultUserName);
+		string skin = null;
+		Assert.True(Engine.Run(10f, () => { TextCache.GetString(FASTheme.SkinCacheKey, s => skin = s); return !string.IsNullOrEmpty(skin); }), "no skin cached");
+		Assert.Contains("\"modules\"", skin);
+	}
+
+	[Fact]
+	public void SavedUserLogsInAgainAfterLogOut()
+	{
+		Boot();
+		User saved = FASUser.LoadSignedUpUsers().Last();
+		FASUser.LogOut();
+		Assert.False(FASUser.IsLoggedIn());
+
+		Assert.Null(Call<Error>(cb => FASUser.RelogIn(cb)));
+		Assert.True(FASUser.IsLoggedIn());
+		var (account, error) = Call<(User, Error)>(cb => FASUser.GetAccount((u, e) => cb((u, e))));
+		Assert.Null(error);
+		Assert.Equal(saved.Id, account.Id);
+		Assert.Equal(saved.Token, FAS.CurrentUser.Token);
+	}
+
+	[Fact]
+	public void PatchedAccountIsFoundThroughTheUserLookups()
+	{
+		Boot();
+		string name = "Patched" + Guid.NewGuid().ToString("N").Substring(0, 6);
+		var (patched, error) = Call<(User, Error)>(cb => FASUser.PatchAccount(name, "likes puzzles", null, (u, e) => cb((u, e))));
+		Assert.Null(error);
+		Assert.Equal(name, patched.Name);
+		string id = FAS.CurrentUser.Id;
+
+		var (account, accountError) = Call<(User, Error)>(cb => FASUser.GetAccount((u, e) => cb((u, e))));
+		Assert.Equal("likes puzzles", account.Description);
+		var (looked, lookError) = Call<(User, Error)>(cb => FASUser.GetUser(id, (u, e) => cb((u, e))));
+		Assert.Equal(name, looked.Name);
+		var (byPrefix, meta, listError) = Call<(IList<User>, ListMeta, Error)>(cb => FASUser.GetUserList(name.Substring(0, 9), null, (l, m, e) => cb((l, m, e))));
+		Assert.Null(listError);
+		Assert.Equal(new[] { id }, byPrefix.Select(u => u.Id).ToArray());
+		Assert.Equal(1u, meta.TotalCount);
+	}
+
+	[Fact]
+	public void ReportedScoreIsReadBackThroughTheRankingAndTheUserRank()
+	{
+		Boot();
+		string me = FAS.CurrentUser.Id;
+		Score reported = Report("report_board", 1200);
+		Assert.Equal(me, reported.User.Id);
+
+		var (read, readError) = Call<(Score, Error)>(cb => FASLeaderboard.GetScore("report_board", reported.Id, (s, e) => cb((s, e))));
+		Assert.Equal(1200, read.Value);
+		IList<Score> daily = Ranking("report_board", FASLeaderboard.Period.Daily);
+		Assert.Equal(reported.Id, daily.Single().Id);
+		Assert.Equal(me, daily.Single().User.Id);
+		Rank rank = UserRank("report_board", me, FASLeaderboard.Period.Weekly);
+		Assert.Equal(1, rank.Ranking);
+		Assert.Equal(1200, rank.Score.Value);
+
+		Assert.Null(Call<Error>(cb => FASLeaderboard.DeleteScore("report_board", reported.Id, cb)));
+		Assert.Null(UserRank("report_board", me, FASLeaderboard.Period.Whole));
+	}
+
+	[Fact]
+	public void RankingOrdersTwoUsersByTheBoardsRule()
+	{
+		Boot();
+		User first = FASUser.LoadSignedUpUsers().First(u => u.Id == FAS.CurrentUser.Id);
+		Report("lowest_time", 50);
+		Report("lowest_time", 30);
+		Report("last_play", 100);
+		Report("last_play", 10);
+
+		User second = SignUpAndLogIn("Rival" + Guid.NewGuid().ToString("N").Substring(0, 6));
+		Report("lowest_time", 40);
+		Report("last_play", 50);
+
+		// Best score, ascending: each user's lowest, the lowest first.
+		IList<Score> lowest = Ranking("lowest_time", FASLeaderboard.Period.Whole);
+		Assert.Equal(new[] { first.Id, second.Id }, lowest.Select(s => s.User.Id).ToArray());
+		Assert.Equal(new[] { 30, 40 }, lowest.Select(s => s.Value).ToArray());
+		// Recent score, descending: each user's last, the highest first.
+		IList<Score> last = Ranking("last_play", FASLeaderboard.Period.Whole);
+		Assert.Equal(new[] { second.Id, first.Id }, last.Select(s => s.User.Id).ToArray());
+		Assert.Equal(new[] { 50, 10 }, last.Select(s => s.Value).ToArray());
+
+		LogInAs(first);
+		Assert.Equal(2, UserRank("lowest_time", second.Id, FASLeaderboard.Period.Daily).Ranking);
+		Assert.Equal(2, UserRank("last_play", first.Id, FASLeaderboard.Period.Daily).Ranking);
+	}
+
+	[Fact]
+	public void ErrorAnswersBecomeTheCallbacksError()
+	{
+		Boot();
+		var (board, boardError) = Call<(Leaderboard, Error)>(cb => FASLeaderboard.GetLeaderboard("no_such_board", (b, e) => cb((b, e))));
+		Assert.Null(board);
+		Assert.Equal(404, boardError.Code);
+		var (score, scoreError) = Call<(Score, Error)>(cb => FASLeaderboard.GetScore("prirerex_score", "999999", (s, e) => cb((s, e))));
+		Assert.Null(score);
+		Assert.Equal(404, scoreError.Code);
+		var (user, nameError) = Call<(User, Error)>(cb => FASUser.PatchAccount(FAS.OfficialUser.Name, null, null, (u, e) => cb((u, e))));
+		Assert.Null(user);
+		Assert.Equal((int)Error.ErrorCode.NameHasAlreadyBeenTaken, nameError.Code);
+	}
+
+	[Fact]
+	public void UserScoresComeInPagesWithTheirMeta()
+	{
+		Boot();
+		string me = FAS.CurrentUser.Id;
+		int answered = 0;
+		Error failed = null;
+		for (int i = 1; i <= 21; i++)
+		{
+			FASLeaderboard.ReportScore("paged_board", i * 10, (s, e) => { failed = failed ?? e; answered++; });
+		}
+		Assert.True(Engine.Run(30f, () => answered == 21), "reports not answered");
+		Assert.Null(failed);
+
+		var (page1, meta1, error1) = Call<(IList<Score>, ListMeta, Error)>(cb => FASLeaderboard.GetUserScores("paged_board", me, Leaderboard.UsedScoreTypes.BestScore, 1, (s, m, e) => cb((s, m, e))));
+		Assert.Null(error1);
+		Assert.Equal(20, page1.Count);
+		Assert.Equal(210, page1[0].Value);
+		Assert.Equal(21u, meta1.TotalCount);
+		Assert.Equal(2u, meta1.TotalPages);
+		Assert.Equal(2u, meta1.NextPage);
+		var (page2, meta2, error2) = Call<(IList<Score>, ListMeta, Error)>(cb => FASLeaderboard.GetUserScores("paged_board", me, Leaderboard.UsedScoreTypes.BestScore, 2, (s, m, e) => cb((s, m, e))));
+		Assert.Equal(new[] { 10 }, page2.Select(s => s.Value).ToArray());
+		Assert.Null(meta2.NextPage);
+	}
+}
