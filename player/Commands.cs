@@ -1,5 +1,6 @@
-// The typed commands a person plays with: wait SECONDS, click NAME, tap X Y, show, quit. The game runs
-// only while a command runs: wait runs frames for that long, click and tap run one frame after their input.
+// The typed commands a person plays with: wait SECONDS, click NAME, slide NAME VALUE, tap X Y, show, quit. The
+// game runs only while a command runs: wait runs frames for that long, click, slide and tap run one frame after
+// their input.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,7 +15,7 @@ namespace Player
 {
 	public sealed class Commands
 	{
-		public const string Usage = "commands: wait SECONDS | click NAME | tap X Y | show | quit";
+		public const string Usage = "commands: wait SECONDS | click NAME | slide NAME VALUE | tap X Y | show | quit";
 		const float FrameSeconds = 1f / Engine.FrameRate;
 		readonly bool realTime;
 
@@ -30,6 +31,7 @@ namespace Player
 			if (words[0] == "quit") return false;
 			if (words[0] == "wait" && words.Length == 2 && Number(words[1], out a)) Wait(a);
 			else if (words[0] == "click" && words.Length >= 2) Click(line.Trim().Substring(5).Trim(), output);
+			else if (words[0] == "slide" && words.Length == 3 && Number(words[2], out a)) Slide(words[1], a, output);
 			else if (words[0] == "tap" && words.Length == 3 && Number(words[1], out a) && Number(words[2], out b)) Tap(a, b);
 			else if (words[0] == "show" && words.Length == 1) output.Write(Show());
 			else output.WriteLine(Usage);
@@ -64,6 +66,17 @@ namespace Player
 			Frame();
 		}
 
+		/// <summary>Moves the Slider on the active object of that name to the value, as a drag would, then runs one frame.</summary>
+		void Slide(string name, float value, TextWriter output)
+		{
+			GameObject go = GameObject.Find(name);
+			Slider slider = go == null ? null : go.GetComponent<Slider>();
+			if (slider == null) { output.WriteLine("no active slider named " + name); return; }
+			if (UnityEngine.Object.FindObjectOfType<EventSystem>() == null) { output.WriteLine("input is off (no active EventSystem)"); return; }
+			slider.value = value;
+			Frame();
+		}
+
 		/// <summary>A mouse press at a screen point (pixels, origin bottom left) for one frame.</summary>
 		void Tap(float x, float y)
 		{
@@ -73,7 +86,8 @@ namespace Player
 
 		/// <summary>
 		/// The active objects of the loaded scenes as a tree, with what they show: texts, sprites (a row
-		/// of one-letter sprites, such as digits, reads as one value), gauges not full, buttons; then the board.
+		/// of one-letter sprites, such as digits, reads as one value), gauges not full, buttons; then the texts
+		/// the immediate-mode GUI drew in the latest frame, and the board.
 		/// </summary>
 		public string Show()
 		{
@@ -83,6 +97,7 @@ namespace Player
 					if (root.activeSelf) Describe(root, 0, lines);
 			StringBuilder sb = new StringBuilder();
 			foreach (string l in lines) sb.AppendLine(l);
+			foreach (string drawn in GUI.Drawn()) sb.AppendLine("GUI: \"" + drawn.Replace("\n", " / ") + "\"");
 			Board(sb);
 			return sb.ToString();
 		}

@@ -65,11 +65,19 @@ public class AppServerTests : IClassFixture<AppServerFixture>
 		return result;
 	}
 
+	/// <summary>The skin set cached by the boot's log-in (a later log-out clears the cache).</summary>
+	static string bootSkin;
+
 	/// <summary>FAS boots once a process, as the game starts it: provisioning, sign-up or log-in, then the per-login fetches.</summary>
 	static void Boot()
 	{
 		FAS.Init();
 		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn() && FAS.OfficialUser != null && !string.IsNullOrEmpty(FAS.AdSessionId)), "FAS did not boot");
+		for (int i = 0; i < 40 && string.IsNullOrEmpty(bootSkin); i++)
+		{
+			bootSkin = Call<string>(cb => TextCache.GetString(FASTheme.SkinCacheKey, cb));
+			if (string.IsNullOrEmpty(bootSkin)) Engine.Run(0.5f);
+		}
 	}
 
 	static User SignUpAndLogIn(string name)
@@ -117,9 +125,7 @@ public class AppServerTests : IClassFixture<AppServerFixture>
 		Assert.Equal("Prirerex Official", FAS.OfficialUser.Name);
 		Assert.Equal("Prirerex", FAS.AppPreference.Title);
 		Assert.Equal("Player", FASConfig.Instance.defaultUserName);
-		string skin = null;
-		Assert.True(Engine.Run(10f, () => { TextCache.GetString(FASTheme.SkinCacheKey, s => skin = s); return !string.IsNullOrEmpty(skin); }), "no skin cached");
-		Assert.Contains("\"modules\"", skin);
+		Assert.Contains("\"modules\"", bootSkin);
 	}
 
 	[Fact]

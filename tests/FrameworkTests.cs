@@ -17,7 +17,7 @@ using Xunit;
 // The in-house framework (002_Prirerex/src/Prirerex) run as its callers would: on the stand-in's frame loop,
 // with files, zip bundles and local HTTP listeners (127.0.0.1 only) that each test makes for itself.
 [Collection("Engine")]
-public class FrameworkTests
+public class FrameworkTests : IDisposable
 {
 	readonly string dir = Path.Combine(Path.GetTempPath(), "prirerex-framework-" + Guid.NewGuid().ToString("N"));
 
@@ -25,6 +25,12 @@ public class FrameworkTests
 	{
 		Directory.CreateDirectory(dir);
 		Application.DataFolder = Path.Combine(dir, "data");
+	}
+
+	public void Dispose()
+	{
+		AssetResource.Clear();
+		Directory.Delete(dir, true);
 	}
 
 	// ---- asset containers ----
@@ -58,7 +64,7 @@ public class FrameworkTests
 		loader.onLoadStart -= onStart;
 
 		Assert.Equal(new[] { "/AssetBundle/common/", "/AssetBundle/chara/" }, started);
-		Assert.Equal("hi", holder.LoadObject<TextAsset>("/Archive/chara/hello").text);
+		Assert.Equal("hi", holder.GetString("/Archive/chara/hello"));
 		Assert.Equal(new byte[] { 9, 8, 7 }, holder.GetBytes("/Archive/chara/data"));
 		Assert.Equal("shared", holder.LoadObject<TextAsset>("/Archive/common/shared").text);
 

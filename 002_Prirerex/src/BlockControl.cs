@@ -29,7 +29,7 @@ public class BlockControl : MonoBehaviour
 
 		Block.COLOR_TYPE ret = Block.COLOR_TYPE.NONE;
 		int count = 0;
-		for(int i=0; i< (int)Block.COLOR_TYPE.NUM; i++) {
+		for(int i=0; i< is_color_enable.Length; i++) {
 			if(is_color_enable[i]==false)	continue;
 			if(count == n) {
 				ret = (Block.COLOR_TYPE)(i);

@@ -197,7 +197,7 @@ public class MainControl : MonoBehaviour
 		timer_control.PlayFiverTime();
 	}
 	
-	private void ResumeFiverTime(){
+	private void PauseFiverTime(){
 		timer_control.PauseFiverTime();
 	}
 
@@ -564,9 +564,9 @@ public class MainControl : MonoBehaviour
 	private int GetSelectVoiceIndex(int char_type){
 		int charaLv = DataBase.Instance.GetCharaLevel(char_type);
 		Dictionary<int, float> dict = new Dictionary<int, float>();
-		// Builds weights for 15 voice indices, 0 to 14, from the character's level, and draws one
+		// Builds weights for the 15 voices, 1 to 15, from the character's level, and draws one
 		// of them.
-		for(int i = 0; i < 15; i++){
+		for(int i = 1; i <= 15; i++){
 			float percent = DataBase.Instance.GetVoiceProbability(charaLv, i);
 			dict.Add(i, percent);
 		}
@@ -1375,7 +1375,7 @@ public class MainControl : MonoBehaviour
 					}
 				}else{
 					if(timer_control.GetCurrentTime() <= 0){
-						ResumeFiverTime();
+						PauseFiverTime();
 						Debug.Log("aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa");
 						next_step = STEP.TIME_OVER;
 					}
@@ -1942,8 +1942,8 @@ public class MainControl : MonoBehaviour
 		// within one frame and is doubled while fever is running.
 		this.AddScoreApply ();
 		
-		if (max_delete_num < this.delete_num) {
-			max_delete_num = this.delete_num;
+		if (max_delete_num < this.debug_delete_num) {
+			max_delete_num = this.debug_delete_num;
 		}
         
 		if (max_chain_num < this.chain_num) {

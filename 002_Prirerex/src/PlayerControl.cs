@@ -60,6 +60,7 @@ public class PlayerControl : MonoBehaviour
 			int digit = score % 10;
 			if (digit == 0 && !drawZero) // 0は描画しない場合
 			{
+				score /= 10;
 				continue;
 			}
 			

@@ -200,6 +200,7 @@ public class TimerControl : MonoBehaviour {
             int sufferNum = num % 10;
             if (sufferNum == 0 && !drawZero)
             {
+                num /= 10;
                 continue;
             }
             uiImageScoreDigits[j].gameObject.SetActive(true);
@@ -236,6 +237,7 @@ public class TimerControl : MonoBehaviour {
             int sufferNum = num % 10;
             if (sufferNum == 0 && !drawZero)
             {
+                num /= 10;
                 continue;
             }
             uiImageScoreDigitsOff[j].gameObject.SetActive(true);

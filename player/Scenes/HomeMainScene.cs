@@ -1,6 +1,7 @@
 // The root scene: the HomeMain object (HomeMainManager) with its loading overlay, and the operators the
 // game registers in Awake: the SDK's (CyvanixManager), the ads' (i-mobile, Unity Ads), the analytics'
-// (AppsFlyer) and the toast (QuickMessage).
+// (AppsFlyer), the toast (QuickMessage), and the debug tools the game's debug mode shows: the log view
+// (UILogView, its panel opened by LogButton) and the debug buttons (UIDebugButtons).
 using Lobby;
 using UnityEngine;
 
@@ -19,14 +20,28 @@ namespace Player.Scenes
 			GameObject body;
 			UIViewController loading = Kit.View("NowLoading", null, out body);
 			Kit.Text("Message", body, "Now Loading...");
-			GameObject logView = Kit.Obj("LogView", null, false);
+			GameObject logView = Kit.Obj("LogView", null);
+			UILogView log = logView.AddComponent<UILogView>();
+			log.objLogView = Kit.Obj("LogPanel", logView, false);
+			log.logText = Kit.Text("LogText", log.objLogView);
+			log.stackTraceMode = true;
+			Kit.Button("LogButton", logView, log.ChangeView);
+			UIDebugButtons debug = Kit.Obj("DebugButtons", logView).AddComponent<UIDebugButtons>();
+			Kit.Button("DebugAddHeart", debug.gameObject, debug.SetAddHart);
+			Kit.Button("DebugSubHeart", debug.gameObject, debug.SetSubHart);
+			Kit.Button("DebugMaxHeart", debug.gameObject, debug.SetMaxHart);
+			Kit.Button("DebugDataReset", debug.gameObject, debug.DataReset);
+			Kit.Button("DebugShowBanner", debug.gameObject, debug.ShowBanner);
+			Kit.Button("DebugHideBanner", debug.gameObject, debug.HideBanner);
+			Kit.Button("DebugUnityAds", debug.gameObject, debug.ShowUnityAds);
 
 			HomeMainManager manager = home.AddComponent<HomeMainManager>();
 			manager.objNowLoading = loading.gameObject;
 			manager.objLogView = logView;
-			// The debug flags keep the game's Debug.Log output on.
+			// The debug flags keep the game's Debug.Log output on and show the debug tools.
 			manager.isDebug = true;
 			manager.loggerLogEnabled = true;
+			manager.showLogView = true;
 			Kit.Set(manager, "homeMainAL", listener);
 
 			new GameObject("CyvanixManager").AddComponent<CyvanixManager>().leaderboard1ID = LeaderboardId;

@@ -60,7 +60,7 @@ namespace Player.Scenes
 				GameObject slot = Kit.Obj(slotCharas[i], body);
 				CharaViewParams p = new CharaViewParams();
 				p.objCharacterOn = Kit.Obj("Got", slot);
-				p.objCharacterOff = Kit.Obj("Locked", slot);
+				p.objCharacterOff = Kit.Image("Locked", slot, Kit.Sprite("locked")).gameObject;
 				p.textLv = Kit.Text("Level", p.objCharacterOn);
 				p.textVoice = Kit.Text("Voices", p.objCharacterOn);
 				characterView.characters[i] = p;

@@ -1,5 +1,5 @@
-// Unity engine stand-in for AudioSource and AudioListener. No sound is output: a source counts as playing
-// from PlayDelayed (after its delay) until its clip's length has passed, or until Stop; a looping source plays until Stop.
+// Unity engine stand-in for AudioSource and AudioListener. No sound is output: the log tells what plays at
+// what volume, and a source counts as playing from PlayDelayed (after its delay) until its clip's length has passed, or until Stop; a looping source plays until Stop.
 using System;
 
 namespace UnityEngine
@@ -29,6 +29,7 @@ namespace UnityEngine
 
 		public void PlayDelayed(float delay)
 		{
+			Debug.Log(string.Format(System.Globalization.CultureInfo.InvariantCulture, "[AudioSource stand-in] play {0} at volume {1:0.00}{2}", clip == null ? "nothing" : clip.name, volume, loop ? ", looping" : ""));
 			playing = true;
 			playStart = Time.unscaledTime + delay;
 		}

@@ -116,7 +116,7 @@ namespace UnityEngine
 			{
 				Task.Run(() =>
 				{
-					try { data = File.ReadAllBytes(new Uri(target).LocalPath); }
+					try { data = File.ReadAllBytes("/" + Uri.UnescapeDataString(target.Substring("file://".Length).Split('?')[0]).TrimStart('/')); }
 					catch (Exception e) { errorText = e.Message; }
 					done = true;
 				});
