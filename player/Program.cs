@@ -1,5 +1,6 @@
 // Starts the game as Unity would (see Boot) and runs the typed commands (see Commands) from standard
-// input or a script file; the Debug.Log lines print as they come.
+// input or a script file; the Debug.Log lines print as they come. --server URL and --cert FILE point the
+// SDK at its backend (the AppServer stand-in) and trust its certificate.
 using System;
 using System.IO;
 using UnityEngine;
@@ -10,12 +11,14 @@ namespace Player
 	{
 		static int Main(string[] args)
 		{
-			string data = null, script = null;
+			string data = null, script = null, server = null, cert = null;
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
 				else if (args[i] == "--script" && i + 1 < args.Length) script = args[++i];
-				else { Console.Error.WriteLine("usage: Player [--data DIR] [--script FILE]"); return 2; }
+				else if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
+				else if (args[i] == "--cert" && i + 1 < args.Length) cert = args[++i];
+				else { Console.Error.WriteLine("usage: Player [--data DIR] [--script FILE] [--server URL] [--cert FILE]"); return 2; }
 			}
 			if (data == null)
 			{
@@ -23,7 +26,7 @@ namespace Player
 				data = Path.Combine(string.IsNullOrEmpty(home) ? Path.GetTempPath() : home, ".prirerex");
 			}
 			Console.WriteLine("data folder: " + Path.GetFullPath(data) + "\n" + Commands.Usage);
-			Boot.Start(data);
+			Boot.Start(data, server, cert);
 			Commands commands = new Commands(true);
 			bool typed = script == null && !Console.IsInputRedirected;
 			using (TextReader input = script != null ? new StreamReader(script) : Console.In)

@@ -55,8 +55,8 @@ namespace Cyvanix.AppSteroid
 		}
 
 		/// <summary>
-		/// Shows an incoming match invitation with accept and decline buttons; accepting goes on to
-		/// returnScene when one is given.
+		/// Shows an incoming match invitation that MatchMakingInvitationObserver has already accepted:
+		/// accept goes on to returnScene when one is given, decline leaves the match.
 		/// </summary>
 		public static void ShowInvitedMatchMakingGui(MatchMakingInvitation invitation, Match match, string returnScene)
 		{
@@ -65,13 +65,9 @@ namespace Cyvanix.AppSteroid
 			AddText(view, "InvitationMessage", invitation.InvitingUser.Name + " : " + invitation.InvitationMessage);
 			AddButton(view, "InvitationAcceptButton", FASText.Get("Accept"), () => {
 				UnityEngine.Object.Destroy(view);
-				FASMatchMaking.AcceptMatchMakingInvitation(invitation.Id, (MatchMakingRequest request, Error error) => {
-					if (error != null) {
-						Debug.LogError(error.ToString());
-					} else if (!string.IsNullOrEmpty(ReturnSceneName)) {
-						SceneManager.LoadScene(ReturnSceneName);
-					}
-				});
+				if (!string.IsNullOrEmpty(ReturnSceneName)) {
+					SceneManager.LoadScene(ReturnSceneName);
+				}
 			});
 			AddButton(view, "InvitationDeclineButton", FASText.Get("Decline"), () => {
 				UnityEngine.Object.Destroy(view);

@@ -219,9 +219,8 @@ public class DataBase
 
 	public void SetHeartRecordTime(DateTime _date)
 	{
-		// The argument is ignored and the current local time is stored, in DateTime.ToBinary form
-		// so that GetHeartRecordTime can round-trip it.
-		_PlayerInfo.heart_datetime = DateTime.Now.ToBinary().ToString();
+		// Stored in DateTime.ToBinary form so that GetHeartRecordTime can round-trip it.
+		_PlayerInfo.heart_datetime = _date.ToBinary().ToString();
 	}
 
 	public void SavePlayerInfo()

@@ -203,17 +203,18 @@ public class LobbyStateManager : MonoBehaviour {
     // プレイヤーLVから次取得キャラを割り出す
     private int GetNextCharaGetLv(int playerLv)
     {
-        // Returns the first unlock level above playerLv. This assumes charaGetLv is in ascending
-        // order. For example, with {3,5,8} and level 4 it returns 5.
+        // Returns the lowest unlock level above playerLv, in whatever order the slots hold them.
+        // For example, with {5,20,10} and level 6 it returns 10.
+        int next = -1;
         for(int i=0;i < charaGetLv.Length; i++)
         {
-            if(playerLv < charaGetLv[i])
+            if(playerLv < charaGetLv[i] && (next < 0 || charaGetLv[i] < next))
             {
-                return charaGetLv[i];
+                next = charaGetLv[i];
             }
         }
 
-        return -1;
+        return next;
     }
 
     //キャラパラメーター取得

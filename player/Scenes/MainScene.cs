@@ -35,6 +35,8 @@ namespace Player.Scenes
 			ScoreControl score = main.AddComponent<ScoreControl>();
 			BlockControl blocks = main.AddComponent<BlockControl>();
 			VanishEffectControl vanish = main.AddComponent<VanishEffectControl>();
+			// What the pause dialog stops (MainControl.Pause calls Pauser.Pause): the round's scripts, which then take no taps.
+			main.AddComponent<Pauser>();
 			control.block_control = blocks;
 			control.objWork = work;
 			control.cutin_control = cutin;
@@ -73,7 +75,7 @@ namespace Player.Scenes
 			cutin.objCutin_121 = Cutin("Cutin_121_01_mohei", cutins);
 			cutin.objCutin_122 = Cutin("Cutin_122_01_nobusige", cutins);
 			cutin.objCutin_123 = Cutin("Cutin_123_01_kurenai", cutins);
-			cutin.objUzumaki = Kit.Obj("Uzumaki", cutins, false);
+			cutin.objUzumaki = Kit.Image("Uzumaki", cutins, Kit.Sprite("uzumaki"), false).gameObject;
 
 			GameObject ui = Kit.Obj("GameUI", null);
 			UIGameManager uiManager = ui.AddComponent<UIGameManager>();
@@ -263,14 +265,14 @@ namespace Player.Scenes
 		/// <summary>A game message, shown at the scene's start as in the scene file; it hides itself at its end.</summary>
 		static GameObject Message(string name, GameObject parent, float seconds)
 		{
-			GameObject go = Kit.Obj(name, parent);
+			GameObject go = Kit.Image(name, parent, Kit.Sprite(name)).gameObject;
 			Kit.EndEvent(go, "endgamemsg_" + name, seconds);
 			return go;
 		}
 
 		static GameObject Cutin(string name, GameObject parent)
 		{
-			GameObject go = Kit.Obj(name, parent, false);
+			GameObject go = Kit.Image(name, parent, Kit.Sprite(name), false).gameObject;
 			Kit.EndEvent(go, "endcutin", 1f);
 			return go;
 		}

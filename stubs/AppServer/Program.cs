@@ -3,6 +3,7 @@
 // beside the program). Prints the base URL, the provisioning end point and the certificate file, then
 // serves until Ctrl+C or SIGTERM.
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace AppServer
@@ -34,7 +35,7 @@ namespace AppServer
 
 			ManualResetEventSlim done = new ManualResetEventSlim();
 			Console.CancelKeyPress += (sender, e) => { e.Cancel = true; done.Set(); };
-			AppDomain.CurrentDomain.ProcessExit += (sender, e) => done.Set();
+			using PosixSignalRegistration term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => done.Set());
 			done.Wait();
 			stop();
 			return 0;

@@ -59,6 +59,9 @@ namespace Cyvanix.AppSteroid.Services
 					SQLiteQuery q;
 					string dbPath = Path.Combine(UnityEngine.Application.persistentDataPath, dbFilename);
 					db.Open(dbPath);
+					q = new SQLiteQuery(db, "create table if not exists kvstore(key text, json text, sync integer);");
+					q.Step();
+					q.Release();
 					// Only keys missing locally are written, marked sync=1. A local row that
 					// already exists is kept even when the backend value differs.
 					foreach (KeyValue kv in keyValueList) {
@@ -198,6 +201,7 @@ namespace Cyvanix.AppSteroid.Services
 			//keyValueのバリデーション
 			if (GetType (value) == Type.Invalid) {
 				callback (null, new Error(Error.ErrorCode.InvalidTypeOfKeyValueStore,Error.ErrorCode.InvalidTypeOfKeyValueStore.ToString()));
+				return;
 			}
 			//keyのバリデーション
 			if (key.Length > KeyValue.KeyMaxLength) {
@@ -256,9 +260,8 @@ namespace Cyvanix.AppSteroid.Services
 			// byte配列に変換
 			byte[] postBytes = Encoding.UTF8.GetBytes(sendText);
 
-			// This counts characters of the whole serialized body, not UTF-8 bytes. {"score":10}
-			// is 12 characters.
-			if (sendText.Length > KeyValue.KeyMaxLength) {
+			// This counts the UTF-8 bytes of the whole serialized body. {"score":10} is 12 bytes.
+			if (postBytes.Length > KeyValue.ValueMaxBytes) {
 				callback (null, new Error(Error.ErrorCode.InvalidParameters,"value : " + "too large"));
 				return;
 			}

@@ -23,6 +23,7 @@ namespace Cyvanix.AppSteroid.Services
         }
 
         private static readonly uint DefaultPageNumber = 1;
+        public static string YoutubeUploadHost = "www.googleapis.com";
         public string UploadHost {
             get { return FAS.VideoUploadHost; }
         }
@@ -367,7 +368,7 @@ namespace Cyvanix.AppSteroid.Services
 				headers.Add(header.Key.ToString(), header.Value.ToString());
 			}
 			// "%2C" is an encoded comma, so this requests both the status and snippet parts.
-			string url = "https://www.googleapis.com/upload/youtube/v3/videos?part=status%2Csnippet";
+			string url = "https://" + YoutubeUploadHost + "/upload/youtube/v3/videos?part=status%2Csnippet";
 
 			WWWRequest request = new WWWRequest(
 				url, 

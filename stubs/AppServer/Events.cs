@@ -1,0 +1,163 @@
+// Stand-in for the SDK's backend, in memory: events and eventboards (the event calls of
+// Services/LeaderboardService.cs), from the seed's "events" (id, name, description, start_at, end_at,
+// eventboards: [{id, leaderboard_id}]). Event lists by status (upcoming, ongoing, past, not_finished:
+// upcoming or ongoing), one event, an event's eventboards, all eventboards of events that have begun,
+// one eventboard, its ranking and a user's rank in it. An eventboard ranks the scores reported on its
+// leaderboard from the event's start to its end, by the leaderboard's rule (Leaderboards.cs).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+namespace AppServer
+{
+	public static class Events
+	{
+		static List<JsonNode> SeededEvents(Store store)
+		{
+			JsonArray events = store.Seed["events"] as JsonArray;
+			return events == null ? new List<JsonNode>() : events.ToList();
+		}
+
+		static DateTime Date(JsonNode e, string key)
+		{
+			return DateTime.Parse((string)e[key], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
+		}
+
+		static Dictionary<string, object> EventJson(JsonNode e)
+		{
+			return new Dictionary<string, object> {
+				{ "id", (string)e["id"] },
+				{ "name", (string)e["name"] },
+				{ "description", (string)e["description"] },
+				{ "start_at", Api.Time(Date(e, "start_at")) },
+				{ "end_at", Api.Time(Date(e, "end_at")) },
+				{ "created_at", Api.Time(Date(e, "start_at")) }
+			};
+		}
+
+		/// <summary>Each eventboard with its event.</summary>
+		static List<KeyValuePair<JsonNode, JsonNode>> Eventboards(Store store)
+		{
+			return SeededEvents(store).SelectMany(e => e["eventboards"].AsArray().Select(b => new KeyValuePair<JsonNode, JsonNode>(b, e))).ToList();
+		}
+
+		static Dictionary<string, object> EventboardJson(Store store, KeyValuePair<JsonNode, JsonNode> board)
+		{
+			return new Dictionary<string, object> {
+				{ "id", (string)board.Key["id"] },
+				{ "leaderboard", Leaderboards.Json(store.Leaderboard((string)board.Key["leaderboard_id"])) },
+				{ "event", EventJson(board.Value) }
+			};
+		}
+
+		static bool HasStatus(JsonNode e, string status, DateTime now)
+		{
+			bool begun = Date(e, "start_at") <= now, ended = Date(e, "end_at") <= now;
+			if (status == "upcoming") return !begun;
+			if (status == "ongoing") return begun && !ended;
+			if (status == "past") return ended;
+			return status == "not_finished" && !ended;
+		}
+
+		/// <summary>The eventboard's ranking: each user's used score reported within the event, in rank order. Call inside store.Gate.</summary>
+		static List<ScoreRecord> Ranking(Store store, KeyValuePair<JsonNode, JsonNode> board, bool onlyFriends, UserRecord viewer)
+		{
+			LeaderboardRecord leaderboard = store.Leaderboard((string)board.Key["leaderboard_id"]);
+			DateTime start = Date(board.Value, "start_at"), end = Date(board.Value, "end_at");
+			HashSet<string> friends;
+			HashSet<string> circle = new HashSet<string>(store.Friends.TryGetValue(viewer.Id, out friends) ? friends : new HashSet<string>()) { viewer.Id };
+			Comparison<ScoreRecord> order = (a, b) => {
+				int byValue = leaderboard.Ascend ? a.Value.CompareTo(b.Value) : b.Value.CompareTo(a.Value);
+				return byValue != 0 ? byValue : a.Seq.CompareTo(b.Seq);
+			};
+			List<ScoreRecord> used = store.Scores
+				.Where(s => s.LeaderboardId == leaderboard.Id && s.CreatedAt >= start && s.CreatedAt < end && (!onlyFriends || circle.Contains(s.UserId)))
+				.GroupBy(s => s.UserId)
+				.Select(g => leaderboard.UsedScoreType == "recent_score" ? g.OrderByDescending(s => s.Seq).First() : g.OrderBy(s => s, Comparer<ScoreRecord>.Create(order)).First())
+				.ToList();
+			used.Sort(order);
+			return used;
+		}
+
+		public static void Map(WebApplication app, Store store)
+		{
+			app.MapGet("/leaderboard/events", (HttpRequest request) => {
+				lock (store.Gate)
+				{
+					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
+					string status = request.Query["status"];
+					if (!new[] { "upcoming", "ongoing", "past", "not_finished" }.Contains(status)) return Api.BadRequest("status must be upcoming, ongoing, past or not_finished");
+					DateTime now = DateTime.UtcNow;
+					return Api.List(request, "events", SeededEvents(store).Where(e => HasStatus(e, status, now)).ToList(), e => EventJson(e));
+				}
+			});
+
+			app.MapGet("/leaderboard/events/{id}", (string id, HttpRequest request) => {
+				lock (store.Gate)
+				{
+					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
+					JsonNode e = SeededEvents(store).Find(x => (string)x["id"] == id);
+					return e == null ? Api.NotFound("event") : Api.Json(EventJson(e));
+				}
+			});
+
+			app.MapGet("/leaderboard/events/{id}/eventboards", (string id, HttpRequest request) => {
+				lock (store.Gate)
+				{
+					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
+					if (SeededEvents(store).Find(x => (string)x["id"] == id) == null) return Api.NotFound("event");
+					return Api.List(request, "eventboards", Eventboards(store).Where(b => (string)b.Value["id"] == id).ToList(), b => EventboardJson(store, b));
+				}
+			});
+
+			app.MapGet("/leaderboard/eventboards", (HttpRequest request) => {
+				lock (store.Gate)
+				{
+					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
+					DateTime now = DateTime.UtcNow;
+					return Api.List(request, "eventboards", Eventboards(store).Where(b => Date(b.Value, "start_at") <= now).ToList(), b => EventboardJson(store, b));
+				}
+			});
+
+			app.MapGet("/leaderboard/eventboards/{id}", (string id, HttpRequest request) => {
+				lock (store.Gate)
+				{
+					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
+					List<KeyValuePair<JsonNode, JsonNode>> found = Eventboards(store).Where(b => (string)b.Key["id"] == id).ToList();
+					return found.Count == 0 ? Api.NotFound("eventboard") : Api.Json(EventboardJson(store, found[0]));
+				}
+			});
+
+			// The ranking: only_friends, page.
+			app.MapGet("/leaderboard/eventboards/{id}/ranking", (string id, HttpRequest request) => {
+				lock (store.Gate)
+				{
+					UserRecord me = Api.SessionUser(request, store);
+					if (me == null) return Api.NotAuthorized();
+					List<KeyValuePair<JsonNode, JsonNode>> found = Eventboards(store).Where(b => (string)b.Key["id"] == id).ToList();
+					if (found.Count == 0) return Api.NotFound("eventboard");
+					return Api.List(request, "scores", Ranking(store, found[0], request.Query["only_friends"] == "true", me), s => Leaderboards.ScoreJson(store, s, request));
+				}
+			});
+
+			// A user's rank: {"rank", "score"}, or a null rank when the user has no score in the ranking.
+			app.MapGet("/leaderboard/eventboards/{id}/users/{userId}/rank", (string id, string userId, HttpRequest request) => {
+				lock (store.Gate)
+				{
+					UserRecord me = Api.SessionUser(request, store);
+					if (me == null) return Api.NotAuthorized();
+					List<KeyValuePair<JsonNode, JsonNode>> found = Eventboards(store).Where(b => (string)b.Key["id"] == id).ToList();
+					if (found.Count == 0) return Api.NotFound("eventboard");
+					List<ScoreRecord> ranking = Ranking(store, found[0], request.Query["only_friends"] == "true", me);
+					int at = ranking.FindIndex(s => s.UserId == userId);
+					if (at < 0) return Api.Json(new Dictionary<string, object> { { "rank", null } });
+					return Api.Json(new Dictionary<string, object> { { "rank", at + 1 }, { "score", Leaderboards.ScoreJson(store, ranking[at], request) } });
+				}
+			});
+		}
+	}
+}

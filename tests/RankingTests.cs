@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Cyvanix.AppSteroid;
+using Player;
+using UnityEngine;
+using Xunit;
+
+// The game's ranking jobs through the AppServer stand-in, by the player booted with the server setting
+// (as --server URL --cert FILE): a round's score sent and shown by the lobby's ranking view, and a
+// score whose sending failed sent again at the next title→lobby. Game frames are 1/60 s, run at once;
+// the network is waited for in real time.
+[Collection("Engine")]
+public class RankingTests : IDisposable
+{
+	// A server for each test, so its board holds that test's scores only. Not stopped: FAS provisions once
+	// a process, so a class that runs after this one still finds the server FAS was pointed at.
+	readonly (string url, string certFile, Action stop) server = AppServer.AppServerHost.Start(0);
+	static readonly string[] plainColours = { "RED", "BLUE", "GREEN", "PURPLE", "YELLOW" };
+	static readonly string[] dialogAnswers = { "ContinueCancel", "HighScoreOk", "MaxChainOk", "LevelUpOk", "CharaGetOk", "CharaLevelUpOk", "VoiceGetOk" };
+	readonly string folder = Path.Combine(Path.GetTempPath(), "prirerex-ranking-test-" + Guid.NewGuid().ToString("N"));
+	readonly Commands commands = new Commands(false);
+	readonly List<string> log = new List<string>();
+
+	public RankingTests() { Application.logMessageReceived += Logged; }
+
+	public void Dispose()
+	{
+		Application.logMessageReceived -= Logged;
+		// A new process starts at the splash again.
+		HomeMainManager.homeState = HomeMainManager.HomeState.NULL;
+	}
+
+	void Logged(string text, string trace, LogType type) { lock (log) log.Add(text); }
+
+	bool Logged(string start) { lock (log) return log.Any(l => l.StartsWith(start)); }
+
+	void Do(params string[] lines)
+	{
+		foreach (string line in lines) Assert.True(commands.Run(line, TextWriter.Null), line);
+	}
+
+	/// <summary>
+	/// Starts the player pointed at the server, with the saved PlayerInfo changed as given, and goes from the
+	/// title to the lobby once the SDK has logged in. FAS provisions once a process: if an earlier class's
+	/// server (stopped since) was provisioned, this server takes its place as provisioning would name it.
+	/// </summary>
+	void StartToLobby(Action<DataBase.PlayerInfo> saved = null)
+	{
+		HomeMainManager.homeState = HomeMainManager.HomeState.NULL;
+		AdiMobileManager.imSetup = AdOperator.iMobSetup = false;
+		Player.Boot.Start(folder, server.url, server.certFile);
+		// DataBase loads once a process: other tests may have loaded it from another folder.
+		DataBase.Instance.LoadPlayerInfo();
+		DataBase.Instance.LoadCharInfo();
+		if (saved != null) saved(DataBase.Instance._PlayerInfo);
+		Assert.True(Engine.Run(40f, () => FAS.Initialized), "no provisioning");
+		string host = new Uri(server.url).Authority;
+		if (FAS.Host != host)
+		{
+			FAS.Host = host;
+			FASUser.RelogIn(e => {});
+		}
+		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn()), "FAS did not log in");
+		Do("wait 5", "click LobbyButton", "wait 2");
+	}
+
+	/// <summary>Opens the lobby's ranking view and waits for its weekly score.</summary>
+	string Ranking(int score)
+	{
+		Do("click RankingButton");
+		string expected = "WeekHighScore: \"" + UICommon.GetCommaDelimitedStr(score) + "\"";
+		string screen = "";
+		Engine.Run(30f, () => (screen = commands.Show()).Contains(expected));
+		return screen;
+	}
+
+	/// <summary>The screen point ("X Y") of a block of a plain colour on the shown board.</summary>
+	static string PlainBlock(string screen)
+	{
+		string[] lines = screen.Split('\n');
+		int board = Array.FindIndex(lines, l => l.StartsWith("board:"));
+		string[] xs = lines[board + 1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(3).ToArray();
+		string[] row = lines.Skip(board + 2).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).First(r => r.Skip(1).Any(plainColours.Contains));
+		return xs[Array.FindIndex(row.Skip(1).ToArray(), plainColours.Contains)] + " " + row[0];
+	}
+
+	[Fact]
+	public void RoundsScoreIsSentAndShownWithItsRank()
+	{
+		StartToLobby();
+		Do("click StartButton", "wait 2", "click TutorialSkip", "wait 5");
+		string screen = commands.Show();
+		Do("tap " + PlainBlock(screen), "wait 1.5");
+		for (int i = 0; i < 300 && !screen.Contains("ResultLobby [button]"); i++)
+		{
+			Do("wait 1");
+			screen = commands.Show();
+			string answer = dialogAnswers.FirstOrDefault(a => screen.Contains(" " + a + " [button]"));
+			if (answer != null) Do("click " + answer);
+		}
+		Do("click ResultLobby", "wait 3");
+		Assert.True(Engine.Run(30f, () => Logged("[Cyvanix] スコア送信:")), "score not sent");
+
+		int score = DataBase.Instance._PlayerInfo.high_score;
+		screen = Ranking(score);
+		Assert.Contains("WholeRank: \"1\"", screen);
+		Assert.Contains("WholeHighScore: \"" + UICommon.GetCommaDelimitedStr(score) + "\"", screen);
+		Assert.Contains("WeekRank: \"1\"", screen);
+	}
+
+	[Fact]
+	public void ScoreThatFailedToSendIsSentAtTheNextLobby()
+	{
+		// What a round's failed send leaves: the high score saved, its send flags at 0.
+		const int score = 98765432;
+		StartToLobby(p => { p.high_score = p.weekly_high_score = score; p.FasSendScore = p.FasSendHiScore = 0; });
+		Assert.True(Engine.Run(30f, () => DataBase.Instance._PlayerInfo.FasSendHiScore == 1), "score not sent again");
+
+		string screen = Ranking(score);
+		Assert.Contains("WholeRank: \"1\"", screen);
+		Assert.Contains("WholeHighScore: \"98,765,432\"", screen);
+	}
+}
