@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
-using AppServer;
 using Cyvanix.AppSteroid;
 using Cyvanix.AppSteroid.Models;
 using Cyvanix.AppSteroid.Services;
@@ -11,48 +8,13 @@ using Cyvanix.AppSteroid.Util;
 using UnityEngine;
 using Xunit;
 
-/// <summary>
-/// The AppServer stand-in in-process on a free port, with the game's seed and a few boards for the
-/// ranking rules; the SDK pointed at it as the player points it.
-/// </summary>
-public class AppServerFixture : IDisposable
-{
-	public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "prirerex-tests-appserver-" + Guid.NewGuid().ToString("N"));
-	readonly Action stop;
-
-	public AppServerFixture()
-	{
-		JsonObject seed = JsonNode.Parse(File.ReadAllText(AppServerHost.DefaultSeedFile)).AsObject();
-		foreach (string[] b in new[] {
-			new[] { "report_board", "best_score", "false" },
-			new[] { "lowest_time", "best_score", "true" },
-			new[] { "last_play", "recent_score", "false" },
-			new[] { "paged_board", "best_score", "false" } })
-		{
-			seed["leaderboards"].AsArray().Add(new JsonObject { ["id"] = b[0], ["name"] = b[0], ["used_score_type"] = b[1], ["ascend"] = b[2] == "true" });
-		}
-		string seedFile = DataFolder + "-seed.json";
-		File.WriteAllText(seedFile, seed.ToJsonString());
-		string url, certFile;
-		(url, certFile, stop) = AppServerHost.Start(0, seedFile);
-
-		WWW.TrustCertificate(certFile);
-		FAS.ProvisioningEndPoint = url + "/provisioning";
-		AdvertisementService.AdEndPointProduction = AdvertisementService.AdEndPointDevelopment = new Uri(url).Authority;
-	}
-
-	public void Dispose()
-	{
-		stop();
-	}
-}
-
 [Collection("Engine")]
-public class AppServerTests : IClassFixture<AppServerFixture>
+public class AppServerTests
 {
 	public AppServerTests(AppServerFixture server)
 	{
 		Application.DataFolder = server.DataFolder;
+		bootSkin = server.BootSkin;
 	}
 
 	/// <summary>Runs frames in real time until the callback answers; gives what it was called with.</summary>
@@ -68,16 +30,11 @@ public class AppServerTests : IClassFixture<AppServerFixture>
 	/// <summary>The skin set cached by the boot's log-in (a later log-out clears the cache).</summary>
 	static string bootSkin;
 
-	/// <summary>FAS boots once a process, as the game starts it: provisioning, sign-up or log-in, then the per-login fetches.</summary>
+	/// <summary>FAS boots once a process, as the game starts it (the run's fixture starts it): provisioning, sign-up or log-in, then the per-login fetches.</summary>
 	static void Boot()
 	{
 		FAS.Init();
 		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn() && FAS.OfficialUser != null && !string.IsNullOrEmpty(FAS.AdSessionId)), "FAS did not boot");
-		for (int i = 0; i < 40 && string.IsNullOrEmpty(bootSkin); i++)
-		{
-			bootSkin = Call<string>(cb => TextCache.GetString(FASTheme.SkinCacheKey, cb));
-			if (string.IsNullOrEmpty(bootSkin)) Engine.Run(0.5f);
-		}
 	}
 
 	static User SignUpAndLogIn(string name)

@@ -23,7 +23,6 @@ public class GameMetaTests : IDisposable
 
 	public GameMetaTests() { Application.logMessageReceived += Logged; }
 
-	// The data folder stays: the SDK, booted once a process, keeps its files there.
 	public void Dispose() { Application.logMessageReceived -= Logged; }
 
 	void Logged(string text, string trace, LogType type) { lock (log) log.Add(text); }

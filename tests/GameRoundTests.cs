@@ -33,7 +33,6 @@ public class GameRoundTests : IDisposable
 	{
 		Application.logMessageReceived -= Logged;
 		Time.timeScale = 1f;
-		// The data folder stays: the SDK started in it keeps using it for the rest of the process.
 	}
 
 	void Logged(string text, string trace, LogType type) { lock (log) log.Add(text); }
@@ -240,7 +239,7 @@ public class GameRoundTests : IDisposable
 		StartRound();
 		SetBoard(chainBoard);
 		// The application sent to the background and back opens the pause dialog. (Sent to the round
-		// alone: the SDK's resume would log in again, against no server, for the rest of the process.)
+		// alone: the SDK's resume would log in again, and save its token in this test's data folder.)
 		GameObject round = GameObject.Find("mainObject");
 		round.SendMessage("OnApplicationPause", true);
 		round.SendMessage("OnApplicationPause", false);

@@ -3,56 +3,23 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using AppServer;
 using Cyvanix.AppSteroid;
 using Cyvanix.AppSteroid.Models;
 using Cyvanix.AppSteroid.Services;
 using Cyvanix.AppSteroid.UI;
 using Cyvanix.AppSteroid.Util;
-using Player.Scenes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>
-/// The AppServer stand-in in-process with the game's seed; the SDK pointed at it as the player points it
-/// (the ad hosts and YouTube's upload host too), and the SDK UI's prefabs registered as the player does.
-/// </summary>
-public class MediaServerFixture : IDisposable
-{
-	public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "prirerex-tests-media-" + Guid.NewGuid().ToString("N"));
-	public readonly string Url;
-	public readonly string Host;
-	readonly Action stop;
-
-	public MediaServerFixture()
-	{
-		// Before FAS is first touched: its persistentDataPath (the text cache) is taken once, from the data folder of that moment.
-		Application.DataFolder = DataFolder;
-		string certFile;
-		(Url, certFile, stop) = AppServerHost.Start(0);
-		Host = new Uri(Url).Authority;
-		WWW.TrustCertificate(certFile);
-		FAS.ProvisioningEndPoint = Url + "/provisioning";
-		AdvertisementService.AdEndPointProduction = AdvertisementService.AdEndPointDevelopment = Host;
-		VideoService.YoutubeUploadHost = Host;
-		SdkPrefabs.Register();
-	}
-
-	public void Dispose()
-	{
-		stop();
-	}
-}
-
 [Collection("Engine")]
-public class MediaTests : IClassFixture<MediaServerFixture>
+public class MediaTests
 {
 	const string AppId = "9c1e7a52d04b4f3e8a6b2d1c0f7e5a43";
-	readonly MediaServerFixture server;
+	readonly AppServerFixture server;
 
-	public MediaTests(MediaServerFixture server)
+	public MediaTests(AppServerFixture server)
 	{
 		this.server = server;
 		Application.DataFolder = server.DataFolder;
@@ -79,20 +46,11 @@ public class MediaTests : IClassFixture<MediaServerFixture>
 		return Call<(T, Error)>(cb => start((v, e) => cb((v, e))));
 	}
 
-	/// <summary>
-	/// FAS boots once a process. Provisioned by another test class's server, it takes this one's hosts
-	/// and signs up here, as a device whose server moved would.
-	/// </summary>
+	/// <summary>FAS boots once a process (the run's fixture booted it on this server).</summary>
 	void Boot()
 	{
 		FAS.Init();
 		Assert.True(Engine.Run(40f, () => FAS.Initialized), "FAS was not provisioned");
-		if (FAS.Host != server.Host)
-		{
-			FAS.Host = FAS.VideoUploadHost = server.Host;
-			Assert.Null(Get<User>(cb => FASUser.SignUp(cb)).Item2);
-			Assert.Null(Call<Error>(cb => FASUser.RelogIn(cb)));
-		}
 		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn() && !string.IsNullOrEmpty(FAS.AdSessionId)), "FAS did not boot");
 	}
 

@@ -18,15 +18,9 @@ using Xunit;
 [Collection("Engine")]
 public class PlayTests
 {
-	// One server for this class, kept for the process: FAS provisions once a process, so a class that
-	// runs after this one still finds the server FAS was pointed at.
-	static readonly AppServerFixture server = new AppServerFixture();
-	static readonly string endPoint = FAS.ProvisioningEndPoint;
-
-	public PlayTests()
+	public PlayTests(AppServerFixture server)
 	{
 		Application.DataFolder = server.DataFolder;
-		FAS.ProvisioningEndPoint = endPoint;
 		Boot();
 	}
 
@@ -56,17 +50,11 @@ public class PlayTests
 		return Ok<IList<T>>(cb => start((l, m, e) => cb(l, e)));
 	}
 
-	/// <summary>FAS.Init as the game calls it. FAS provisions once a process: if an earlier class's server (stopped since) was provisioned, this server takes its place as provisioning would name it.</summary>
+	/// <summary>FAS.Init as the game calls it (FAS provisions once a process: the run's fixture booted it).</summary>
 	static void Boot()
 	{
 		FAS.Init();
 		Assert.True(Engine.Run(40f, () => FAS.Initialized), "no provisioning");
-		string host = new Uri(endPoint).Authority;
-		if (FAS.Host != host)
-		{
-			FAS.Host = host;
-			Assert.Null(Call<Error>(cb => FASUser.RelogIn(cb)));
-		}
 		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn()), "FAS did not boot");
 	}
 

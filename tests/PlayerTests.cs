@@ -25,6 +25,9 @@ public class PlayerTests
 	[Fact]
 	public void ARoundFromTheTitleToTheResultIsPlayedAndSaved()
 	{
+		// What a new process starts without: a scene to start from, the ads set up.
+		HomeMainManager.homeState = HomeMainManager.HomeState.NULL;
+		AdiMobileManager.imSetup = AdOperator.iMobSetup = false;
 		Boot.Start(Path.Combine(Path.GetTempPath(), "prirerex-player-test-" + Guid.NewGuid().ToString("N")));
 		// DataBase loads once a process: other tests may have loaded it from another folder.
 		DataBase.Instance.LoadPlayerInfo();

@@ -14,16 +14,20 @@ using Xunit;
 [Collection("Engine")]
 public class RankingTests : IDisposable
 {
-	// A server for each test, so its board holds that test's scores only. Not stopped: FAS provisions once
-	// a process, so a class that runs after this one still finds the server FAS was pointed at.
-	readonly (string url, string certFile, Action stop) server = AppServer.AppServerHost.Start(0);
+	// The run's server (FAS provisions once a process); each test's lobby reports to a board of its own
+	// there, so the board holds that test's scores only.
+	readonly AppServerFixture server;
 	static readonly string[] plainColours = { "RED", "BLUE", "GREEN", "PURPLE", "YELLOW" };
 	static readonly string[] dialogAnswers = { "ContinueCancel", "HighScoreOk", "MaxChainOk", "LevelUpOk", "CharaGetOk", "CharaLevelUpOk", "VoiceGetOk" };
 	readonly string folder = Path.Combine(Path.GetTempPath(), "prirerex-ranking-test-" + Guid.NewGuid().ToString("N"));
 	readonly Commands commands = new Commands(false);
 	readonly List<string> log = new List<string>();
 
-	public RankingTests() { Application.logMessageReceived += Logged; }
+	public RankingTests(AppServerFixture server)
+	{
+		this.server = server;
+		Application.logMessageReceived += Logged;
+	}
 
 	public void Dispose()
 	{
@@ -42,26 +46,20 @@ public class RankingTests : IDisposable
 	}
 
 	/// <summary>
-	/// Starts the player pointed at the server, with the saved PlayerInfo changed as given, and goes from the
-	/// title to the lobby once the SDK has logged in. FAS provisions once a process: if an earlier class's
-	/// server (stopped since) was provisioned, this server takes its place as provisioning would name it.
+	/// Starts the player pointed at the server, its lobby reporting to the board, with the saved PlayerInfo
+	/// changed as given, and goes from the title to the lobby once the SDK has logged in.
 	/// </summary>
-	void StartToLobby(Action<DataBase.PlayerInfo> saved = null)
+	void StartToLobby(string board, Action<DataBase.PlayerInfo> saved = null)
 	{
 		HomeMainManager.homeState = HomeMainManager.HomeState.NULL;
 		AdiMobileManager.imSetup = AdOperator.iMobSetup = false;
-		Player.Boot.Start(folder, server.url, server.certFile);
+		Player.Boot.Start(folder, server.Url, server.CertFile);
+		FasOperator.fasManager.leaderboard1ID = board;
 		// DataBase loads once a process: other tests may have loaded it from another folder.
 		DataBase.Instance.LoadPlayerInfo();
 		DataBase.Instance.LoadCharInfo();
 		if (saved != null) saved(DataBase.Instance._PlayerInfo);
 		Assert.True(Engine.Run(40f, () => FAS.Initialized), "no provisioning");
-		string host = new Uri(server.url).Authority;
-		if (FAS.Host != host)
-		{
-			FAS.Host = host;
-			FASUser.RelogIn(e => {});
-		}
 		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn()), "FAS did not log in");
 		Do("wait 5", "click LobbyButton", "wait 2");
 	}
@@ -89,7 +87,7 @@ public class RankingTests : IDisposable
 	[Fact]
 	public void RoundsScoreIsSentAndShownWithItsRank()
 	{
-		StartToLobby();
+		StartToLobby("ranking_round");
 		Do("click StartButton", "wait 2", "click TutorialSkip", "wait 5");
 		string screen = commands.Show();
 		Do("tap " + PlainBlock(screen), "wait 1.5");
@@ -115,7 +113,7 @@ public class RankingTests : IDisposable
 	{
 		// What a round's failed send leaves: the high score saved, its send flags at 0.
 		const int score = 98765432;
-		StartToLobby(p => { p.high_score = p.weekly_high_score = score; p.FasSendScore = p.FasSendHiScore = 0; });
+		StartToLobby("ranking_resend", p => { p.high_score = p.weekly_high_score = score; p.FasSendScore = p.FasSendHiScore = 0; });
 		Assert.True(Engine.Run(30f, () => DataBase.Instance._PlayerInfo.FasSendHiScore == 1), "score not sent again");
 
 		string screen = Ranking(score);

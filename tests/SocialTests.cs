@@ -14,25 +14,13 @@ using Xunit;
 /// forum, groups and their messages, friendships, the developer's direct messages, custom messages.
 /// </summary>
 [Collection("Engine")]
-public class SocialTests : IClassFixture<AppServerFixture>
+public class SocialTests
 {
-	/// <summary>
-	/// FAS.Init as the game calls it. FAS provisions once a process: booted before against another
-	/// class's server (stopped since), it keeps its device folder and this server takes the old one's
-	/// place, as provisioning would name it; the saved user logs in here.
-	/// </summary>
+	/// <summary>FAS.Init as the game calls it (FAS boots once a process: the run's fixture booted it), in the SDK's data folder.</summary>
 	public SocialTests(AppServerFixture server)
 	{
-		if (!FAS.Initialized) Application.DataFolder = server.DataFolder;
+		Application.DataFolder = server.DataFolder;
 		FAS.Init();
-		Assert.True(Engine.Run(40f, () => FAS.Initialized), "no provisioning");
-		string host = new Uri(FAS.ProvisioningEndPoint).Authority;
-		if (FAS.Host != host)
-		{
-			FAS.Host = FAS.VideoUploadHost = host;
-			FASUser.LogOut();
-			Assert.Null(Call<Error>(cb => FASUser.RelogIn(cb)));
-		}
 		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn() && FAS.OfficialUser != null), "FAS did not boot");
 	}
 

@@ -81,7 +81,10 @@ namespace AppServer
 						while (NameTaken(store, name + n, null)) n++;
 						name = name + n;
 					}
-					UserRecord user = NewUser(store, store.NewId(), store.NewToken(), name);
+					// A new id, not one taken in by a log-in of a user saved on a device.
+					string id = store.NewId();
+					while (store.Users.ContainsKey(id)) id = store.NewId();
+					UserRecord user = NewUser(store, id, store.NewToken(), name);
 					user.Description = form["description"].ToString();
 					return Api.Json(Json(user, request, true), 201);
 				}
