@@ -119,6 +119,12 @@ public class AppServerTests
 		Assert.Null(listError);
 		Assert.Equal(new[] { id }, byPrefix.Select(u => u.Id).ToArray());
 		Assert.Equal(1u, meta.TotalCount);
+
+		string uid = "tw-" + name;
+		var (sns, snsError) = Call<(SnsAccount, Error)>(cb => FASUser.SetSnsAccount(uid, "twitter", (a, e) => cb((a, e))));
+		Assert.Null(snsError);
+		var (bySns, snsMeta, snsListError) = Call<(IList<User>, ListMeta, Error)>(cb => FASUser.GetUserList(uid, "twitter", (l, e) => cb((l, null, e))));
+		Assert.Equal(new[] { id }, bySns.Select(u => u.Id).ToArray());
 	}
 
 	[Fact]

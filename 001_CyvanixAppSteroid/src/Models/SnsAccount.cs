@@ -12,7 +12,7 @@ namespace Cyvanix.AppSteroid.Models
 		/// <summary>
 		/// The uid max length.
 		/// </summary>
-		public static readonly int UidMaxLength;
+		public static readonly int UidMaxLength = 255;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="SnsAccount"/> class.
