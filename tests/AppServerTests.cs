@@ -7,6 +7,7 @@ using Cyvanix.AppSteroid.Services;
 using Cyvanix.AppSteroid.Util;
 using UnityEngine;
 using Xunit;
+using static TestCalls;
 
 [Collection("Engine")]
 public class AppServerTests
@@ -17,16 +18,6 @@ public class AppServerTests
 		bootSkin = server.BootSkin;
 	}
 
-	/// <summary>Runs frames in real time until the callback answers; gives what it was called with.</summary>
-	static T Call<T>(Action<Action<T>> start)
-	{
-		bool done = false;
-		T result = default(T);
-		start(r => { result = r; done = true; });
-		Assert.True(Engine.Run(30f, () => done), "no answer in time");
-		return result;
-	}
-
 	/// <summary>The skin set cached by the boot's log-in (a later log-out clears the cache).</summary>
 	static string bootSkin;
 
@@ -35,21 +26,6 @@ public class AppServerTests
 	{
 		FAS.Init();
 		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn() && FAS.OfficialUser != null && !string.IsNullOrEmpty(FAS.AdSessionId)), "FAS did not boot");
-	}
-
-	static User SignUpAndLogIn(string name)
-	{
-		var (user, error) = Call<(User, Error)>(cb => FASUser.SignUp(name, (u, e) => cb((u, e))));
-		Assert.Null(error);
-		Assert.Null(Call<Error>(cb => FASUser.RelogIn(cb)));
-		return FASUser.LoadSignedUpUsers().Last(u => u.Id == user.Id);
-	}
-
-	static void LogInAs(User saved)
-	{
-		FASUser.LogOut();
-		Assert.Null(Call<Error>(cb => FASUser.LogIn(saved.Id, saved.Token, cb)));
-		Assert.Equal(saved.Id, FAS.CurrentUser.Id);
 	}
 
 	static Score Report(string board, int value)
@@ -158,7 +134,7 @@ public class AppServerTests
 		Report("last_play", 100);
 		Report("last_play", 10);
 
-		User second = SignUpAndLogIn("Rival" + Guid.NewGuid().ToString("N").Substring(0, 6));
+		User second = SignUpAndLogIn("Rival");
 		Report("lowest_time", 40);
 		Report("last_play", 50);
 

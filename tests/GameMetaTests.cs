@@ -7,6 +7,7 @@ using System.Threading;
 using Player;
 using UnityEngine;
 using Xunit;
+using static TestCalls;
 
 // The game's jobs around its rounds, by the player's own scene builders and commands on data folders the
 // tests prepare through the game's DataBase: the results, the hearts, the lobby views, the tutorial, ads and
@@ -42,13 +43,9 @@ public class GameMetaTests : IDisposable
 	/// <summary>Starts the game as a new process would, on this test's data folder prepared by prepare.</summary>
 	void Start(Action<DataBase> prepare = null)
 	{
-		// What a new process starts without: a scene to start from, the ads set up.
-		HomeMainManager.homeState = HomeMainManager.HomeState.NULL;
-		AdiMobileManager.imSetup = AdOperator.iMobSetup = false;
+		ResetStartState();
 		Boot.Start(folder);
-		// DataBase loads once a process: other tests may have loaded it from another folder.
-		DataBase.Instance.LoadPlayerInfo();
-		DataBase.Instance.LoadCharInfo();
+		ReloadDataBase();
 		if (prepare == null) return;
 		prepare(DataBase.Instance);
 		DataBase.Instance.SavePlayerInfo();

@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using Player;
 using UnityEngine;
 using Xunit;
+using static TestCalls;
 
 // A round's jobs, by the player's own scene builders and commands: the rules of a tap and its chains,
 // characters and enemies, fever time, the continue and the last bonus, pause and resume; and the rules
@@ -51,13 +52,10 @@ public class GameRoundTests : IDisposable
 	/// <summary>Starts the game as a new process would, at that player level, and plays to the round's first tap.</summary>
 	void StartRound(int level = 1)
 	{
-		HomeMainManager.homeState = HomeMainManager.HomeState.NULL;
-		AdiMobileManager.imSetup = AdOperator.iMobSetup = false;
+		ResetStartState();
 		Time.timeScale = 1f;
 		Boot.Start(folder);
-		// DataBase loads once a process: other tests may have loaded it from another folder.
-		DataBase.Instance.LoadPlayerInfo();
-		DataBase.Instance.LoadCharInfo();
+		ReloadDataBase();
 		DataBase.Instance.SetPlayerLevel_Debug(level);
 		Do("wait 5", "click LobbyButton", "wait 2", "click StartButton", "wait 2", "click TutorialSkip", "wait 5");
 		Assert.Equal(MainControl.STEP.IDLE, Control.step);

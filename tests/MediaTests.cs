@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestCalls;
 
 [Collection("Engine")]
 public class MediaTests
@@ -23,15 +24,6 @@ public class MediaTests
 	{
 		this.server = server;
 		Application.DataFolder = server.DataFolder;
-	}
-
-	static T Call<T>(Action<Action<T>> start)
-	{
-		bool done = false;
-		T result = default(T);
-		start(r => { result = r; done = true; });
-		Assert.True(Engine.Run(30f, () => done), "no answer in time");
-		return result;
 	}
 
 	static (IList<T>, ListMeta) List<T>(Action<Action<IList<T>, ListMeta, Error>> start)

@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestCalls;
 
 /// <summary>
 /// The SDK's play jobs against the AppServer stand-in, booted as the player boots it: match making
@@ -22,20 +23,6 @@ public class PlayTests
 	{
 		Application.DataFolder = server.DataFolder;
 		Boot();
-	}
-
-	static T Call<T>(Action<Action<T>> start)
-	{
-		bool done = false;
-		T result = default(T);
-		start(r => { result = r; done = true; });
-		Assert.True(Engine.Run(30f, () => done), "no answer in time");
-		return result;
-	}
-
-	static (T, Error) Call<T>(Action<Action<T, Error>> start)
-	{
-		return Call<(T, Error)>(cb => start((r, e) => cb((r, e))));
 	}
 
 	static T Ok<T>(Action<Action<T, Error>> start)
@@ -56,19 +43,6 @@ public class PlayTests
 		FAS.Init();
 		Assert.True(Engine.Run(40f, () => FAS.Initialized), "no provisioning");
 		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn()), "FAS did not boot");
-	}
-
-	static User SignUpAndLogIn(string name)
-	{
-		User user = Ok<User>(cb => FASUser.SignUp(name + Guid.NewGuid().ToString("N").Substring(0, 6), cb));
-		Assert.Null(Call<Error>(cb => FASUser.RelogIn(cb)));
-		return FASUser.LoadSignedUpUsers().Last(u => u.Id == user.Id);
-	}
-
-	static void LogInAs(User saved)
-	{
-		FASUser.LogOut();
-		Assert.Null(Call<Error>(cb => FASUser.LogIn(saved.Id, saved.Token, cb)));
 	}
 
 	/// <summary>Plays the push service: hands the session user's pushes to the SDK's receiver, as the push plugin does.</summary>

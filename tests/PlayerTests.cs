@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using Player;
 using UnityEngine;
 using Xunit;
+using static TestCalls;
 
 // The player's path through the game, by the player's own scene builders and commands: splash, title,
 // lobby, the tutorial, a round with taps, the dialogs after the time runs out, the result, back to the
@@ -25,13 +26,9 @@ public class PlayerTests
 	[Fact]
 	public void ARoundFromTheTitleToTheResultIsPlayedAndSaved()
 	{
-		// What a new process starts without: a scene to start from, the ads set up.
-		HomeMainManager.homeState = HomeMainManager.HomeState.NULL;
-		AdiMobileManager.imSetup = AdOperator.iMobSetup = false;
+		ResetStartState();
 		Boot.Start(Path.Combine(Path.GetTempPath(), "prirerex-player-test-" + Guid.NewGuid().ToString("N")));
-		// DataBase loads once a process: other tests may have loaded it from another folder.
-		DataBase.Instance.LoadPlayerInfo();
-		DataBase.Instance.LoadCharInfo();
+		ReloadDataBase();
 
 		Do("wait 1");
 		Assert.Contains("CompanyLogo", commands.Show());

@@ -6,6 +6,7 @@ using Cyvanix.AppSteroid;
 using Player;
 using UnityEngine;
 using Xunit;
+using static TestCalls;
 
 // The game's ranking jobs through the AppServer stand-in, by the player booted with the server setting
 // (as --server URL --cert FILE): a round's score sent and shown by the lobby's ranking view, and a
@@ -51,13 +52,10 @@ public class RankingTests : IDisposable
 	/// </summary>
 	void StartToLobby(string board, Action<DataBase.PlayerInfo> saved = null)
 	{
-		HomeMainManager.homeState = HomeMainManager.HomeState.NULL;
-		AdiMobileManager.imSetup = AdOperator.iMobSetup = false;
+		ResetStartState();
 		Player.Boot.Start(folder, server.Url, server.CertFile);
 		FasOperator.fasManager.leaderboard1ID = board;
-		// DataBase loads once a process: other tests may have loaded it from another folder.
-		DataBase.Instance.LoadPlayerInfo();
-		DataBase.Instance.LoadCharInfo();
+		ReloadDataBase();
 		if (saved != null) saved(DataBase.Instance._PlayerInfo);
 		Assert.True(Engine.Run(40f, () => FAS.Initialized), "no provisioning");
 		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn()), "FAS did not log in");

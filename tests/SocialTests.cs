@@ -8,6 +8,7 @@ using Cyvanix.AppSteroid.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestCalls;
 
 /// <summary>
 /// The SDK's social jobs through the AppServer stand-in, from an SDK booted as the player boots it:
@@ -24,34 +25,9 @@ public class SocialTests
 		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn() && FAS.OfficialUser != null), "FAS did not boot");
 	}
 
-	/// <summary>Runs frames in real time until the callback answers; gives what it was called with.</summary>
-	static T Call<T>(Action<Action<T>> start)
-	{
-		bool done = false;
-		T result = default(T);
-		start(r => { result = r; done = true; });
-		Assert.True(Engine.Run(30f, () => done), "no answer in time");
-		return result;
-	}
-
 	static string Unique(string name)
 	{
 		return name + Guid.NewGuid().ToString("N").Substring(0, 6);
-	}
-
-	/// <summary>A new user signed up and logged in, as a second device's player would be.</summary>
-	static User SignUpAndLogIn()
-	{
-		var (user, error) = Call<(User, Error)>(cb => FASUser.SignUp(Unique("Friend"), (u, e) => cb((u, e))));
-		Assert.Null(error);
-		Assert.Null(Call<Error>(cb => FASUser.RelogIn(cb)));
-		return FASUser.LoadSignedUpUsers().Last(u => u.Id == user.Id);
-	}
-
-	static void LogInAs(User saved)
-	{
-		FASUser.LogOut();
-		Assert.Null(Call<Error>(cb => FASUser.LogIn(saved.Id, saved.Token, cb)));
 	}
 
 	static User Current()
@@ -138,7 +114,7 @@ public class SocialTests
 	public void GroupWithAMemberAndAMessageIsSeenByBoth()
 	{
 		User owner = Current();
-		User member = SignUpAndLogIn();
+		User member = SignUpAndLogIn("Friend");
 		LogInAs(owner);
 		string name = Unique("Team ");
 		var (group, createError) = Call<(Group, Error)>(cb => FASGroup.CreateGroup(name, (g, e) => cb((g, e))));
@@ -169,7 +145,7 @@ public class SocialTests
 	public void FriendshipRequestAcceptedByTheOtherUserMakesThemFriends()
 	{
 		User asking = Current();
-		User asked = SignUpAndLogIn();
+		User asked = SignUpAndLogIn("Friend");
 		LogInAs(asking);
 		var (request, requestError) = Call<(FriendshipRequest, Error)>(cb => FASFriendship.SendFriendshipRequest(asked.Id, (r, e) => cb((r, e))));
 		Assert.Null(requestError);
@@ -198,7 +174,7 @@ public class SocialTests
 	public void SeededDirectMessagesAreMarkedRead()
 	{
 		User before = Current();
-		SignUpAndLogIn();
+		SignUpAndLogIn("Friend");
 		var (unread, meta, error) = Call<(IList<DirectMessage>, ListMeta, Error)>(cb => FASDirectMessage.GetDirectMessageList(1, true, (d, m, e) => cb((d, m, e))));
 		Assert.Null(error);
 		Assert.Equal(new[] { "dm2", "dm1" }, unread.Select(d => d.Id).ToArray());
@@ -244,7 +220,7 @@ public class SocialTests
 
 		// A comment by another user makes the subscribed thread unopened; opening it marks its last page's last comment.
 		User starter = Current();
-		SignUpAndLogIn();
+		SignUpAndLogIn("Friend");
 		AddComment(thread.Id, "comment 22");
 		LogInAs(starter);
 		var (unopened, unopenedMeta, unopenedError) = Call<(IList<Thread>, ListMeta, Error)>(cb => FASForum.GetUnopenedThreadList((t, m, e) => cb((t, m, e))));
