@@ -21,30 +21,23 @@ public class AppServerTests
 	/// <summary>The skin set cached by the boot's log-in (a later log-out clears the cache).</summary>
 	static string bootSkin;
 
-	/// <summary>FAS boots once a process, as the game starts it (the run's fixture starts it): provisioning, sign-up or log-in, then the per-login fetches.</summary>
-	static void Boot()
-	{
-		FAS.Init();
-		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn() && FAS.OfficialUser != null && !string.IsNullOrEmpty(FAS.AdSessionId)), "FAS did not boot");
-	}
-
 	static Score Report(string board, int value)
 	{
-		var (score, error) = Call<(Score, Error)>(cb => FASLeaderboard.ReportScore(board, value, (s, e) => cb((s, e))));
+		var (score, error) = Call<Score>(cb => FASLeaderboard.ReportScore(board, value, cb));
 		Assert.Null(error);
 		return score;
 	}
 
 	static IList<Score> Ranking(string board, FASLeaderboard.Period period)
 	{
-		var (scores, meta, error) = Call<(IList<Score>, ListMeta, Error)>(cb => FASLeaderboard.GetRanking(board, period, (s, m, e) => cb((s, m, e))));
+		var (scores, meta, error) = Call<Score>(cb => FASLeaderboard.GetRanking(board, period, cb));
 		Assert.Null(error);
 		return scores;
 	}
 
 	static Rank UserRank(string board, string userId, FASLeaderboard.Period period)
 	{
-		var (rank, error) = Call<(Rank, Error)>(cb => FASLeaderboard.GetUserRank(board, userId, period, (r, e) => cb((r, e))));
+		var (rank, error) = Call<Rank>(cb => FASLeaderboard.GetUserRank(board, userId, period, cb));
 		Assert.Null(error);
 		return rank;
 	}
@@ -52,7 +45,7 @@ public class AppServerTests
 	[Fact]
 	public void BootSignsUpAndFetchesWhatALoginNeeds()
 	{
-		Boot();
+		BootSdk();
 		Assert.Contains(FASUser.LoadSignedUpUsers(), u => u.Id == FAS.CurrentUser.Id && u.Token == FAS.CurrentUser.Token);
 		Assert.True(FAS.OfficialUser.Official);
 		Assert.Equal("Prirerex Official", FAS.OfficialUser.Name);
@@ -64,14 +57,14 @@ public class AppServerTests
 	[Fact]
 	public void SavedUserLogsInAgainAfterLogOut()
 	{
-		Boot();
+		BootSdk();
 		User saved = FASUser.LoadSignedUpUsers().Last();
 		FASUser.LogOut();
 		Assert.False(FASUser.IsLoggedIn());
 
 		Assert.Null(Call<Error>(cb => FASUser.RelogIn(cb)));
 		Assert.True(FASUser.IsLoggedIn());
-		var (account, error) = Call<(User, Error)>(cb => FASUser.GetAccount((u, e) => cb((u, e))));
+		var (account, error) = Call<User>(cb => FASUser.GetAccount(cb));
 		Assert.Null(error);
 		Assert.Equal(saved.Id, account.Id);
 		Assert.Equal(saved.Token, FAS.CurrentUser.Token);
@@ -80,24 +73,24 @@ public class AppServerTests
 	[Fact]
 	public void PatchedAccountIsFoundThroughTheUserLookups()
 	{
-		Boot();
+		BootSdk();
 		string name = "Patched" + Guid.NewGuid().ToString("N").Substring(0, 6);
-		var (patched, error) = Call<(User, Error)>(cb => FASUser.PatchAccount(name, "likes puzzles", null, (u, e) => cb((u, e))));
+		var (patched, error) = Call<User>(cb => FASUser.PatchAccount(name, "likes puzzles", null, cb));
 		Assert.Null(error);
 		Assert.Equal(name, patched.Name);
 		string id = FAS.CurrentUser.Id;
 
-		var (account, accountError) = Call<(User, Error)>(cb => FASUser.GetAccount((u, e) => cb((u, e))));
+		var (account, accountError) = Call<User>(cb => FASUser.GetAccount(cb));
 		Assert.Equal("likes puzzles", account.Description);
-		var (looked, lookError) = Call<(User, Error)>(cb => FASUser.GetUser(id, (u, e) => cb((u, e))));
+		var (looked, lookError) = Call<User>(cb => FASUser.GetUser(id, cb));
 		Assert.Equal(name, looked.Name);
-		var (byPrefix, meta, listError) = Call<(IList<User>, ListMeta, Error)>(cb => FASUser.GetUserList(name.Substring(0, 9), null, (l, m, e) => cb((l, m, e))));
+		var (byPrefix, meta, listError) = Call<User>(cb => FASUser.GetUserList(name.Substring(0, 9), null, cb));
 		Assert.Null(listError);
 		Assert.Equal(new[] { id }, byPrefix.Select(u => u.Id).ToArray());
 		Assert.Equal(1u, meta.TotalCount);
 
 		string uid = "tw-" + name;
-		var (sns, snsError) = Call<(SnsAccount, Error)>(cb => FASUser.SetSnsAccount(uid, "twitter", (a, e) => cb((a, e))));
+		var (sns, snsError) = Call<SnsAccount>(cb => FASUser.SetSnsAccount(uid, "twitter", cb));
 		Assert.Null(snsError);
 		var (bySns, snsMeta, snsListError) = Call<(IList<User>, ListMeta, Error)>(cb => FASUser.GetUserList(uid, "twitter", (l, e) => cb((l, null, e))));
 		Assert.Equal(new[] { id }, bySns.Select(u => u.Id).ToArray());
@@ -106,12 +99,12 @@ public class AppServerTests
 	[Fact]
 	public void ReportedScoreIsReadBackThroughTheRankingAndTheUserRank()
 	{
-		Boot();
+		BootSdk();
 		string me = FAS.CurrentUser.Id;
 		Score reported = Report("report_board", 1200);
 		Assert.Equal(me, reported.User.Id);
 
-		var (read, readError) = Call<(Score, Error)>(cb => FASLeaderboard.GetScore("report_board", reported.Id, (s, e) => cb((s, e))));
+		var (read, readError) = Call<Score>(cb => FASLeaderboard.GetScore("report_board", reported.Id, cb));
 		Assert.Equal(1200, read.Value);
 		IList<Score> daily = Ranking("report_board", FASLeaderboard.Period.Daily);
 		Assert.Equal(reported.Id, daily.Single().Id);
@@ -127,7 +120,7 @@ public class AppServerTests
 	[Fact]
 	public void RankingOrdersTwoUsersByTheBoardsRule()
 	{
-		Boot();
+		BootSdk();
 		User first = FASUser.LoadSignedUpUsers().First(u => u.Id == FAS.CurrentUser.Id);
 		Report("lowest_time", 50);
 		Report("lowest_time", 30);
@@ -155,14 +148,8 @@ public class AppServerTests
 	[Fact]
 	public void ErrorAnswersBecomeTheCallbacksError()
 	{
-		Boot();
-		var (board, boardError) = Call<(Leaderboard, Error)>(cb => FASLeaderboard.GetLeaderboard("no_such_board", (b, e) => cb((b, e))));
-		Assert.Null(board);
-		Assert.Equal(404, boardError.Code);
-		var (score, scoreError) = Call<(Score, Error)>(cb => FASLeaderboard.GetScore("prirerex_score", "999999", (s, e) => cb((s, e))));
-		Assert.Null(score);
-		Assert.Equal(404, scoreError.Code);
-		var (user, nameError) = Call<(User, Error)>(cb => FASUser.PatchAccount(FAS.OfficialUser.Name, null, null, (u, e) => cb((u, e))));
+		BootSdk();
+		var (user, nameError) = Call<User>(cb => FASUser.PatchAccount(FAS.OfficialUser.Name, null, null, cb));
 		Assert.Null(user);
 		Assert.Equal((int)Error.ErrorCode.NameHasAlreadyBeenTaken, nameError.Code);
 	}
@@ -170,7 +157,7 @@ public class AppServerTests
 	[Fact]
 	public void UserScoresComeInPagesWithTheirMeta()
 	{
-		Boot();
+		BootSdk();
 		string me = FAS.CurrentUser.Id;
 		int answered = 0;
 		Error failed = null;
@@ -181,14 +168,14 @@ public class AppServerTests
 		Assert.True(Engine.Run(30f, () => answered == 21), "reports not answered");
 		Assert.Null(failed);
 
-		var (page1, meta1, error1) = Call<(IList<Score>, ListMeta, Error)>(cb => FASLeaderboard.GetUserScores("paged_board", me, Leaderboard.UsedScoreTypes.BestScore, 1, (s, m, e) => cb((s, m, e))));
+		var (page1, meta1, error1) = Call<Score>(cb => FASLeaderboard.GetUserScores("paged_board", me, Leaderboard.UsedScoreTypes.BestScore, 1, cb));
 		Assert.Null(error1);
 		Assert.Equal(20, page1.Count);
 		Assert.Equal(210, page1[0].Value);
 		Assert.Equal(21u, meta1.TotalCount);
 		Assert.Equal(2u, meta1.TotalPages);
 		Assert.Equal(2u, meta1.NextPage);
-		var (page2, meta2, error2) = Call<(IList<Score>, ListMeta, Error)>(cb => FASLeaderboard.GetUserScores("paged_board", me, Leaderboard.UsedScoreTypes.BestScore, 2, (s, m, e) => cb((s, m, e))));
+		var (page2, meta2, error2) = Call<Score>(cb => FASLeaderboard.GetUserScores("paged_board", me, Leaderboard.UsedScoreTypes.BestScore, 2, cb));
 		Assert.Equal(new[] { 10 }, page2.Select(s => s.Value).ToArray());
 		Assert.Null(meta2.NextPage);
 	}

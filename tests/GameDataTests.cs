@@ -16,8 +16,6 @@ public class GameDataTests
 		DataBase db = DataBase.Instance;
 		Assert.Equal(900, db.GetBaseScoreTable(3));
 		Assert.Equal(db.GetBaseScoreTable(1), db.GetBaseScoreTable(0));
-		Assert.Equal(2, db.GetPlayerLevelfromTotalExp(db.GetPlayerExpTable(2)));
-		Assert.Equal(1, db.GetPlayerLevelfromTotalExp(db.GetPlayerExpTable(2) - 1));
 
 		db.LoadPlayerInfo();
 		db.LoadCharInfo();

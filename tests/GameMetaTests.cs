@@ -16,8 +16,6 @@ using static TestCalls;
 [Collection("Engine")]
 public class GameMetaTests : IDisposable
 {
-	// The dialogs after a round in the code's order, by the button that answers each.
-	static readonly string[] resultAnswers = { "ContinueCancel", "HighScoreOk", "MaxChainOk", "LevelUpOk", "CharaGetOk", "CharaLevelUpOk", "VoiceGetOk" };
 	readonly string folder = Path.Combine(Path.GetTempPath(), "prirerex-meta-test-" + Guid.NewGuid().ToString("N"));
 	readonly Commands commands = new Commands(false);
 	readonly List<string> log = new List<string>();
@@ -75,20 +73,7 @@ public class GameMetaTests : IDisposable
 	List<KeyValuePair<string, string>> PlayRoundToResult()
 	{
 		Do("click StartButton", "wait 2", "click TutorialSkip", "wait 70");
-		List<KeyValuePair<string, string>> answered = new List<KeyValuePair<string, string>>();
-		string screen = commands.Show();
-		for (int i = 0; i < 120 && !screen.Contains("ResultLobby [button]"); i++)
-		{
-			Do("wait 1");
-			screen = commands.Show();
-			string answer = resultAnswers.FirstOrDefault(a => screen.Contains(" " + a + " [button]"));
-			if (answer == null) continue;
-			answered.Add(new KeyValuePair<string, string>(answer, screen));
-			Do("click " + answer);
-		}
-		Assert.Contains("ResultLobby [button]", screen);
-		answered.Add(new KeyValuePair<string, string>("Result", screen));
-		return answered;
+		return AnswerToResult(commands, Do);
 	}
 
 	// ---- 5: results ----

@@ -28,22 +28,9 @@ public class MediaTests
 
 	static (IList<T>, ListMeta) List<T>(Action<Action<IList<T>, ListMeta, Error>> start)
 	{
-		var (list, meta, error) = Call<(IList<T>, ListMeta, Error)>(cb => start((l, m, e) => cb((l, m, e))));
+		var (list, meta, error) = Call(start);
 		Assert.Null(error);
 		return (list, meta);
-	}
-
-	static (T, Error) Get<T>(Action<Action<T, Error>> start)
-	{
-		return Call<(T, Error)>(cb => start((v, e) => cb((v, e))));
-	}
-
-	/// <summary>FAS boots once a process (the run's fixture booted it on this server).</summary>
-	void Boot()
-	{
-		FAS.Init();
-		Assert.True(Engine.Run(40f, () => FAS.Initialized), "FAS was not provisioned");
-		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn() && !string.IsNullOrEmpty(FAS.AdSessionId)), "FAS did not boot");
 	}
 
 	/// <summary>A GET on the stand-in, as a check of what it received.</summary>
@@ -63,14 +50,14 @@ public class MediaTests
 	[Fact]
 	public void VideoIsUploadedListedLikedCountedDownloadedAndDeleted()
 	{
-		Boot();
+		BootSdk();
 		byte[] clip = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
 		string file = Path.Combine(Application.temporaryCachePath, "clip.mp4");
 		File.WriteAllBytes(file, clip);
 		string title = Unique("Chain of ten");
 		List<float> progress = new List<float>();
 
-		var (video, error) = Get<Video>(cb => FASVideo.UploadVideo(file, new Texture2D(4, 4), title, cb, progress.Add));
+		var (video, error) = Call<Video>(cb => FASVideo.UploadVideo(file, new Texture2D(4, 4), title, cb, progress.Add));
 		Assert.Null(error);
 		Assert.NotEmpty(progress);
 		Assert.Equal(title, video.Title);
@@ -83,17 +70,17 @@ public class MediaTests
 		Assert.Empty(List<Video>(cb => FASVideo.GetVideoList(2, title, cb)).Item1);
 		Assert.Contains(List<Video>(cb => FASVideo.GetVideoList(cb)).Item1, v => v.Id == video.Id);
 
-		Assert.True(Get<Video>(cb => FASVideo.LikeVideo(video.Id, cb)).Item1.Like);
-		Video unliked = Get<Video>(cb => FASVideo.UnlikeVideo(video.Id, cb)).Item1;
+		Assert.True(Call<Video>(cb => FASVideo.LikeVideo(video.Id, cb)).Item1.Like);
+		Video unliked = Call<Video>(cb => FASVideo.UnlikeVideo(video.Id, cb)).Item1;
 		Assert.False(unliked.Like);
 		Assert.Equal(0u, unliked.LikeCount);
-		Assert.Equal(1u, Get<Video>(cb => FASVideo.IncrementVideoPlaybackCount(video.Id, cb)).Item1.PlaybackCount);
+		Assert.Equal(1u, Call<Video>(cb => FASVideo.IncrementVideoPlaybackCount(video.Id, cb)).Item1.PlaybackCount);
 
 		bool copied = false;
 		FASVideo.DownloadAndCopyToAlbum(video.VideoUrl, () => copied = true, p => {});
 		Assert.True(Engine.Run(15f, () => copied));
 		Assert.Equal(clip, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "tmp.mp4")));
-		Assert.Equal(MoviePlayer.TappedButton.Close, Get<MoviePlayer.TappedButton>(cb => FASVideo.Play(video, (v, b) => cb(b, null))).Item1);
+		Assert.Equal(MoviePlayer.TappedButton.Close, Call<MoviePlayer.TappedButton>(cb => FASVideo.Play(video, (v, b) => cb(b, null))).Item1);
 
 		Assert.Null(Call<Error>(cb => FAS.Instance.Client.VideoService.UploadVideoToYoutube(file, "oauth-token", title, "my best chain", cb, null)));
 		Assert.Contains("\"title\":\"" + title + "\"", Fetch("/upload/youtube/v3/videos"));
@@ -108,7 +95,7 @@ public class MediaTests
 	[Fact]
 	public void RecordedVideoIsSharedThroughTheShareScreenThenTheGivenSceneComesBack()
 	{
-		Boot();
+		BootSdk();
 		SceneManager.Register("MediaReturn", () => new GameObject("MediaReturned"));
 		Assert.True(FASPlayVideo.InitializeRecording());
 		Assert.True(FASPlayVideo.StartRecording());
@@ -153,7 +140,7 @@ public class MediaTests
 	[Fact]
 	public void BannerCellShowsASeededCreativeAndItsReportsReachTheServer()
 	{
-		Boot();
+		BootSdk();
 		GameObject prefab = Engine.BuildPrefab(() => {
 			GameObject go = new GameObject("AUIBannerCell", typeof(RectTransform));
 			AUIBannerCell prefabCell = go.AddComponent<AUIBannerCell>();
@@ -186,17 +173,17 @@ public class MediaTests
 	[Fact]
 	public void AdvertisementGivesCreativesByTypeReportsAndItsPromotions()
 	{
-		Boot();
-		var (session, sessionError) = Get<string>(cb => FASAdvertisement.GenerateSession(true, cb));
+		BootSdk();
+		var (session, sessionError) = Call<string>(cb => FASAdvertisement.GenerateSession(true, cb));
 		Assert.Null(sessionError);
 		Assert.False(string.IsNullOrEmpty(session));
 
-		var (videos, videoError) = Get<IList<Creative>>(cb => FASAdvertisement.GetCreatives(Creative.CreativeType.Video, cb));
+		var (videos, videoError) = Call<IList<Creative>>(cb => FASAdvertisement.GetCreatives(Creative.CreativeType.Video, cb));
 		Creative promoted = videos.Single();
 		Assert.Equal("Block Garden trailer", promoted.Video.Title);
 		Assert.Equal("https://apps.example/block-garden", promoted.App.StoreUrl);
-		Assert.Equal("Garden Festival", Get<IList<Creative>>(cb => FASAdvertisement.GetCreatives(Creative.CreativeType.Event, 1, cb)).Item1.Single().GameEvent.Name);
-		Assert.Equal("Block Garden tips", Get<IList<Creative>>(cb => FASAdvertisement.GetCreatives(Creative.CreativeType.Thread, cb)).Item1.Single().Thread.Title);
+		Assert.Equal("Garden Festival", Call<IList<Creative>>(cb => FASAdvertisement.GetCreatives(Creative.CreativeType.Event, 1, cb)).Item1.Single().GameEvent.Name);
+		Assert.Equal("Block Garden tips", Call<IList<Creative>>(cb => FASAdvertisement.GetCreatives(Creative.CreativeType.Thread, cb)).Item1.Single().Thread.Title);
 		Assert.Null(Call<Error>(cb => FASAdvertisement.SendVideoPlayback(promoted.Id, cb)));
 		Assert.Null(Call<Error>(cb => FASAdvertisement.SendAppDetailShown(promoted.Id, cb)));
 		string reports = Fetch("/creatives/cr_video_1/reports");
@@ -216,13 +203,13 @@ public class MediaTests
 	[Fact]
 	public void AdReportsNeedTheAdSessionAndAKnownCreative()
 	{
-		Boot();
+		BootSdk();
 		string session = FAS.AdSessionId;
 		FAS.AdSessionId = string.Empty;
 		try
 		{
 			Assert.Equal((int)Error.ErrorCode.AdSessionIdError, Call<Error>(cb => FASAdvertisement.SendListed("cr_banner_1", cb)).Code);
-			Assert.Equal((int)Error.ErrorCode.AdSessionIdError, Get<IList<Creative>>(cb => FASAdvertisement.GetCreatives(Creative.CreativeType.Banner, cb)).Item2.Code);
+			Assert.Equal((int)Error.ErrorCode.AdSessionIdError, Call<IList<Creative>>(cb => FASAdvertisement.GetCreatives(Creative.CreativeType.Banner, cb)).Item2.Code);
 		}
 		finally
 		{
@@ -235,8 +222,8 @@ public class MediaTests
 	[Fact]
 	public void AppGivesItsThreadsVideosAndEvents()
 	{
-		Boot();
-		var (app, error) = Get<App>(cb => FASApps.GetApp(AppId, cb));
+		BootSdk();
+		var (app, error) = Call<App>(cb => FASApps.GetApp(AppId, cb));
 		Assert.Null(error);
 		Assert.Equal("Prirerex", app.Title);
 		Assert.Equal("Game", app.GameGenres.Single().ParentGenre.Name);
@@ -252,22 +239,22 @@ public class MediaTests
 		var (events, meta) = List<GameEvent>(cb => FASApps.GetEventList(1, 10, AppId, cb));
 		Assert.Equal("Prirerex Weekly Cup", events.Single().Name);
 		Assert.Equal(10u, meta.PerPage);
-		Assert.Equal(404, Get<App>(cb => FASApps.GetApp("no_such_app", cb)).Item2.Code);
+		Assert.Equal(404, Call<App>(cb => FASApps.GetApp("no_such_app", cb)).Item2.Code);
 	}
 
 	[Fact]
 	public void UserAgreementIsAcceptedAndPageViewsAndDeveloperAppsAreAnswered()
 	{
-		Boot();
-		var (agreement, error) = Get<UserAgreement>(cb => FASUtility.GetUserAgreement(cb));
+		BootSdk();
+		var (agreement, error) = Call<UserAgreement>(cb => FASUtility.GetUserAgreement(cb));
 		Assert.Null(error);
 		Assert.Equal("By playing Prirerex you agree to these terms.", agreement.Text);
-		Assert.Equal(UserAgreementStatus.Status.Declined, Get<UserAgreementStatus>(cb => FASUtility.DeclineUserAgreement(cb)).Item1.State);
-		var (accepted, acceptError) = Get<UserAgreementStatus>(cb => FASUtility.AcceptUserAgreement(cb));
+		Assert.Equal(UserAgreementStatus.Status.Declined, Call<UserAgreementStatus>(cb => FASUtility.DeclineUserAgreement(cb)).Item1.State);
+		var (accepted, acceptError) = Call<UserAgreementStatus>(cb => FASUtility.AcceptUserAgreement(cb));
 		Assert.Equal(UserAgreementStatus.Status.Accepted, accepted.State);
 		Assert.True(accepted.Updated);
 		Assert.Equal(UserAgreementStatus.Status.Accepted, FAS.Instance.Client.AccessToken.UserAgreementState.State);
-		Assert.False(Get<UserAgreementStatus>(cb => FASUtility.AcceptUserAgreement(cb)).Item1.Updated);
+		Assert.False(Call<UserAgreementStatus>(cb => FASUtility.AcceptUserAgreement(cb)).Item1.Updated);
 
 		Assert.Null(Call<Error>(cb => FASUtility.SendPageView("/lobby", "pr_event_1", DateTime.Now, cb)));
 		var (apps, meta) = List<App>(cb => FASUtility.GetDeveloperAppList(1, cb));
@@ -277,7 +264,7 @@ public class MediaTests
 	[Fact]
 	public void ThemeSetUpAppliesTheCachedSkin()
 	{
-		Boot();
+		BootSdk();
 		Assert.Null(Call<Error>(cb => FASUtility.GetSkin(cb)));
 		bool applied = false;
 		FASTheme.SetUp(() => applied = true);

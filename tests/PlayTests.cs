@@ -22,7 +22,7 @@ public class PlayTests
 	public PlayTests(AppServerFixture server)
 	{
 		Application.DataFolder = server.DataFolder;
-		Boot();
+		BootSdk();
 	}
 
 	static T Ok<T>(Action<Action<T, Error>> start)
@@ -35,14 +35,6 @@ public class PlayTests
 	static IList<T> Page<T>(Action<Action<IList<T>, ListMeta, Error>> start)
 	{
 		return Ok<IList<T>>(cb => start((l, m, e) => cb(l, e)));
-	}
-
-	/// <summary>FAS.Init as the game calls it (FAS provisions once a process: the run's fixture booted it).</summary>
-	static void Boot()
-	{
-		FAS.Init();
-		Assert.True(Engine.Run(40f, () => FAS.Initialized), "no provisioning");
-		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn()), "FAS did not boot");
 	}
 
 	/// <summary>Plays the push service: hands the session user's pushes to the SDK's receiver, as the push plugin does.</summary>

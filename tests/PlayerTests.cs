@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using Player;
 using UnityEngine;
@@ -14,8 +12,6 @@ using static TestCalls;
 [Collection("Engine")]
 public class PlayerTests
 {
-	static readonly string[] plainColours = { "RED", "BLUE", "GREEN", "PURPLE", "YELLOW" };
-	static readonly string[] dialogAnswers = { "ContinueCancel", "HighScoreOk", "MaxChainOk", "LevelUpOk", "CharaGetOk", "CharaLevelUpOk", "VoiceGetOk" };
 	readonly Commands commands = new Commands(false);
 
 	void Do(params string[] lines)
@@ -54,14 +50,7 @@ public class PlayerTests
 		Assert.DoesNotContain("Deleted: \"削除数 000\"", screen);
 
 		// The time runs out; the dialogs that follow are answered until the result.
-		for (int i = 0; i < 300 && !screen.Contains("ResultLobby [button]"); i++)
-		{
-			Do("wait 1");
-			screen = commands.Show();
-			string answer = dialogAnswers.FirstOrDefault(a => screen.Contains(a + " [button]"));
-			if (answer != null) Do("click " + answer);
-		}
-		Assert.Contains("ResultLobby [button]", screen);
+		AnswerToResult(commands, Do);
 		Do("click ResultLobby", "wait 3", "click RecordButton", "wait 1");
 		Assert.Contains("PlayCount: \"1\"", commands.Show());
 
@@ -70,21 +59,5 @@ public class PlayerTests
 		Assert.True(saved.high_score > 0);
 		Assert.Equal(4, saved.heart_num);
 		Assert.Equal(1, saved.tutorial_step);
-	}
-
-	/// <summary>The screen point ("X Y") of the n-th block of a plain colour on the shown board.</summary>
-	static string PlainBlock(string screen, int n)
-	{
-		string[] lines = screen.Split('\n');
-		int board = Array.FindIndex(lines, l => l.StartsWith("board:"));
-		string[] xs = lines[board + 1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(3).ToArray();
-		List<string> points = new List<string>();
-		for (int row = board + 2; row < lines.Length && lines[row].Trim() != ""; row++)
-		{
-			string[] cells = lines[row].Split(' ', StringSplitOptions.RemoveEmptyEntries);
-			for (int x = 1; x < cells.Length; x++)
-				if (plainColours.Contains(cells[x])) points.Add(xs[x - 1] + " " + cells[0]);
-		}
-		return points[(n * 7) % points.Count];
 	}
 }

@@ -18,8 +18,6 @@ public class RankingTests : IDisposable
 	// The run's server (FAS provisions once a process); each test's lobby reports to a board of its own
 	// there, so the board holds that test's scores only.
 	readonly AppServerFixture server;
-	static readonly string[] plainColours = { "RED", "BLUE", "GREEN", "PURPLE", "YELLOW" };
-	static readonly string[] dialogAnswers = { "ContinueCancel", "HighScoreOk", "MaxChainOk", "LevelUpOk", "CharaGetOk", "CharaLevelUpOk", "VoiceGetOk" };
 	readonly string folder = Path.Combine(Path.GetTempPath(), "prirerex-ranking-test-" + Guid.NewGuid().ToString("N"));
 	readonly Commands commands = new Commands(false);
 	readonly List<string> log = new List<string>();
@@ -72,30 +70,14 @@ public class RankingTests : IDisposable
 		return screen;
 	}
 
-	/// <summary>The screen point ("X Y") of a block of a plain colour on the shown board.</summary>
-	static string PlainBlock(string screen)
-	{
-		string[] lines = screen.Split('\n');
-		int board = Array.FindIndex(lines, l => l.StartsWith("board:"));
-		string[] xs = lines[board + 1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(3).ToArray();
-		string[] row = lines.Skip(board + 2).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).First(r => r.Skip(1).Any(plainColours.Contains));
-		return xs[Array.FindIndex(row.Skip(1).ToArray(), plainColours.Contains)] + " " + row[0];
-	}
-
 	[Fact]
 	public void RoundsScoreIsSentAndShownWithItsRank()
 	{
 		StartToLobby("ranking_round");
 		Do("click StartButton", "wait 2", "click TutorialSkip", "wait 5");
 		string screen = commands.Show();
-		Do("tap " + PlainBlock(screen), "wait 1.5");
-		for (int i = 0; i < 300 && !screen.Contains("ResultLobby [button]"); i++)
-		{
-			Do("wait 1");
-			screen = commands.Show();
-			string answer = dialogAnswers.FirstOrDefault(a => screen.Contains(" " + a + " [button]"));
-			if (answer != null) Do("click " + answer);
-		}
+		Do("tap " + PlainBlock(screen, 0), "wait 1.5");
+		AnswerToResult(commands, Do);
 		Do("click ResultLobby", "wait 3");
 		Assert.True(Engine.Run(30f, () => Logged("[Cyvanix] スコア送信:")), "score not sent");
 

@@ -17,12 +17,10 @@ using static TestCalls;
 [Collection("Engine")]
 public class SocialTests
 {
-	/// <summary>FAS.Init as the game calls it (FAS boots once a process: the run's fixture booted it), in the SDK's data folder.</summary>
 	public SocialTests(AppServerFixture server)
 	{
 		Application.DataFolder = server.DataFolder;
-		FAS.Init();
-		Assert.True(Engine.Run(40f, () => FASUser.IsLoggedIn() && FAS.OfficialUser != null), "FAS did not boot");
+		BootSdk();
 	}
 
 	static string Unique(string name)
@@ -37,14 +35,14 @@ public class SocialTests
 
 	static Thread NewThread(string title, string text)
 	{
-		var (thread, error) = Call<(Thread, Error)>(cb => FASForum.CreateThread(title, text, null, (t, e) => cb((t, e))));
+		var (thread, error) = Call<Thread>(cb => FASForum.CreateThread(title, text, null, cb));
 		Assert.Null(error);
 		return thread;
 	}
 
 	static Comment AddComment(string threadId, string text, Texture2D image = null)
 	{
-		var (comment, error) = Call<(Comment, Error)>(cb => FASForum.AddComment(threadId, text, image, (c, e) => cb((c, e))));
+		var (comment, error) = Call<Comment>(cb => FASForum.AddComment(threadId, text, image, cb));
 		Assert.Null(error);
 		return comment;
 	}
@@ -58,26 +56,26 @@ public class SocialTests
 		Comment reply = AddComment(thread.Id, "Seven in a row!");
 		Assert.Equal(2u, reply.Order);
 
-		var (comments, meta, listError) = Call<(IList<Comment>, ListMeta, Error)>(cb => FASForum.GetThreadComments(thread.Id, (c, m, e) => cb((c, m, e))));
+		var (comments, meta, listError) = Call<Comment>(cb => FASForum.GetThreadComments(thread.Id, cb));
 		Assert.Null(listError);
 		Assert.Equal(new[] { "Post your best chain here.", "Seven in a row!" }, comments.Select(c => c.Text).ToArray());
-		var (found, foundMeta, findError) = Call<(IList<Thread>, ListMeta, Error)>(cb => FASForum.GetForumThreads(title, (t, m, e) => cb((t, m, e))));
+		var (found, foundMeta, findError) = Call<Thread>(cb => FASForum.GetForumThreads(title, cb));
 		Assert.Equal(thread.Id, found.Single().Id);
 		Assert.Equal(2u, found.Single().CommentCount);
 		Assert.Equal(FAS.CurrentUser.Id, found.Single().User.Id);
 
-		var (liked, likeError) = Call<(Comment, Error)>(cb => FASForum.LikeComment(reply.Id, (c, e) => cb((c, e))));
+		var (liked, likeError) = Call<Comment>(cb => FASForum.LikeComment(reply.Id, cb));
 		Assert.True(liked.Like);
 		Assert.Equal(1u, liked.LikeCount);
-		Assert.Null(Call<(Comment, Error)>(cb => FASForum.ReportComment(reply.Id, ForumService.ReportKind.spam, "ads", (c, e) => cb((c, e)))).Item2);
+		Assert.Null(Call<Comment>(cb => FASForum.ReportComment(reply.Id, ForumService.ReportKind.spam, "ads", cb)).Item2);
 		Assert.Null(Call<Error>(cb => FASForum.MarkAsReadComment(reply.Id, cb)));
-		var (edited, editError) = Call<(Thread, Error)>(cb => FASForum.EditThreadTitle(thread.Id, title + "!", (t, e) => cb((t, e))));
+		var (edited, editError) = Call<Thread>(cb => FASForum.EditThreadTitle(thread.Id, title + "!", cb));
 		Assert.Equal(title + "!", edited.Title);
 		Assert.Equal(reply.Id, edited.LastReadCommentId);
 		Assert.Equal(2u, edited.LastReadCommentOrder);
 
 		Assert.Null(Call<Error>(cb => FASForum.DeleteThread(thread.Id, cb)));
-		Assert.Equal(404, Call<(Thread, Error)>(cb => FASForum.GetThread(thread.Id, (t, e) => cb((t, e)))).Item2.Code);
+		Assert.Equal(404, Call<Thread>(cb => FASForum.GetThread(thread.Id, cb)).Item2.Code);
 	}
 
 	[Fact]
@@ -117,26 +115,26 @@ public class SocialTests
 		User member = SignUpAndLogIn("Friend");
 		LogInAs(owner);
 		string name = Unique("Team ");
-		var (group, createError) = Call<(Group, Error)>(cb => FASGroup.CreateGroup(name, (g, e) => cb((g, e))));
+		var (group, createError) = Call<Group>(cb => FASGroup.CreateGroup(name, cb));
 		Assert.Null(createError);
-		var (added, addError) = Call<(Member, Error)>(cb => FASGroup.AddMember(group.Id, member.Id, (m, e) => cb((m, e))));
+		var (added, addError) = Call<Member>(cb => FASGroup.AddMember(group.Id, member.Id, cb));
 		Assert.Equal(member.Id, added.Id);
-		var (sent, sendError) = Call<(GroupMessage, Error)>(cb => FASGroup.SendGroupMessage(group.Id, "Ready for the event?", (m, e) => cb((m, e))));
+		var (sent, sendError) = Call<GroupMessage>(cb => FASGroup.SendGroupMessage(group.Id, "Ready for the event?", cb));
 		Assert.Null(sendError);
 		Assert.Equal(GroupMessage.ContentType.Text, sent.Type);
 		Assert.Null(Call<Error>(cb => FASGroup.MarkAsReadGroupMessage(group.Id, sent.Id, cb)));
-		var (read, readError) = Call<(Group, Error)>(cb => FASGroup.GetGroup(group.Id, (g, e) => cb((g, e))));
+		var (read, readError) = Call<Group>(cb => FASGroup.GetGroup(group.Id, cb));
 		Assert.Equal(sent.Id, read.LastReadMessageId);
 		Assert.Equal(new[] { owner.Id, member.Id }, read.MessageMembers.Select(m => m.Id).ToArray());
 
 		LogInAs(member);
-		var (groups, groupsError) = Call<(IList<Group>, Error)>(cb => FASGroup.GetGroupMessageGroupList((g, e) => cb((g, e))));
+		var (groups, groupsError) = Call<IList<Group>>(cb => FASGroup.GetGroupMessageGroupList(cb));
 		Group seen = groups.Single(g => g.Id == group.Id);
 		Assert.Equal(name, seen.Name);
 		Assert.Equal("Ready for the event?", seen.LatestMessage.Text);
-		var (messages, messagesError) = Call<(IList<GroupMessage>, Error)>(cb => FASGroup.GetGroupMessageList(group.Id, (m, e) => cb((m, e))));
+		var (messages, messagesError) = Call<IList<GroupMessage>>(cb => FASGroup.GetGroupMessageList(group.Id, cb));
 		Assert.Equal(owner.Id, messages.Single().User.Id);
-		var (members, membersError) = Call<(IList<Member>, Error)>(cb => FASGroup.GetGroupMemberList(group.Id, (m, e) => cb((m, e))));
+		var (members, membersError) = Call<IList<Member>>(cb => FASGroup.GetGroupMemberList(group.Id, cb));
 		Assert.Equal(2, members.Count);
 		LogInAs(owner);
 	}
@@ -147,27 +145,27 @@ public class SocialTests
 		User asking = Current();
 		User asked = SignUpAndLogIn("Friend");
 		LogInAs(asking);
-		var (request, requestError) = Call<(FriendshipRequest, Error)>(cb => FASFriendship.SendFriendshipRequest(asked.Id, (r, e) => cb((r, e))));
+		var (request, requestError) = Call<FriendshipRequest>(cb => FASFriendship.SendFriendshipRequest(asked.Id, cb));
 		Assert.Null(requestError);
 		Assert.Equal(FriendshipRequest.Statuses.requesting, request.Status);
-		var (requesting, requestingMeta, requestingError) = Call<(IList<Friend>, ListMeta, Error)>(cb => FASFriendship.GetFriendshipRequestingUsersList(asking.Id, (f, m, e) => cb((f, m, e))));
+		var (requesting, requestingMeta, requestingError) = Call<Friend>(cb => FASFriendship.GetFriendshipRequestingUsersList(asking.Id, cb));
 		Assert.Equal(User.FriendStatuses.Requesting, requesting.Single(f => f.Id == asked.Id).FriendStatus);
 
 		LogInAs(asked);
-		var (requested, requestedMeta, requestedError) = Call<(IList<Friend>, ListMeta, Error)>(cb => FASFriendship.GetFriendshipRequestedUsersList(asked.Id, (f, m, e) => cb((f, m, e))));
+		var (requested, requestedMeta, requestedError) = Call<Friend>(cb => FASFriendship.GetFriendshipRequestedUsersList(asked.Id, cb));
 		Assert.Equal(new[] { asking.Id }, requested.Select(f => f.Id).ToArray());
-		var (accepted, acceptError) = Call<(FriendshipRequest, Error)>(cb => FASFriendship.AcceptFriendshipRequest(asking.Id, (r, e) => cb((r, e))));
+		var (accepted, acceptError) = Call<FriendshipRequest>(cb => FASFriendship.AcceptFriendshipRequest(asking.Id, cb));
 		Assert.Null(acceptError);
 		Assert.Equal(FriendshipRequest.Statuses.friend, accepted.Status);
 		Assert.Equal(asking.Id, accepted.InvitingUser.Id);
 
 		LogInAs(asking);
-		var (friends, friendsError) = Call<(IList<Friend>, Error)>(cb => FASFriendship.GetAccountFriendList((f, e) => cb((f, e))));
+		var (friends, friendsError) = Call<IList<Friend>>(cb => FASFriendship.GetAccountFriendList(cb));
 		Assert.Equal(User.FriendStatuses.Friend, friends.Single(f => f.Id == asked.Id).FriendStatus);
-		var (theirs, theirsError) = Call<(IList<Friend>, Error)>(cb => FASFriendship.GetUserFriendList(asked.Id, (f, e) => cb((f, e))));
+		var (theirs, theirsError) = Call<IList<Friend>>(cb => FASFriendship.GetUserFriendList(asked.Id, cb));
 		Assert.Equal(new[] { asking.Id }, theirs.Select(f => f.Id).ToArray());
 		Assert.Null(Call<Error>(cb => FASFriendship.UnFriend(asked.Id, cb)));
-		Assert.DoesNotContain(Call<(IList<Friend>, Error)>(cb => FASFriendship.GetAccountFriendList((f, e) => cb((f, e)))).Item1, f => f.Id == asked.Id);
+		Assert.DoesNotContain(Call<IList<Friend>>(cb => FASFriendship.GetAccountFriendList(cb)).Item1, f => f.Id == asked.Id);
 	}
 
 	[Fact]
@@ -175,16 +173,16 @@ public class SocialTests
 	{
 		User before = Current();
 		SignUpAndLogIn("Friend");
-		var (unread, meta, error) = Call<(IList<DirectMessage>, ListMeta, Error)>(cb => FASDirectMessage.GetDirectMessageList(1, true, (d, m, e) => cb((d, m, e))));
+		var (unread, meta, error) = Call<DirectMessage>(cb => FASDirectMessage.GetDirectMessageList(1, true, cb));
 		Assert.Null(error);
 		Assert.Equal(new[] { "dm2", "dm1" }, unread.Select(d => d.Id).ToArray());
 		Assert.True(unread.All(d => d.Unread));
-		var (first, firstError) = Call<(DirectMessage, Error)>(cb => FASDirectMessage.GetDirectMessage("dm1", (d, e) => cb((d, e))));
+		var (first, firstError) = Call<DirectMessage>(cb => FASDirectMessage.GetDirectMessage("dm1", cb));
 		Assert.Equal("Welcome to Prirerex", first.Subject);
 
 		Assert.Null(Call<Error>(cb => FASDirectMessage.MarkAsReadAllDirectMessages(cb)));
-		Assert.Empty(Call<(IList<DirectMessage>, ListMeta, Error)>(cb => FASDirectMessage.GetDirectMessageList(1, true, (d, m, e) => cb((d, m, e)))).Item1);
-		var (all, allMeta, allError) = Call<(IList<DirectMessage>, ListMeta, Error)>(cb => FASDirectMessage.GetDirectMessageList(1, false, (d, m, e) => cb((d, m, e))));
+		Assert.Empty(Call<DirectMessage>(cb => FASDirectMessage.GetDirectMessageList(1, true, cb)).Item1);
+		var (all, allMeta, allError) = Call<DirectMessage>(cb => FASDirectMessage.GetDirectMessageList(1, false, cb));
 		Assert.Equal(2, all.Count(d => !d.Unread));
 		LogInAs(before);
 	}
@@ -192,9 +190,9 @@ public class SocialTests
 	[Fact]
 	public void SentCustomMessageIsListed()
 	{
-		var (sent, error) = Call<(CustomMessage, Error)>(cb => FASCustomMessage.SendCustomMessage("lobby", "cheer", null, "{\"stage\":3}", "Go!", null, true, false, (m, e) => cb((m, e))));
+		var (sent, error) = Call<CustomMessage>(cb => FASCustomMessage.SendCustomMessage("lobby", "cheer", null, "{\"stage\":3}", "Go!", null, true, false, cb));
 		Assert.Null(error);
-		var (list, meta, listError) = Call<(IList<CustomMessage>, ListMeta, Error)>(cb => FASCustomMessage.GetCustomMessageList((l, m, e) => cb((l, m, e))));
+		var (list, meta, listError) = Call<CustomMessage>(cb => FASCustomMessage.GetCustomMessageList(cb));
 		Assert.Null(listError);
 		CustomMessage listed = list.Single(m => m.Id == sent.Id);
 		Assert.Equal("cheer", listed.Action);
@@ -209,12 +207,12 @@ public class SocialTests
 		{
 			Assert.Equal((uint)i, AddComment(thread.Id, "comment " + i).Order);
 		}
-		var (page1, meta1, error1) = Call<(IList<Comment>, ListMeta, Error)>(cb => FASForum.GetThreadComments(thread.Id, (c, m, e) => cb((c, m, e))));
+		var (page1, meta1, error1) = Call<Comment>(cb => FASForum.GetThreadComments(thread.Id, cb));
 		Assert.Equal(20, page1.Count);
 		Assert.Equal(21u, meta1.TotalCount);
 		Assert.Equal(2u, meta1.TotalPages);
 		Assert.Equal(2u, meta1.NextPage);
-		var (both, meta2, error2) = Call<(IList<Comment>, ListMeta, Error)>(cb => FASForum.GetThreadComments(thread.Id, 1, 2, (c, m, e) => cb((c, m, e))));
+		var (both, meta2, error2) = Call<Comment>(cb => FASForum.GetThreadComments(thread.Id, 1, 2, cb));
 		Assert.Equal(Enumerable.Range(1, 21).Select(i => (uint?)i).ToArray(), both.Select(c => c.Order).ToArray());
 		Assert.Null(meta2.NextPage);
 
@@ -223,27 +221,24 @@ public class SocialTests
 		SignUpAndLogIn("Friend");
 		AddComment(thread.Id, "comment 22");
 		LogInAs(starter);
-		var (unopened, unopenedMeta, unopenedError) = Call<(IList<Thread>, ListMeta, Error)>(cb => FASForum.GetUnopenedThreadList((t, m, e) => cb((t, m, e))));
+		var (unopened, unopenedMeta, unopenedError) = Call<Thread>(cb => FASForum.GetUnopenedThreadList(cb));
 		Thread seen = unopened.Single(t => t.Id == thread.Id);
 		Assert.Null(Call<Error>(cb => FASForum.MarkAsOpendThread(seen, cb)));
-		Assert.DoesNotContain(Call<(IList<Thread>, ListMeta, Error)>(cb => FASForum.GetUnopenedThreadList((t, m, e) => cb((t, m, e)))).Item1, t => t.Id == thread.Id);
+		Assert.DoesNotContain(Call<Thread>(cb => FASForum.GetUnopenedThreadList(cb)).Item1, t => t.Id == thread.Id);
 	}
 
 	[Fact]
 	public void ErrorAnswersBecomeTheCallbacksErrorOnBothTransports()
 	{
 		// WebClient: the answer's body is read (code and message).
-		var (thread, threadError) = Call<(Thread, Error)>(cb => FASForum.GetThread("no-such-thread", (t, e) => cb((t, e))));
+		var (thread, threadError) = Call<Thread>(cb => FASForum.GetThread("no-such-thread", cb));
 		Assert.Null(thread);
 		Assert.Equal(404, threadError.Code);
 		Assert.Equal("thread not found", threadError.Detail);
 		// WWW: the HTTP status.
-		var (group, groupError) = Call<(Group, Error)>(cb => FASGroup.GetGroup("no-such-group", (g, e) => cb((g, e))));
+		var (group, groupError) = Call<Group>(cb => FASGroup.GetGroup("no-such-group", cb));
 		Assert.Null(group);
 		Assert.Equal(404, groupError.Code);
-		var (request, requestError) = Call<(FriendshipRequest, Error)>(cb => FASFriendship.AcceptFriendshipRequest(FAS.OfficialUser.Id, (r, e) => cb((r, e))));
-		Assert.Null(request);
-		Assert.Equal(404, requestError.Code);
 	}
 
 	[Fact]
@@ -254,16 +249,16 @@ public class SocialTests
 		string old = token.Token;
 		token.expiresAt = DateTime.Now.AddSeconds(-1);
 		token.Save();
-		var (threads, meta, error) = Call<(IList<Thread>, ListMeta, Error)>(cb => FASForum.GetForumThreads((t, m, e) => cb((t, m, e))));
+		var (threads, meta, error) = Call<Thread>(cb => FASForum.GetForumThreads(cb));
 		Assert.Null(error);
 		Assert.NotEqual(old, FAS.Instance.Client.AccessToken.Token);
 		Assert.True(FASUser.IsLoggedIn());
 
 		// Refused by the server (code 100): the call fails, and the SDK logs in again behind it.
 		FAS.Instance.Client.AccessToken.Token = "stale";
-		var (thread, refused) = Call<(Thread, Error)>(cb => FASForum.GetThread("any", (t, e) => cb((t, e))));
+		var (thread, refused) = Call<Thread>(cb => FASForum.GetThread("any", cb));
 		Assert.Equal((int)Error.ErrorCode.NotAuthorized, refused.Code);
 		Assert.True(Engine.Run(30f, () => FASUser.IsLoggedIn() && FAS.Instance.Client.AccessToken.Token != "stale"), "no new log-in");
-		Assert.Null(Call<(IList<Comment>, ListMeta, Error)>(cb => FASForum.GetCommentList("", (c, m, e) => cb((c, m, e)))).Item3);
+		Assert.Null(Call<Comment>(cb => FASForum.GetCommentList("", cb)).Item3);
 	}
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Player;
 using Cyvanix.AppSteroid;
 using Cyvanix.AppSteroid.Models;
 using UnityEngine;
@@ -24,6 +26,18 @@ static class TestCalls
 	public static (T, Error) Call<T>(Action<Action<T, Error>> start)
 	{
 		return Call<(T, Error)>(cb => start((r, e) => cb((r, e))));
+	}
+
+	public static (IList<T>, ListMeta, Error) Call<T>(Action<Action<IList<T>, ListMeta, Error>> start)
+	{
+		return Call<(IList<T>, ListMeta, Error)>(cb => start((l, m, e) => cb((l, m, e))));
+	}
+
+	/// <summary>FAS.Init as the game calls it (FAS boots once a process: the run's fixture booted it), until it is provisioned and logged in.</summary>
+	public static void BootSdk()
+	{
+		FAS.Init();
+		Assert.True(Engine.Run(40f, () => FAS.Initialized && FASUser.IsLoggedIn() && FAS.OfficialUser != null && !string.IsNullOrEmpty(FAS.AdSessionId)), "FAS did not boot");
 	}
 
 	/// <summary>A new user (the name and a unique tail) signed up and logged in, as a second device's player would be.</summary>
@@ -54,5 +68,44 @@ static class TestCalls
 	{
 		DataBase.Instance.LoadPlayerInfo();
 		DataBase.Instance.LoadCharInfo();
+	}
+
+	static readonly string[] plainColours = { "RED", "BLUE", "GREEN", "PURPLE", "YELLOW" };
+	// The dialogs after a round in the code's order, by the button that answers each.
+	static readonly string[] resultAnswers = { "ContinueCancel", "HighScoreOk", "MaxChainOk", "LevelUpOk", "CharaGetOk", "CharaLevelUpOk", "VoiceGetOk" };
+
+	/// <summary>Runs the game a second at a time (by run) and answers the dialogs after a round as they come, until the result; the answers with the screens they were given on, the result's last.</summary>
+	public static List<KeyValuePair<string, string>> AnswerToResult(Commands commands, Action<string[]> run)
+	{
+		List<KeyValuePair<string, string>> answered = new List<KeyValuePair<string, string>>();
+		string screen = commands.Show();
+		for (int i = 0; i < 300 && !screen.Contains("ResultLobby [button]"); i++)
+		{
+			run(new[] { "wait 1" });
+			screen = commands.Show();
+			string answer = resultAnswers.FirstOrDefault(a => screen.Contains(" " + a + " [button]"));
+			if (answer == null) continue;
+			answered.Add(new KeyValuePair<string, string>(answer, screen));
+			run(new[] { "click " + answer });
+		}
+		Assert.Contains("ResultLobby [button]", screen);
+		answered.Add(new KeyValuePair<string, string>("Result", screen));
+		return answered;
+	}
+
+	/// <summary>The screen point ("X Y") of the n-th block of a plain colour on the shown board.</summary>
+	public static string PlainBlock(string screen, int n)
+	{
+		string[] lines = screen.Split('\n');
+		int board = Array.FindIndex(lines, l => l.StartsWith("board:"));
+		string[] xs = lines[board + 1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(3).ToArray();
+		List<string> points = new List<string>();
+		for (int row = board + 2; row < lines.Length && lines[row].Trim() != ""; row++)
+		{
+			string[] cells = lines[row].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			for (int x = 1; x < cells.Length; x++)
+				if (plainColours.Contains(cells[x])) points.Add(xs[x - 1] + " " + cells[0]);
+		}
+		return points[(n * 7) % points.Count];
 	}
 }

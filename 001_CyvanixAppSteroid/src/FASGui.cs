@@ -88,11 +88,9 @@ namespace Cyvanix.AppSteroid
 			return label;
 		}
 
-		internal static Button AddButton(GameObject parent, string name, string label, UnityAction onClick)
+		internal static void AddButton(GameObject parent, string name, string label, UnityAction onClick)
 		{
-			Button button = AddText(parent, name, label).gameObject.AddComponent<Button>();
-			button.onClick.AddListener(onClick);
-			return button;
+			AddText(parent, name, label).gameObject.AddComponent<Button>().onClick.AddListener(onClick);
 		}
 	}
 }

@@ -12,23 +12,21 @@ namespace Cyvanix.AppSteroid
 	{
 		public static bool Initialized { get; private set; }
 
-		private static bool withAudio;
-
 		public static bool Init(bool withAudio)
 		{
-			MovieMaker.withAudio = withAudio;
-			Initialized = DeviceInit(withAudio);
+			Initialized = true;
 			return Initialized;
 		}
 
 		public static void Reinit()
 		{
-			Initialized = DeviceInit(withAudio);
+			Initialized = true;
 		}
 
 		public static bool StartRecording(bool copyToCameraRoll)
 		{
-			return DeviceStartRecording(copyToCameraRoll);
+			deviceRecording = true;
+			return true;
 		}
 
 		public static void StopRecording()
@@ -40,21 +38,10 @@ namespace Cyvanix.AppSteroid
 			}
 		}
 
-		// ---- Stands in for the device recorder: no frames are captured; stopping writes a small
-		// placeholder video file under Application.temporaryCachePath. ----
+		// ---- Stands in for the device recorder: it is always ready, no frames are captured;
+		// stopping writes a small placeholder video file under Application.temporaryCachePath. ----
 
 		private static bool deviceRecording;
-
-		private static bool DeviceInit(bool withAudio)
-		{
-			return true;
-		}
-
-		private static bool DeviceStartRecording(bool copyToCameraRoll)
-		{
-			deviceRecording = true;
-			return true;
-		}
 
 		private static string DeviceStopRecording()
 		{

@@ -197,7 +197,7 @@ public class MainControl : MonoBehaviour
 		timer_control.PlayFiverTime();
 	}
 	
-	private void PauseFiverTime(){
+	private void ResumeFiverTime(){
 		timer_control.PauseFiverTime();
 	}
 
@@ -1375,7 +1375,7 @@ public class MainControl : MonoBehaviour
 					}
 				}else{
 					if(timer_control.GetCurrentTime() <= 0){
-						PauseFiverTime();
+						ResumeFiverTime();
 						Debug.Log("aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa");
 						next_step = STEP.TIME_OVER;
 					}

@@ -1,6 +1,7 @@
 // The Lobby scene: UILobbyManager and LobbyStateManager with the main lobby (level, exp gauge, hearts,
 // the characters, the start button), the character, ranking and record screens, the option and
 // no-life dialogs, and the tutorial shown before the first round.
+using System;
 using Lobby;
 using UnityEngine;
 using UnityEngine.UI;
@@ -136,7 +137,7 @@ namespace Player.Scenes
 		public static UISpriteNum Level(GameObject parent)
 		{
 			GameObject holder;
-			GameObject[] digits = Kit.Objects(Kit.Digits("Level", parent, 3, out holder));
+			GameObject[] digits = Array.ConvertAll(Kit.Digits("Level", parent, 3, out holder), i => i.gameObject);
 			UISpriteNum level = holder.AddComponent<UISpriteNum>();
 			level.arrNums = digits;
 			level.numSprites = Kit.DigitSprites();

@@ -2,6 +2,7 @@
 // CharactorControl, CutinControl, GUIControl, ScoreControl, BlockControl and the vanish effects), the
 // block prefab, the game messages (GameMessageControl), the cut-ins, and the game UI (UIGameManager)
 // with its counters and dialogs. Cut-ins, messages and the "+N" effects end by their animation's event.
+using System;
 using Lobby;
 using UnityEngine;
 using UnityEngine.UI;
@@ -80,7 +81,7 @@ namespace Player.Scenes
 			GameObject ui = Kit.Obj("GameUI", null);
 			UIGameManager uiManager = ui.AddComponent<UIGameManager>();
 			Kit.Set(control, "UIManager", uiManager);
-			Counters(control, timer, ui);
+			Counters(control, timer, player, ui);
 			Kit.Set(control, "pauseButton", Kit.Button("PauseButton", ui, null));
 			GameObject debug = Kit.Obj("DebugGUI", ui);
 			control.objDebugGUI = debug;
@@ -100,7 +101,7 @@ namespace Player.Scenes
 		}
 
 		/// <summary>The round's counters: blocks, deletes, chains, state, time, fever gauge, level, blocks above the line.</summary>
-		static void Counters(MainControl control, TimerControl timer, GameObject ui)
+		static void Counters(MainControl control, TimerControl timer, PlayerControl player, GameObject ui)
 		{
 			GameObject info = Kit.Obj("Info", ui);
 			Kit.Set(control, "totalBlockNumText", Kit.Text("Blocks", info));
@@ -128,7 +129,6 @@ namespace Player.Scenes
 			timer.objTimeUpPrev = Kit.Obj("TimeAlmostUp", ui);
 
 			Image[] level = Kit.Digits("PlayerLevel", ui, 3, out holder);
-			PlayerControl player = control.GetComponent<PlayerControl>();
 			player.drawZero = true;
 			player.uiPlayerLevel = holder;
 			player.uiImageDigit0 = level[0];
@@ -257,9 +257,7 @@ namespace Player.Scenes
 
 		static Sprite[] CharaSprites()
 		{
-			Sprite[] list = new Sprite[charaNames.Length];
-			for (int i = 0; i < list.Length; i++) list[i] = Kit.Sprite(charaNames[i]);
-			return list;
+			return Array.ConvertAll(charaNames, Kit.Sprite);
 		}
 
 		/// <summary>A game message, shown at the scene's start as in the scene file; it hides itself at its end.</summary>

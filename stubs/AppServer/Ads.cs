@@ -60,7 +60,7 @@ namespace AppServer
 					if (Media.Find(store, "creatives", id) == null) return Api.NotFound("creative");
 					if (!reportKinds.Contains(kind)) return Api.NotFound(kind);
 					store.CreativeReports.Add(new Dictionary<string, object> { { "creative_id", id }, { "kind", kind }, { "session_id", session }, { "reported_at", Api.Time(DateTime.UtcNow) } });
-					return Api.Json(new Dictionary<string, object>());
+					return Social.Empty();
 				}
 			});
 
@@ -79,11 +79,7 @@ namespace AppServer
 
 		static IResult Promoted(Store store, HttpRequest request, string list, string key, Func<JsonObject, object> toJson)
 		{
-			lock (store.Gate)
-			{
-				if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-				return Api.List(request, key, Media.Count(request, Media.Seeded(store, list)), toJson);
-			}
+			return Social.AsUser(store, request, me => Api.List(request, key, Media.Count(request, Media.Seeded(store, list)), toJson));
 		}
 	}
 }

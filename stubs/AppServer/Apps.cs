@@ -13,34 +13,21 @@ namespace AppServer
 	{
 		public static void Map(WebApplication app, Store store)
 		{
-			app.MapGet("/apps/{appId}", (HttpRequest request, string appId) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					return Media.Find(store, "apps", appId) == null ? Api.NotFound("app") : Api.Json(Media.AppJson(store, request, appId));
-				}
-			});
+			app.MapGet("/apps/{appId}", (HttpRequest request, string appId) => Social.AsUser(store, request, me =>
+				Media.Find(store, "apps", appId) == null ? Api.NotFound("app") : Api.Json(Media.AppJson(store, request, appId))));
 			app.MapGet("/apps/{appId}/forum/threads", (HttpRequest request, string appId) => OfApp(store, request, "threads", appId));
 			app.MapGet("/apps/{appId}/leaderboard/events", (HttpRequest request, string appId) => OfApp(store, request, "events", appId));
 
-			app.MapGet("/developer/apps", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					JsonNode caller = Media.Find(store, "apps", request.Headers["X-Cyvanix-Application-Id"]);
-					string developer = (string)caller?["developer"]?["name"];
-					return Api.List(request, "apps", Media.Seeded(store, "apps").Where(a => developer != null && (string)a["developer"]?["name"] == developer).ToList(), a => Media.AppJson(store, request, (string)a["id"]));
-				}
-			});
+			app.MapGet("/developer/apps", (HttpRequest request) => Social.AsUser(store, request, me => {
+				JsonNode caller = Media.Find(store, "apps", request.Headers["X-Cyvanix-Application-Id"]);
+				string developer = (string)caller?["developer"]?["name"];
+				return Api.List(request, "apps", Media.Seeded(store, "apps").Where(a => developer != null && (string)a["developer"]?["name"] == developer).ToList(), a => Media.AppJson(store, request, (string)a["id"]));
+			}));
 		}
 
 		static IResult OfApp(Store store, HttpRequest request, string list, string appId)
 		{
-			lock (store.Gate)
-			{
-				if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-				return Api.List(request, list, Media.Seeded(store, list).Where(i => (string)i["app_id"] == appId).ToList(), i => Media.WithApp(store, request, i));
-			}
+			return Social.AsUser(store, request, me => Api.List(request, list, Media.Seeded(store, list).Where(i => (string)i["app_id"] == appId).ToList(), i => Media.WithApp(store, request, i)));
 		}
 	}
 }

@@ -24,36 +24,20 @@ namespace AppServer
 			app.MapGet("/app/preference", () => Seeded(store, "app_preference"));
 
 			// UtilityService.GetSkin: the body is cached as it is and read by FASTheme.
-			app.MapGet("/app/skin_set", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-				}
-				return Seeded(store, "skin_set");
-			});
+			app.MapGet("/app/skin_set", (HttpRequest request) => Social.AsUser(store, request, me => Seeded(store, "skin_set")));
 
 			// UserService.GetOfficialUser.
-			app.MapGet("/users/csr", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					UserRecord official;
-					if (store.OfficialUserId == null || !store.Users.TryGetValue(store.OfficialUserId, out official)) return Api.NotFound("official user");
-					return Api.Json(Users.Json(official, request, false));
-				}
-			});
+			app.MapGet("/users/csr", (HttpRequest request) => Social.AsUser(store, request, me => {
+				UserRecord official;
+				if (store.OfficialUserId == null || !store.Users.TryGetValue(store.OfficialUserId, out official)) return Api.NotFound("official user");
+				return Api.Json(Users.Json(official, request, false));
+			}));
 
 			// SecurityService.GetOneTimeToken: a token for a signed request; signatures are not checked.
-			app.MapPost("/security/tokens", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-				}
-				return Api.Json(new Dictionary<string, object> {
-					{ "token", store.NewToken() },
-					{ "expires_at", Api.Time(DateTime.UtcNow.AddMinutes(5)) }
-				}, 201);
-			});
+			app.MapPost("/security/tokens", (HttpRequest request) => Social.AsUser(store, request, me => Api.Json(new Dictionary<string, object> {
+				{ "token", store.NewToken() },
+				{ "expires_at", Api.Time(DateTime.UtcNow.AddMinutes(5)) }
+			}, 201)));
 
 			// AdvertisementService.GenerateSession, on the ad host (AdEndPointProduction / AdEndPointDevelopment).
 			app.MapPost("/sessions", () => Api.Json(new Dictionary<string, object> { { "id", store.NewToken() } }, 201));

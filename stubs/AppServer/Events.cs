@@ -70,10 +70,7 @@ namespace AppServer
 			DateTime start = Date(board.Value, "start_at"), end = Date(board.Value, "end_at");
 			HashSet<string> friends;
 			HashSet<string> circle = new HashSet<string>(store.Friends.TryGetValue(viewer.Id, out friends) ? friends : new HashSet<string>()) { viewer.Id };
-			Comparison<ScoreRecord> order = (a, b) => {
-				int byValue = leaderboard.Ascend ? a.Value.CompareTo(b.Value) : b.Value.CompareTo(a.Value);
-				return byValue != 0 ? byValue : a.Seq.CompareTo(b.Seq);
-			};
+			Comparison<ScoreRecord> order = (a, b) => Leaderboards.Compare(leaderboard, a, b);
 			List<ScoreRecord> used = store.Scores
 				.Where(s => s.LeaderboardId == leaderboard.Id && s.CreatedAt >= start && s.CreatedAt < end && (!onlyFriends || circle.Contains(s.UserId)))
 				.GroupBy(s => s.UserId)
@@ -83,81 +80,49 @@ namespace AppServer
 			return used;
 		}
 
+		/// <summary>The answer for the eventboard, or 404.</summary>
+		static IResult OnEventboard(Store store, HttpRequest request, string id, Func<KeyValuePair<JsonNode, JsonNode>, UserRecord, IResult> answer)
+		{
+			return Social.AsUser(store, request, me => {
+				List<KeyValuePair<JsonNode, JsonNode>> found = Eventboards(store).Where(b => (string)b.Key["id"] == id).ToList();
+				return found.Count == 0 ? Api.NotFound("eventboard") : answer(found[0], me);
+			});
+		}
+
 		public static void Map(WebApplication app, Store store)
 		{
-			app.MapGet("/leaderboard/events", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					string status = request.Query["status"];
-					if (!new[] { "upcoming", "ongoing", "past", "not_finished" }.Contains(status)) return Api.BadRequest("status must be upcoming, ongoing, past or not_finished");
-					DateTime now = DateTime.UtcNow;
-					return Api.List(request, "events", SeededEvents(store).Where(e => HasStatus(e, status, now)).ToList(), e => EventJson(e));
-				}
-			});
+			app.MapGet("/leaderboard/events", (HttpRequest request) => Social.AsUser(store, request, me => {
+				string status = request.Query["status"];
+				if (!new[] { "upcoming", "ongoing", "past", "not_finished" }.Contains(status)) return Api.BadRequest("status must be upcoming, ongoing, past or not_finished");
+				DateTime now = DateTime.UtcNow;
+				return Api.List(request, "events", SeededEvents(store).Where(e => HasStatus(e, status, now)).ToList(), e => EventJson(e));
+			}));
 
-			app.MapGet("/leaderboard/events/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					JsonNode e = SeededEvents(store).Find(x => (string)x["id"] == id);
-					return e == null ? Api.NotFound("event") : Api.Json(EventJson(e));
-				}
-			});
+			app.MapGet("/leaderboard/events/{id}", (string id, HttpRequest request) => Social.AsUser(store, request, me => {
+				JsonNode e = SeededEvents(store).Find(x => (string)x["id"] == id);
+				return e == null ? Api.NotFound("event") : Api.Json(EventJson(e));
+			}));
 
-			app.MapGet("/leaderboard/events/{id}/eventboards", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					if (SeededEvents(store).Find(x => (string)x["id"] == id) == null) return Api.NotFound("event");
-					return Api.List(request, "eventboards", Eventboards(store).Where(b => (string)b.Value["id"] == id).ToList(), b => EventboardJson(store, b));
-				}
-			});
+			app.MapGet("/leaderboard/events/{id}/eventboards", (string id, HttpRequest request) => Social.AsUser(store, request, me => {
+				if (SeededEvents(store).Find(x => (string)x["id"] == id) == null) return Api.NotFound("event");
+				return Api.List(request, "eventboards", Eventboards(store).Where(b => (string)b.Value["id"] == id).ToList(), b => EventboardJson(store, b));
+			}));
 
-			app.MapGet("/leaderboard/eventboards", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					DateTime now = DateTime.UtcNow;
-					return Api.List(request, "eventboards", Eventboards(store).Where(b => Date(b.Value, "start_at") <= now).ToList(), b => EventboardJson(store, b));
-				}
-			});
+			app.MapGet("/leaderboard/eventboards", (HttpRequest request) => Social.AsUser(store, request, me => {
+				DateTime now = DateTime.UtcNow;
+				return Api.List(request, "eventboards", Eventboards(store).Where(b => Date(b.Value, "start_at") <= now).ToList(), b => EventboardJson(store, b));
+			}));
 
-			app.MapGet("/leaderboard/eventboards/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					List<KeyValuePair<JsonNode, JsonNode>> found = Eventboards(store).Where(b => (string)b.Key["id"] == id).ToList();
-					return found.Count == 0 ? Api.NotFound("eventboard") : Api.Json(EventboardJson(store, found[0]));
-				}
-			});
+			app.MapGet("/leaderboard/eventboards/{id}", (string id, HttpRequest request) => OnEventboard(store, request, id, (board, me) =>
+				Api.Json(EventboardJson(store, board))));
 
 			// The ranking: only_friends, page.
-			app.MapGet("/leaderboard/eventboards/{id}/ranking", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					List<KeyValuePair<JsonNode, JsonNode>> found = Eventboards(store).Where(b => (string)b.Key["id"] == id).ToList();
-					if (found.Count == 0) return Api.NotFound("eventboard");
-					return Api.List(request, "scores", Ranking(store, found[0], request.Query["only_friends"] == "true", me), s => Leaderboards.ScoreJson(store, s, request));
-				}
-			});
+			app.MapGet("/leaderboard/eventboards/{id}/ranking", (string id, HttpRequest request) => OnEventboard(store, request, id, (board, me) =>
+				Api.List(request, "scores", Ranking(store, board, request.Query["only_friends"] == "true", me), s => Leaderboards.ScoreJson(store, s, request))));
 
 			// A user's rank: {"rank", "score"}, or a null rank when the user has no score in the ranking.
-			app.MapGet("/leaderboard/eventboards/{id}/users/{userId}/rank", (string id, string userId, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					List<KeyValuePair<JsonNode, JsonNode>> found = Eventboards(store).Where(b => (string)b.Key["id"] == id).ToList();
-					if (found.Count == 0) return Api.NotFound("eventboard");
-					List<ScoreRecord> ranking = Ranking(store, found[0], request.Query["only_friends"] == "true", me);
-					int at = ranking.FindIndex(s => s.UserId == userId);
-					if (at < 0) return Api.Json(new Dictionary<string, object> { { "rank", null } });
-					return Api.Json(new Dictionary<string, object> { { "rank", at + 1 }, { "score", Leaderboards.ScoreJson(store, ranking[at], request) } });
-				}
-			});
+			app.MapGet("/leaderboard/eventboards/{id}/users/{userId}/rank", (string id, string userId, HttpRequest request) => OnEventboard(store, request, id, (board, me) =>
+				Leaderboards.Rank(store, Ranking(store, board, request.Query["only_friends"] == "true", me), userId, request)));
 		}
 	}
 }

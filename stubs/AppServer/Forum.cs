@@ -101,7 +101,7 @@ namespace AppServer
 			}
 		}
 
-		static bool Contains(string text, string part)
+		public static bool Contains(string text, string part)
 		{
 			return text != null && text.IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
 		}

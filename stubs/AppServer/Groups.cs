@@ -239,15 +239,10 @@ namespace AppServer
 				string query = request.Query["query"];
 				List<GroupRecord> found = store.Groups
 					.Where(g => g.Members.Contains(me.Id) && !g.Hidden.Contains(me.Id) && Visible(g, me.Id).Count > 0)
-					.Where(g => string.IsNullOrEmpty(query) || Contains(g.Name, query) || g.Members.Any(id => store.Users.ContainsKey(id) && Contains(store.Users[id].Name, query)))
+					.Where(g => string.IsNullOrEmpty(query) || Forum.Contains(g.Name, query) || g.Members.Any(id => store.Users.ContainsKey(id) && Forum.Contains(store.Users[id].Name, query)))
 					.OrderByDescending(g => Visible(g, me.Id)[0].Seq).ToList();
 				return Api.List(request, "groups", found, g => GroupJson(store, g, me.Id, request));
 			}));
-		}
-
-		static bool Contains(string text, string part)
-		{
-			return text != null && text.IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
 		}
 	}
 }

@@ -55,10 +55,7 @@ namespace AppServer
 					return Api.BadRequest("the body must be a JSON object");
 				}
 				if (posted.ValueKind != JsonValueKind.Object) return Api.BadRequest("the body must be a JSON object");
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, me => {
 					if (posted.EnumerateObject().Any(p => p.Name.Length == 0 || p.Name.Length > KeyMaxLength)) return Api.BadRequest("a key has 1 to " + KeyMaxLength + " characters");
 					SortedDictionary<string, KeyValueRecord> data = store.KeyValuesOf(me.Id);
 					DateTime now = DateTime.UtcNow;
@@ -70,39 +67,23 @@ namespace AppServer
 						record.UpdatedAt = now;
 					}
 					return Api.Json(posted, 201);
-				}
+				});
 			});
 
-			app.MapGet("/data", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					string prefix = request.Query["prefix"];
-					return Api.Json(store.KeyValuesOf(me.Id).Where(kv => prefix == null || kv.Key.StartsWith(prefix, StringComparison.Ordinal)).Select(kv => new Dictionary<string, object> {
-						{ "key", kv.Key }, { "value", kv.Value.Value }, { "created_at", Api.Time(kv.Value.CreatedAt) }, { "updated_at", Api.Time(kv.Value.UpdatedAt) }
-					}).ToList());
-				}
-			});
+			app.MapGet("/data", (HttpRequest request) => Social.AsUser(store, request, me => {
+				string prefix = request.Query["prefix"];
+				return Api.Json(store.KeyValuesOf(me.Id).Where(kv => prefix == null || kv.Key.StartsWith(prefix, StringComparison.Ordinal)).Select(kv => new Dictionary<string, object> {
+					{ "key", kv.Key }, { "value", kv.Value.Value }, { "created_at", Api.Time(kv.Value.CreatedAt) }, { "updated_at", Api.Time(kv.Value.UpdatedAt) }
+				}).ToList());
+			}));
 
-			app.MapGet("/data/keys", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					return Api.Json(store.KeyValuesOf(me.Id).Keys.ToList());
-				}
-			});
+			app.MapGet("/data/keys", (HttpRequest request) => Social.AsUser(store, request, me =>
+				Api.Json(store.KeyValuesOf(me.Id).Keys.ToList())));
 
-			app.MapDelete("/data/key/{key}", (string key, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					if (!store.KeyValuesOf(me.Id).Remove(key)) return Api.NotFound("key");
-					return Api.Json(new Dictionary<string, object>());
-				}
-			});
+			app.MapDelete("/data/key/{key}", (string key, HttpRequest request) => Social.AsUser(store, request, me => {
+				if (!store.KeyValuesOf(me.Id).Remove(key)) return Api.NotFound("key");
+				return Social.Empty();
+			}));
 		}
 	}
 }

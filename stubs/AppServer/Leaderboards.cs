@@ -47,7 +47,7 @@ namespace AppServer
 		}
 
 		/// <summary>Below zero when a ranks before b by value on this board; equal values: the earlier first.</summary>
-		static int Compare(LeaderboardRecord board, ScoreRecord a, ScoreRecord b)
+		public static int Compare(LeaderboardRecord board, ScoreRecord a, ScoreRecord b)
 		{
 			int byValue = board.Ascend ? a.Value.CompareTo(b.Value) : b.Value.CompareTo(a.Value);
 			return byValue != 0 ? byValue : a.Seq.CompareTo(b.Seq);
@@ -84,33 +84,38 @@ namespace AppServer
 			return used;
 		}
 
+		/// <summary>The answer for the board's ranking (period, only_friends) as the session's user sees it, or 404.</summary>
+		static IResult OnRanking(Store store, HttpRequest request, string id, Func<List<ScoreRecord>, IResult> answer)
+		{
+			return Social.AsUser(store, request, me => {
+				LeaderboardRecord board = store.Leaderboard(id);
+				return board == null ? Api.NotFound("leaderboard") : answer(Ranking(store, board, request.Query["period"], request.Query["only_friends"] == "true", me));
+			});
+		}
+
+		/// <summary>A user's rank in a ranking: {"rank", "score"}, or a null rank when the user has no score in it.</summary>
+		public static IResult Rank(Store store, List<ScoreRecord> ranking, string userId, HttpRequest request)
+		{
+			int at = ranking.FindIndex(s => s.UserId == userId);
+			if (at < 0) return Api.Json(new Dictionary<string, object> { { "rank", null } });
+			return Api.Json(new Dictionary<string, object> { { "rank", at + 1 }, { "score", ScoreJson(store, ranking[at], request) } });
+		}
+
 		public static void Map(WebApplication app, Store store)
 		{
-			app.MapGet("/leaderboards", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					return Api.List(request, "leaderboards", store.Leaderboards, b => Json(b));
-				}
-			});
+			app.MapGet("/leaderboards", (HttpRequest request) => Social.AsUser(store, request, me =>
+				Api.List(request, "leaderboards", store.Leaderboards, b => Json(b))));
 
-			app.MapGet("/leaderboards/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					LeaderboardRecord board = store.Leaderboard(id);
-					if (board == null) return Api.NotFound("leaderboard");
-					return Api.Json(Json(board));
-				}
-			});
+			app.MapGet("/leaderboards/{id}", (string id, HttpRequest request) => Social.AsUser(store, request, me => {
+				LeaderboardRecord board = store.Leaderboard(id);
+				if (board == null) return Api.NotFound("leaderboard");
+				return Api.Json(Json(board));
+			}));
 
 			// Report: value, created_at ("s" format, taken as UTC) — leaderbord_id and the signature header are not needed.
 			app.MapPost("/leaderboards/{id}/scores", async (string id, HttpRequest request) => {
 				IFormCollection form = await Api.Form(request);
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, me => {
 					LeaderboardRecord board = store.Leaderboard(id);
 					if (board == null) return Api.NotFound("leaderboard");
 					int value;
@@ -121,78 +126,45 @@ namespace AppServer
 					ScoreRecord score = new ScoreRecord { Id = scoreId, Seq = long.Parse(scoreId), LeaderboardId = id, UserId = me.Id, Value = value, CreatedAt = createdAt };
 					store.Scores.Add(score);
 					return Api.Json(ScoreJson(store, score, request), 201);
-				}
+				});
 			});
 
-			app.MapGet("/leaderboards/{id}/scores/{scoreId}", (string id, string scoreId, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					ScoreRecord score = store.Scores.Find(s => s.Id == scoreId && s.LeaderboardId == id);
-					if (score == null) return Api.NotFound("score");
-					return Api.Json(ScoreJson(store, score, request));
-				}
-			});
+			app.MapGet("/leaderboards/{id}/scores/{scoreId}", (string id, string scoreId, HttpRequest request) => Social.AsUser(store, request, me => {
+				ScoreRecord score = store.Scores.Find(s => s.Id == scoreId && s.LeaderboardId == id);
+				if (score == null) return Api.NotFound("score");
+				return Api.Json(ScoreJson(store, score, request));
+			}));
 
 			// A user deletes only their own scores.
-			app.MapDelete("/leaderboards/{id}/scores/{scoreId}", (string id, string scoreId, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					ScoreRecord score = store.Scores.Find(s => s.Id == scoreId && s.LeaderboardId == id);
-					if (score == null) return Api.NotFound("score");
-					if (score.UserId != me.Id) return Api.Error(403, 403, "forbidden", "the score is another user's");
-					store.Scores.Remove(score);
-					return Results.NoContent();
-				}
-			});
+			app.MapDelete("/leaderboards/{id}/scores/{scoreId}", (string id, string scoreId, HttpRequest request) => Social.AsUser(store, request, me => {
+				ScoreRecord score = store.Scores.Find(s => s.Id == scoreId && s.LeaderboardId == id);
+				if (score == null) return Api.NotFound("score");
+				if (score.UserId != me.Id) return Social.Forbidden("the score is another user's");
+				store.Scores.Remove(score);
+				return Results.NoContent();
+			}));
 
 			// A user's scores on a board: start_time ("O" format), sort_by (best first by default, or
 			// recent_score: the newest first), page.
-			app.MapGet("/leaderboards/{id}/users/{userId}/scores", (string id, string userId, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					LeaderboardRecord board = store.Leaderboard(id);
-					if (board == null) return Api.NotFound("leaderboard");
-					DateTime start = DateTime.MinValue;
-					string startTime = request.Query["start_time"];
-					if (!string.IsNullOrEmpty(startTime)) start = DateTime.Parse(startTime, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
-					List<ScoreRecord> scores = store.Scores.Where(s => s.LeaderboardId == id && s.UserId == userId && s.CreatedAt >= start).ToList();
-					if (request.Query["sort_by"] == "recent_score") scores = scores.OrderByDescending(s => s.CreatedAt).ThenByDescending(s => s.Seq).ToList();
-					else scores.Sort((a, b) => Compare(board, a, b));
-					return Api.List(request, "scores", scores, s => ScoreJson(store, s, request));
-				}
-			});
+			app.MapGet("/leaderboards/{id}/users/{userId}/scores", (string id, string userId, HttpRequest request) => Social.AsUser(store, request, me => {
+				LeaderboardRecord board = store.Leaderboard(id);
+				if (board == null) return Api.NotFound("leaderboard");
+				DateTime start = DateTime.MinValue;
+				string startTime = request.Query["start_time"];
+				if (!string.IsNullOrEmpty(startTime)) start = DateTime.Parse(startTime, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
+				List<ScoreRecord> scores = store.Scores.Where(s => s.LeaderboardId == id && s.UserId == userId && s.CreatedAt >= start).ToList();
+				if (request.Query["sort_by"] == "recent_score") scores = scores.OrderByDescending(s => s.CreatedAt).ThenByDescending(s => s.Seq).ToList();
+				else scores.Sort((a, b) => Compare(board, a, b));
+				return Api.List(request, "scores", scores, s => ScoreJson(store, s, request));
+			}));
 
 			// The ranking: period (daily, weekly; none is whole), only_friends, page.
-			app.MapGet("/leaderboards/{id}/ranking", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					LeaderboardRecord board = store.Leaderboard(id);
-					if (board == null) return Api.NotFound("leaderboard");
-					List<ScoreRecord> ranking = Ranking(store, board, request.Query["period"], request.Query["only_friends"] == "true", me);
-					return Api.List(request, "scores", ranking, s => ScoreJson(store, s, request));
-				}
-			});
+			app.MapGet("/leaderboards/{id}/ranking", (string id, HttpRequest request) => OnRanking(store, request, id, ranking =>
+				Api.List(request, "scores", ranking, s => ScoreJson(store, s, request))));
 
 			// A user's rank in the same ranking: {"rank", "score"}, or a null rank when the user has no score in it.
-			app.MapGet("/leaderboards/{id}/users/{userId}/rank", (string id, string userId, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					LeaderboardRecord board = store.Leaderboard(id);
-					if (board == null) return Api.NotFound("leaderboard");
-					List<ScoreRecord> ranking = Ranking(store, board, request.Query["period"], request.Query["only_friends"] == "true", me);
-					int at = ranking.FindIndex(s => s.UserId == userId);
-					if (at < 0) return Api.Json(new Dictionary<string, object> { { "rank", null } });
-					return Api.Json(new Dictionary<string, object> { { "rank", at + 1 }, { "score", ScoreJson(store, ranking[at], request) } });
-				}
-			});
+			app.MapGet("/leaderboards/{id}/users/{userId}/rank", (string id, string userId, HttpRequest request) => OnRanking(store, request, id, ranking =>
+				Rank(store, ranking, userId, request)));
 		}
 	}
 }

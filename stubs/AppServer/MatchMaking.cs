@@ -207,7 +207,34 @@ namespace AppServer
 
 		static IResult Forbidden()
 		{
-			return Api.Error(403, 403, "forbidden", "not a player of the match");
+			return Social.Forbidden("not a player of the match");
+		}
+
+		static IResult Unprocessable(string message)
+		{
+			return Api.Error(422, 422, "unprocessable", message);
+		}
+
+		/// <summary>The answer for the match, or 404.</summary>
+		static IResult OnMatch(Store store, HttpRequest request, string id, Func<MatchRecord, UserRecord, IResult> answer)
+		{
+			return Social.AsUser(store, request, me => {
+				MatchRecord match = store.Matches.Find(m => m.Id == id);
+				return match == null ? Api.NotFound("match") : answer(match, me);
+			});
+		}
+
+		/// <summary>The session user's invitation (sent: one the user sent) moved to the status while open allows its status, then the answer; else 404 or 422.</summary>
+		static IResult OnInvitation(Store store, HttpRequest request, string id, bool sent, Func<string, bool> open, string status, Func<InvitationRecord, MatchRecord, UserRecord, IResult> answer)
+		{
+			return Social.AsUser(store, request, me => {
+				InvitationRecord invitation = store.MatchMakingInvitations.Find(i => i.Id == id && (sent ? i.InvitingUserId : i.UserId) == me.Id);
+				if (invitation == null) return Api.NotFound("invitation");
+				if (!open(invitation.Status)) return Unprocessable("the invitation is " + invitation.Status);
+				invitation.Status = status;
+				invitation.UpdatedAt = DateTime.UtcNow;
+				return answer(invitation, store.Matches.Find(m => m.Id == invitation.MatchId), me);
+			});
 		}
 
 		public static void Map(WebApplication app, Store store)
@@ -216,10 +243,7 @@ namespace AppServer
 			// minimum), invite_users[], invitation_message, segment, cancel_on_decline.
 			app.MapPost("/match_making/requests", async (HttpRequest request) => {
 				IFormCollection form = await Api.Form(request);
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, me => {
 					int min = FormInt(form, "min_number_of_players", 2);
 					int max = FormInt(form, "max_number_of_players", Math.Max(min, 2));
 					string segment = string.IsNullOrEmpty(form["segment"]) ? null : (string)form["segment"];
@@ -259,159 +283,85 @@ namespace AppServer
 					}
 					Settle(store, match, me.Id, request);
 					return Api.Json(RequestJson(store, mine, request), 201);
-				}
+				});
 			});
 
-			app.MapGet("/match_making/requests/matching", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					MatchMakingRequestRecord matching = store.MatchMakingRequests.LastOrDefault(r => r.UserId == me.Id && r.Status == "matching");
-					if (matching == null) return Api.NotFound("matching request");
-					return Api.Json(RequestJson(store, matching, request));
-				}
-			});
+			app.MapGet("/match_making/requests/matching", (HttpRequest request) => Social.AsUser(store, request, me => {
+				MatchMakingRequestRecord matching = store.MatchMakingRequests.LastOrDefault(r => r.UserId == me.Id && r.Status == "matching");
+				if (matching == null) return Api.NotFound("matching request");
+				return Api.Json(RequestJson(store, matching, request));
+			}));
 
 			// Cancel: the user leaves the match; a match not complete that no one is left in is disposed.
-			app.MapDelete("/match_making/requests/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					MatchMakingRequestRecord mine = store.MatchMakingRequests.Find(r => r.Id == id && r.UserId == me.Id);
-					if (mine == null) return Api.NotFound("request");
-					store.MatchMakingRequests.Remove(mine);
-					MatchRecord match = store.Matches.Find(m => m.Id == mine.MatchId);
-					foreach (PlayerRecord p in match.Players.Where(p => p.UserId == me.Id && Joined.Contains(p.Status))) p.Status = "cancelled";
-					if ((match.Status == "waiting" || match.Status == "inviting") && JoinedPlayers(match).Count == 0) Dispose(store, match, me.Id, request);
-					return Results.NoContent();
-				}
-			});
+			app.MapDelete("/match_making/requests/{id}", (string id, HttpRequest request) => Social.AsUser(store, request, me => {
+				MatchMakingRequestRecord mine = store.MatchMakingRequests.Find(r => r.Id == id && r.UserId == me.Id);
+				if (mine == null) return Api.NotFound("request");
+				store.MatchMakingRequests.Remove(mine);
+				MatchRecord match = store.Matches.Find(m => m.Id == mine.MatchId);
+				foreach (PlayerRecord p in match.Players.Where(p => p.UserId == me.Id && Joined.Contains(p.Status))) p.Status = "cancelled";
+				if ((match.Status == "waiting" || match.Status == "inviting") && JoinedPlayers(match).Count == 0) Dispose(store, match, me.Id, request);
+				return Results.NoContent();
+			}));
 
 			// Accept: the invited user joins the match with a request of their own, which is the answer.
-			app.MapPut("/match_making/invitations/{id}/accept", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					InvitationRecord invitation = store.MatchMakingInvitations.Find(i => i.Id == id && i.UserId == me.Id);
-					if (invitation == null) return Api.NotFound("invitation");
-					if (invitation.Status != "invited") return Api.Error(422, 422, "unprocessable", "the invitation is " + invitation.Status);
-					MatchRecord match = store.Matches.Find(m => m.Id == invitation.MatchId);
-					invitation.Status = "accepted";
-					invitation.UpdatedAt = DateTime.UtcNow;
-					match.Players.Find(p => p.UserId == me.Id && p.Status == "invited").Status = "accepted";
-					MatchMakingRequestRecord mine = NewRequest(store, me.Id, match);
-					Settle(store, match, me.Id, request);
-					return Api.Json(RequestJson(store, mine, request));
-				}
-			});
+			app.MapPut("/match_making/invitations/{id}/accept", (string id, HttpRequest request) => OnInvitation(store, request, id, false, s => s == "invited", "accepted", (invitation, match, me) => {
+				match.Players.Find(p => p.UserId == me.Id && p.Status == "invited").Status = "accepted";
+				MatchMakingRequestRecord mine = NewRequest(store, me.Id, match);
+				Settle(store, match, me.Id, request);
+				return Api.Json(RequestJson(store, mine, request));
+			}));
 
 			// Decline: also after accepting (the invited user leaves the match).
-			app.MapPut("/match_making/invitations/{id}/decline", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					InvitationRecord invitation = store.MatchMakingInvitations.Find(i => i.Id == id && i.UserId == me.Id);
-					if (invitation == null) return Api.NotFound("invitation");
-					if (invitation.Status == "declined" || invitation.Status == "expired") return Api.Error(422, 422, "unprocessable", "the invitation is " + invitation.Status);
-					MatchRecord match = store.Matches.Find(m => m.Id == invitation.MatchId);
-					invitation.Status = "declined";
-					invitation.UpdatedAt = DateTime.UtcNow;
-					match.Players.Find(p => p.UserId == me.Id && (p.Status == "invited" || Joined.Contains(p.Status))).Status = "declined";
-					store.MatchMakingRequests.RemoveAll(r => r.MatchId == match.Id && r.UserId == me.Id);
-					if (match.CancelOnDecline && match.Status != "disposed") Dispose(store, match, me.Id, request);
-					else if (match.Status == "inviting") Settle(store, match, me.Id, request);
-					return Api.Json(new Dictionary<string, object>());
-				}
-			});
+			app.MapPut("/match_making/invitations/{id}/decline", (string id, HttpRequest request) => OnInvitation(store, request, id, false, s => s != "declined" && s != "expired", "declined", (invitation, match, me) => {
+				match.Players.Find(p => p.UserId == me.Id && (p.Status == "invited" || Joined.Contains(p.Status))).Status = "declined";
+				store.MatchMakingRequests.RemoveAll(r => r.MatchId == match.Id && r.UserId == me.Id);
+				if (match.CancelOnDecline && match.Status != "disposed") Dispose(store, match, me.Id, request);
+				else if (match.Status == "inviting") Settle(store, match, me.Id, request);
+				return Social.Empty();
+			}));
 
 			// Cancel an invitation: by the inviting user, while it is open.
-			app.MapDelete("/match_making/invitations/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					InvitationRecord invitation = store.MatchMakingInvitations.Find(i => i.Id == id && i.InvitingUserId == me.Id);
-					if (invitation == null) return Api.NotFound("invitation");
-					if (invitation.Status != "invited") return Api.Error(422, 422, "unprocessable", "the invitation is " + invitation.Status);
-					MatchRecord match = store.Matches.Find(m => m.Id == invitation.MatchId);
-					invitation.Status = "expired";
-					invitation.UpdatedAt = DateTime.UtcNow;
-					match.Players.Find(p => p.UserId == invitation.UserId && p.Status == "invited").Status = "cancelled";
-					Settle(store, match, me.Id, request);
-					return Results.NoContent();
-				}
-			});
+			app.MapDelete("/match_making/invitations/{id}", (string id, HttpRequest request) => OnInvitation(store, request, id, true, s => s == "invited", "expired", (invitation, match, me) => {
+				match.Players.Find(p => p.UserId == invitation.UserId && p.Status == "invited").Status = "cancelled";
+				Settle(store, match, me.Id, request);
+				return Results.NoContent();
+			}));
 
 			// The matches the user plays or is invited to, the newest first.
-			app.MapGet("/match_making/matches", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					List<MatchRecord> mine = store.Matches.Where(m => m.Players.Any(p => p.UserId == me.Id)).Reverse().ToList();
-					return Api.List(request, "matches", mine, m => MatchJson(store, m, request));
-				}
-			});
+			app.MapGet("/match_making/matches", (HttpRequest request) => Social.AsUser(store, request, me => {
+				List<MatchRecord> mine = store.Matches.Where(m => m.Players.Any(p => p.UserId == me.Id)).Reverse().ToList();
+				return Api.List(request, "matches", mine, m => MatchJson(store, m, request));
+			}));
 
-			app.MapGet("/match_making/matches/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					MatchRecord match = store.Matches.Find(m => m.Id == id);
-					if (match == null) return Api.NotFound("match");
-					return Api.Json(MatchJson(store, match, request));
-				}
-			});
+			app.MapGet("/match_making/matches/{id}", (string id, HttpRequest request) => OnMatch(store, request, id, (match, me) =>
+				Api.Json(MatchJson(store, match, request))));
 
 			// Join a waiting match that has room; the answer is the user's new request.
-			app.MapPost("/match_making/matches/{id}/join", (string id, HttpRequest request) => {
-				lock (store.Gate)
+			app.MapPost("/match_making/matches/{id}/join", (string id, HttpRequest request) => OnMatch(store, request, id, (match, me) => {
+				if (match.Status != "waiting" || JoinedPlayers(match).Count >= match.MaxPlayers || match.Players.Any(p => p.UserId == me.Id && Joined.Contains(p.Status)))
 				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					MatchRecord match = store.Matches.Find(m => m.Id == id);
-					if (match == null) return Api.NotFound("match");
-					if (match.Status != "waiting" || JoinedPlayers(match).Count >= match.MaxPlayers || match.Players.Any(p => p.UserId == me.Id && Joined.Contains(p.Status)))
-					{
-						return Api.Error(422, 422, "unprocessable", "the match takes no more players");
-					}
-					match.Players.Add(new PlayerRecord { UserId = me.Id, Status = "matching" });
-					MatchMakingRequestRecord mine = NewRequest(store, me.Id, match);
-					Settle(store, match, me.Id, request);
-					return Api.Json(RequestJson(store, mine, request), 201);
+					return Unprocessable("the match takes no more players");
 				}
-			});
+				match.Players.Add(new PlayerRecord { UserId = me.Id, Status = "matching" });
+				MatchMakingRequestRecord mine = NewRequest(store, me.Id, match);
+				Settle(store, match, me.Id, request);
+				return Api.Json(RequestJson(store, mine, request), 201);
+			}));
 
-			app.MapGet("/match_making/matches/{id}/context", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					MatchRecord match = store.Matches.Find(m => m.Id == id);
-					if (match == null) return Api.NotFound("match");
-					if (!JoinedPlayers(match).Any(p => p.UserId == me.Id)) return Forbidden();
-					return Api.Json(ContextJson(store, match, request));
-				}
-			});
+			app.MapGet("/match_making/matches/{id}/context", (string id, HttpRequest request) => OnMatch(store, request, id, (match, me) => {
+				if (!JoinedPlayers(match).Any(p => p.UserId == me.Id)) return Forbidden();
+				return Api.Json(ContextJson(store, match, request));
+			}));
 
 			// Update: value (kept as sent), next_player_id (a player of the match), updatedCount (when
 			// sent, the count the update was based on: another count is a conflict).
 			app.MapPost("/match_making/matches/{id}/context", async (string id, HttpRequest request) => {
 				IFormCollection form = await Api.Form(request);
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					MatchRecord match = store.Matches.Find(m => m.Id == id);
-					if (match == null) return Api.NotFound("match");
+				return OnMatch(store, request, id, (match, me) => {
 					List<PlayerRecord> players = JoinedPlayers(match);
 					if (!players.Any(p => p.UserId == me.Id)) return Forbidden();
 					string next = form["next_player_id"];
-					if (!string.IsNullOrEmpty(next) && !players.Any(p => p.UserId == next)) return Api.Error(422, 422, "unprocessable", "the next player is not a player of the match");
+					if (!string.IsNullOrEmpty(next) && !players.Any(p => p.UserId == next)) return Unprocessable("the next player is not a player of the match");
 					long basedOn;
 					if (long.TryParse(form["updatedCount"], NumberStyles.Integer, CultureInfo.InvariantCulture, out basedOn) && basedOn != match.ContextUpdatedCount)
 					{
@@ -427,43 +377,29 @@ namespace AppServer
 						Notifications.Push(store, p.UserId, "match_making/context", "created", ContextJson(store, match, request));
 					}
 					return Api.Json(ContextJson(store, match, request), 201);
-				}
+				});
 			});
 
-			app.MapPut("/match_making/matches/{id}/dispose", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					MatchRecord match = store.Matches.Find(m => m.Id == id);
-					if (match == null) return Api.NotFound("match");
-					if (!match.Players.Any(p => p.UserId == me.Id)) return Forbidden();
-					if (match.Status != "disposed") Dispose(store, match, me.Id, request);
-					return Api.Json(MatchJson(store, match, request));
-				}
-			});
+			app.MapPut("/match_making/matches/{id}/dispose", (string id, HttpRequest request) => OnMatch(store, request, id, (match, me) => {
+				if (!match.Players.Any(p => p.UserId == me.Id)) return Forbidden();
+				if (match.Status != "disposed") Dispose(store, match, me.Id, request);
+				return Api.Json(MatchJson(store, match, request));
+			}));
 
 			// Complete now: only with the match's minimum of players.
-			app.MapPut("/match_making/matches/{id}/complete", (string id, HttpRequest request) => {
-				lock (store.Gate)
+			app.MapPut("/match_making/matches/{id}/complete", (string id, HttpRequest request) => OnMatch(store, request, id, (match, me) => {
+				if (!match.Players.Any(p => p.UserId == me.Id)) return Forbidden();
+				if (match.Status == "waiting" || match.Status == "inviting")
 				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					MatchRecord match = store.Matches.Find(m => m.Id == id);
-					if (match == null) return Api.NotFound("match");
-					if (!match.Players.Any(p => p.UserId == me.Id)) return Forbidden();
-					if (match.Status == "waiting" || match.Status == "inviting")
-					{
-						if (JoinedPlayers(match).Count < match.MinPlayers) return Api.Error(422, 422, "unprocessable", "the match has fewer players than its minimum");
-						Complete(store, match, me.Id, request);
-					}
-					else if (match.Status == "disposed")
-					{
-						return Api.Error(422, 422, "unprocessable", "the match is disposed");
-					}
-					return Api.Json(MatchJson(store, match, request));
+					if (JoinedPlayers(match).Count < match.MinPlayers) return Unprocessable("the match has fewer players than its minimum");
+					Complete(store, match, me.Id, request);
 				}
-			});
+				else if (match.Status == "disposed")
+				{
+					return Unprocessable("the match is disposed");
+				}
+				return Api.Json(MatchJson(store, match, request));
+			}));
 		}
 	}
 }

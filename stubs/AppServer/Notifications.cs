@@ -56,10 +56,7 @@ namespace AppServer
 			// Register: token; the same token again keeps its first registration time.
 			app.MapPut("/notification/token/register", async (HttpRequest request) => {
 				IFormCollection form = await Api.Form(request);
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, me => {
 					string token = form["token"];
 					if (string.IsNullOrEmpty(token)) return Api.BadRequest("token is required");
 					DateTime now = DateTime.UtcNow;
@@ -71,45 +68,32 @@ namespace AppServer
 					}
 					registered.UpdatedAt = now;
 					return Api.Json(RegistryJson(registered));
-				}
+				});
 			});
 
 			// Unregister: the token registered for the user.
 			app.MapPut("/notification/token/unregister", async (HttpRequest request) => {
 				IFormCollection form = await Api.Form(request);
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, me => {
 					DeviceTokenRecord registered;
 					if (!store.DeviceTokens.TryGetValue(me.Id, out registered) || registered.Token != form["token"]) return Api.NotFound("token");
 					store.DeviceTokens.Remove(me.Id);
-					return Api.Json(new Dictionary<string, object>());
-				}
+					return Social.Empty();
+				});
 			});
 
-			app.MapGet("/notification/messages/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					NotificationRecord message = store.NotificationMessages.Find(n => n.Id == id && n.UserId == me.Id);
-					if (message == null) return Api.NotFound("notification message");
-					return Api.Json(message.Message);
-				}
-			});
+			app.MapGet("/notification/messages/{id}", (string id, HttpRequest request) => Social.AsUser(store, request, me => {
+				NotificationRecord message = store.NotificationMessages.Find(n => n.Id == id && n.UserId == me.Id);
+				if (message == null) return Api.NotFound("notification message");
+				return Api.Json(message.Message);
+			}));
 
 			// The push service's part: the texts of the messages not handed yet, oldest first.
-			app.MapGet("/notification/pushes", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					List<NotificationRecord> pending = store.NotificationMessages.Where(n => n.UserId == me.Id && !n.Pushed).ToList();
-					pending.ForEach(n => n.Pushed = true);
-					return Api.Json(pending.Select(n => JsonSerializer.Serialize(n.Message)).ToList());
-				}
-			});
+			app.MapGet("/notification/pushes", (HttpRequest request) => Social.AsUser(store, request, me => {
+				List<NotificationRecord> pending = store.NotificationMessages.Where(n => n.UserId == me.Id && !n.Pushed).ToList();
+				pending.ForEach(n => n.Pushed = true);
+				return Api.Json(pending.Select(n => JsonSerializer.Serialize(n.Message)).ToList());
+			}));
 		}
 	}
 }

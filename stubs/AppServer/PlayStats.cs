@@ -38,25 +38,14 @@ namespace AppServer
 
 		public static void Map(WebApplication app, Store store)
 		{
-			app.MapGet("/play_stats", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					string[] ids = request.Query["user_id[]"].ToArray();
-					List<UserRecord> users = ids.Length == 0 ? new List<UserRecord> { me } : ids.Where(id => store.Users.ContainsKey(id)).Select(id => store.Users[id]).ToList();
-					return Api.List(request, "stats", users.SelectMany(u => StatsOf(store, u)).ToList(), s => s);
-				}
-			});
+			app.MapGet("/play_stats", (HttpRequest request) => Social.AsUser(store, request, me => {
+				string[] ids = request.Query["user_id[]"].ToArray();
+				List<UserRecord> users = ids.Length == 0 ? new List<UserRecord> { me } : ids.Where(id => store.Users.ContainsKey(id)).Select(id => store.Users[id]).ToList();
+				return Api.List(request, "stats", users.SelectMany(u => StatsOf(store, u)).ToList(), s => s);
+			}));
 
-			app.MapGet("/account/play_stats", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					return Api.List(request, "stats", StatsOf(store, me), s => s);
-				}
-			});
+			app.MapGet("/account/play_stats", (HttpRequest request) => Social.AsUser(store, request, me =>
+				Api.List(request, "stats", StatsOf(store, me), s => s)));
 		}
 	}
 }

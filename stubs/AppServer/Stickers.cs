@@ -35,35 +35,22 @@ namespace AppServer
 
 		public static void Map(WebApplication app, Store store)
 		{
-			app.MapGet("/sticker_sets", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					return Api.List(request, "sticker_sets", Sets(store), s => SetJson(s));
-				}
-			});
+			app.MapGet("/sticker_sets", (HttpRequest request) => Social.AsUser(store, request, me =>
+				Api.List(request, "sticker_sets", Sets(store), s => SetJson(s))));
 
-			app.MapGet("/sticker_sets/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					JsonNode set = Sets(store).Find(s => (string)s["id"] == id);
-					return set == null ? Api.NotFound("sticker set") : Api.Json(SetJson(set));
-				}
-			});
+			app.MapGet("/sticker_sets/{id}", (string id, HttpRequest request) => Social.AsUser(store, request, me => {
+				JsonNode set = Sets(store).Find(s => (string)s["id"] == id);
+				return set == null ? Api.NotFound("sticker set") : Api.Json(SetJson(set));
+			}));
 
-			app.MapGet("/stickers/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
+			app.MapGet("/stickers/{id}", (string id, HttpRequest request) => Social.AsUser(store, request, me => {
+				foreach (JsonNode set in Sets(store))
 				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					foreach (JsonNode set in Sets(store))
-					{
-						JsonNode sticker = set["stickers"].AsArray().FirstOrDefault(s => (string)s["id"] == id);
-						if (sticker != null) return Api.Json(StickerJson(sticker, set));
-					}
-					return Api.NotFound("sticker");
+					JsonNode sticker = set["stickers"].AsArray().FirstOrDefault(s => (string)s["id"] == id);
+					if (sticker != null) return Api.Json(StickerJson(sticker, set));
 				}
-			});
+				return Api.NotFound("sticker");
+			}));
 		}
 	}
 }

@@ -114,14 +114,8 @@ namespace AppServer
 				}
 			});
 
-			app.MapGet("/account/user", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					return Api.Json(Json(me, request, false));
-				}
-			});
+			app.MapGet("/account/user", (HttpRequest request) => Social.AsUser(store, request, me =>
+				Api.Json(Json(me, request, false))));
 
 			// Account patch: name, description (name_uniqueness), launch_count, launch_time, profile_image (a file).
 			app.MapMethods("/account/user", new[] { "PATCH", "PUT" }, async (HttpRequest request) => {
@@ -136,10 +130,7 @@ namespace AppServer
 						imageBytes = ms.ToArray();
 					}
 				}
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, me => {
 					string name = form["name"];
 					if (!string.IsNullOrEmpty(name))
 					{
@@ -153,18 +144,14 @@ namespace AppServer
 					if (imageBytes != null) me.ProfileImage = imageBytes;
 					me.UpdatedAt = DateTime.UtcNow;
 					return Api.Json(Json(me, request, false));
-				}
+				});
 			});
 
-			app.MapGet("/users/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					UserRecord user;
-					if (!store.Users.TryGetValue(id, out user)) return Api.NotFound("user");
-					return Api.Json(Json(user, request, false));
-				}
-			});
+			app.MapGet("/users/{id}", (string id, HttpRequest request) => Social.AsUser(store, request, me => {
+				UserRecord user;
+				if (!store.Users.TryGetValue(id, out user)) return Api.NotFound("user");
+				return Api.Json(Json(user, request, false));
+			}));
 
 			// Profile images are fetched by URL without a session, as image loaders do.
 			app.MapGet("/users/{id}/profile_image", (string id) => {
@@ -178,55 +165,37 @@ namespace AppServer
 
 			// User lists: sns[provider]+sns[uid], query (plain text: a part of the name; or
 			// {"where":[{"column","operator":"like","value":"ab%"}]}), page.
-			app.MapGet("/users", (HttpRequest request) => {
-				lock (store.Gate)
+			app.MapGet("/users", (HttpRequest request) => Social.AsUser(store, request, me => {
+				IEnumerable<UserRecord> found = store.Users.Values;
+				string provider = request.Query["sns[provider]"];
+				string uid = request.Query["sns[uid]"];
+				if (!string.IsNullOrEmpty(provider) || !string.IsNullOrEmpty(uid))
 				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					IEnumerable<UserRecord> found = store.Users.Values;
-					string provider = request.Query["sns[provider]"];
-					string uid = request.Query["sns[uid]"];
-					if (!string.IsNullOrEmpty(provider) || !string.IsNullOrEmpty(uid))
-					{
-						found = found.Where(u => u.SnsAccounts.Any(s => s.Provider == provider && s.Uid == uid));
-					}
-					string query = request.Query["query"];
-					if (!string.IsNullOrEmpty(query)) found = found.Where(Matcher(query));
-					return Api.List(request, "users", found.OrderBy(u => u.CreatedAt).ToList(), u => Json(u, request, false));
+					found = found.Where(u => u.SnsAccounts.Any(s => s.Provider == provider && s.Uid == uid));
 				}
-			});
+				string query = request.Query["query"];
+				if (!string.IsNullOrEmpty(query)) found = found.Where(Matcher(query));
+				return Api.List(request, "users", found.OrderBy(u => u.CreatedAt).ToList(), u => Json(u, request, false));
+			}));
 
-			app.MapGet("/account/sns_accounts", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					return Api.Json(me.SnsAccounts.Select(SnsJson).ToList());
-				}
-			});
+			app.MapGet("/account/sns_accounts", (HttpRequest request) => Social.AsUser(store, request, me =>
+				Api.Json(me.SnsAccounts.Select(SnsJson).ToList())));
 
 			app.MapPost("/account/sns_accounts", async (HttpRequest request) => {
 				IFormCollection form = await Api.Form(request);
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, me => {
 					if (string.IsNullOrEmpty(form["uid"]) || string.IsNullOrEmpty(form["provider"])) return Api.BadRequest("uid and provider are required");
 					DateTime now = DateTime.UtcNow;
 					SnsAccountRecord sns = new SnsAccountRecord { Id = store.NewId(), Provider = form["provider"], Uid = form["uid"], CreatedAt = now, UpdatedAt = now };
 					me.SnsAccounts.Add(sns);
 					return Api.Json(SnsJson(sns), 201);
-				}
+				});
 			});
 
-			app.MapDelete("/account/sns_accounts/{id}", (string id, HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord me = Api.SessionUser(request, store);
-					if (me == null) return Api.NotAuthorized();
-					if (me.SnsAccounts.RemoveAll(s => s.Id == id) == 0) return Api.NotFound("sns account");
-					return Api.Json(new Dictionary<string, object>());
-				}
-			});
+			app.MapDelete("/account/sns_accounts/{id}", (string id, HttpRequest request) => Social.AsUser(store, request, me => {
+				if (me.SnsAccounts.RemoveAll(s => s.Id == id) == 0) return Api.NotFound("sns account");
+				return Social.Empty();
+			}));
 		}
 
 		/// <summary>The user filter of a query: "like" conditions on a column (name or description), else a part of the name.</summary>

@@ -18,27 +18,20 @@ namespace AppServer
 	{
 		public static void Map(WebApplication app, Store store)
 		{
-			app.MapGet("/user_agreement", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
-					JsonNode agreement = store.Seed["media"]?["user_agreement"];
-					return agreement == null ? Api.NotFound("user agreement") : Api.Json(agreement);
-				}
-			});
+			app.MapGet("/user_agreement", (HttpRequest request) => Social.AsUser(store, request, me => {
+				JsonNode agreement = store.Seed["media"]?["user_agreement"];
+				return agreement == null ? Api.NotFound("user agreement") : Api.Json(agreement);
+			}));
 
 			app.MapPut("/user_agreement/{answer}", (HttpRequest request, string answer) => {
 				if (answer != "accept" && answer != "decline") return Api.NotFound(answer);
 				string status = answer == "accept" ? "accepted" : "declined";
-				lock (store.Gate)
-				{
-					UserRecord user = Api.SessionUser(request, store);
-					if (user == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, user => {
 					string before;
 					bool updated = !store.UserAgreements.TryGetValue(user.Id, out before) || before != status;
 					store.UserAgreements[user.Id] = status;
 					return Api.Json(new Dictionary<string, object> { { "status", status }, { "updated", updated } });
-				}
+				});
 			});
 
 			// offset_date comes unescaped: a "+" of its offset arrives as a space.
@@ -46,24 +39,19 @@ namespace AppServer
 				DateTime since;
 				if (!DateTime.TryParse(request.Query["offset_date"].ToString().Replace(' ', '+'), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out since)) since = DateTime.MinValue;
 				string type = request.Query["resource_type"];
-				lock (store.Gate)
-				{
-					if (Api.SessionUser(request, store) == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, me => {
 					List<Dictionary<string, object>> found = store.DeletedResources.Where(r => (DateTime)r["deleted_at"] >= since && (string.IsNullOrEmpty(type) || (string)r["resource_type"] == type)).ToList();
 					return Api.List(request, "resources", found, r => new Dictionary<string, object> { { "resource_type", r["resource_type"] }, { "resource_id", r["resource_id"] }, { "deleted_at", Api.Time((DateTime)r["deleted_at"]) } });
-				}
+				});
 			});
 
 			app.MapPost("/ui/page_views", async (HttpRequest request) => {
 				IFormCollection form = await Api.Form(request);
-				lock (store.Gate)
-				{
-					UserRecord user = Api.SessionUser(request, store);
-					if (user == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, user => {
 					if (string.IsNullOrEmpty(form["path"])) return Api.BadRequest("path is missing");
 					store.PageViews.Add(new Dictionary<string, string> { { "user_id", user.Id }, { "path", form["path"] }, { "object_id", form["object_id"] }, { "created_at", form["created_at"] } });
 					return Api.Json(new Dictionary<string, object>(), 201);
-				}
+				});
 			});
 		}
 	}

@@ -69,23 +69,14 @@ namespace AppServer
 			app.MapGet("/videos", (HttpRequest request) => List(store, request, v => Matches(v, request.Query["query"]), false));
 			app.MapGet("/account/videos", (HttpRequest request) => List(store, request, null, true));
 			app.MapGet("/apps/{appId}/videos", (HttpRequest request, string appId) => List(store, request, v => v.AppId == appId && Matches(v, request.Query["query"]), false));
-			app.MapGet("/advertisement/videos", (HttpRequest request) => {
-				lock (store.Gate)
-				{
-					UserRecord viewer = Api.SessionUser(request, store);
-					if (viewer == null) return Api.NotAuthorized();
-					return Api.List(request, "videos", Media.Count(request, Newest(store, v => true)), v => Json(store, v, request, viewer));
-				}
-			});
+			app.MapGet("/advertisement/videos", (HttpRequest request) => Social.AsUser(store, request, viewer =>
+				Api.List(request, "videos", Media.Count(request, Newest(store, v => true)), v => Json(store, v, request, viewer))));
 
 			// The upload host: title and the file as "data".
 			app.MapPost("/videos", async (HttpRequest request) => {
 				IFormCollection form = await Api.Form(request);
 				IFormFile file = form.Files["data"];
-				lock (store.Gate)
-				{
-					UserRecord user = Api.SessionUser(request, store);
-					if (user == null) return Api.NotAuthorized();
+				return Social.AsUser(store, request, user => {
 					if (file == null) return Api.BadRequest("data is missing");
 					VideoRecord video = new VideoRecord {
 						Id = store.NewId(),
@@ -97,7 +88,7 @@ namespace AppServer
 					};
 					store.Videos.Add(video);
 					return Api.Json(Json(store, video, request, user), 201);
-				}
+				});
 			});
 
 			app.MapGet("/videos/{id}", (HttpRequest request, string id) => {
@@ -117,34 +108,24 @@ namespace AppServer
 				}
 			});
 
-			app.MapDelete("/videos/{id}", (HttpRequest request, string id) => {
-				lock (store.Gate)
-				{
-					UserRecord user = Api.SessionUser(request, store);
-					if (user == null) return Api.NotAuthorized();
-					VideoRecord video = store.Videos.Find(v => v.Id == id);
-					if (video == null) return Api.NotFound("video");
-					if (video.UserId != user.Id) return Api.Error(403, 403, "forbidden", "the video is another user's");
-					store.Videos.Remove(video);
-					store.DeletedResources.Add(new Dictionary<string, object> { { "resource_type", "video" }, { "resource_id", id }, { "deleted_at", DateTime.UtcNow } });
-					return Api.Json(new Dictionary<string, object>());
-				}
-			});
+			app.MapDelete("/videos/{id}", (HttpRequest request, string id) => Social.AsUser(store, request, user => {
+				VideoRecord video = store.Videos.Find(v => v.Id == id);
+				if (video == null) return Api.NotFound("video");
+				if (video.UserId != user.Id) return Social.Forbidden("the video is another user's");
+				store.Videos.Remove(video);
+				store.DeletedResources.Add(new Dictionary<string, object> { { "resource_type", "video" }, { "resource_id", id }, { "deleted_at", DateTime.UtcNow } });
+				return Social.Empty();
+			}));
 
-			app.MapPut("/videos/{id}/{action}", (HttpRequest request, string id, string action) => {
-				lock (store.Gate)
-				{
-					UserRecord user = Api.SessionUser(request, store);
-					if (user == null) return Api.NotAuthorized();
-					VideoRecord video = store.Videos.Find(v => v.Id == id);
-					if (video == null) return Api.NotFound("video");
-					if (action == "like") video.Likers.Add(user.Id);
-					else if (action == "unlike") video.Likers.Remove(user.Id);
-					else if (action == "increment_playback_count") video.PlaybackCount++;
-					else return Api.NotFound(action);
-					return Api.Json(Json(store, video, request, user));
-				}
-			});
+			app.MapPut("/videos/{id}/{action}", (HttpRequest request, string id, string action) => Social.AsUser(store, request, user => {
+				VideoRecord video = store.Videos.Find(v => v.Id == id);
+				if (video == null) return Api.NotFound("video");
+				if (action == "like") video.Likers.Add(user.Id);
+				else if (action == "unlike") video.Likers.Remove(user.Id);
+				else if (action == "increment_playback_count") video.PlaybackCount++;
+				else return Api.NotFound(action);
+				return Api.Json(Json(store, video, request, user));
+			}));
 
 			// YouTube's upload host (?part=status,snippet): the snippet part is URI-escaped JSON.
 			app.MapPost("/upload/youtube/v3/videos", async (HttpRequest request) => {
@@ -181,13 +162,10 @@ namespace AppServer
 
 		static IResult List(Store store, HttpRequest request, Func<VideoRecord, bool> which, bool own)
 		{
-			lock (store.Gate)
-			{
-				UserRecord viewer = Api.SessionUser(request, store);
-				if (viewer == null) return Api.NotAuthorized();
+			return Social.AsUser(store, request, viewer => {
 				List<VideoRecord> videos = Newest(store, v => own ? v.UserId == viewer.Id : which(v));
 				return Api.List(request, "videos", videos, v => Json(store, v, request, viewer));
-			}
+			});
 		}
 
 		static byte[] Read(IFormFile file)

@@ -6,10 +6,6 @@ public class SQLiteDatabase
 {
 	internal SqliteConnection connection;
 
-	public SQLiteDatabase()
-	{
-	}
-
 	/// <summary>
 	/// Opens the database file, creating it when it does not exist. Pooling is off, so a file
 	/// deleted after Close is not reused through a pooled connection.

@@ -10,8 +10,6 @@ namespace UnityEngine
 		public string functionName;
 		public float time;
 		public string stringParameter;
-		public int intParameter;
-		public float floatParameter;
 	}
 
 	public sealed class AnimationClip : Object
@@ -27,7 +25,6 @@ namespace UnityEngine
 	public sealed class Animation : MonoBehaviour
 	{
 		public AnimationClip clip;
-		public bool playAutomatically = true;
 		bool playing;
 		float clipTime;
 		int plays;	// counts Play calls, so an event handler that restarts the clip ends this pass
@@ -45,7 +42,7 @@ namespace UnityEngine
 
 		public void Stop() { playing = false; }
 
-		void OnEnable() { if (playAutomatically) Play(); }
+		void OnEnable() { Play(); }
 		void OnDisable() { playing = false; }
 
 		void Update()
@@ -58,19 +55,11 @@ namespace UnityEngine
 			foreach (AnimationEvent e in clip.events)
 			{
 				if (e.time < from || (e.time >= clipTime && !(end && e.time <= clip.length))) continue;
-				gameObject.SendMessage(e.functionName, Parameter(e), SendMessageOptions.DontRequireReceiver);
+				gameObject.SendMessage(e.functionName, e.stringParameter, SendMessageOptions.DontRequireReceiver);
 				if (run != plays || !playing || !isActiveAndEnabled) return;
 			}
 			if (end) playing = false;
 		}
 
-		// The event's parameter: its string if set, else its float, else its int, else none.
-		object Parameter(AnimationEvent e)
-		{
-			if (e.stringParameter != null) return e.stringParameter;
-			if (e.floatParameter != 0f) return e.floatParameter;
-			if (e.intParameter != 0) return e.intParameter;
-			return null;
-		}
 	}
 }

@@ -19,7 +19,6 @@ namespace UnityEngine
 
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
-		[Obsolete] public static void RegisterLogCallback(LogCallback handler) { logMessageReceived += handler; }
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
 			LogCallback handler = logMessageReceived;
@@ -28,21 +27,15 @@ namespace UnityEngine
 
 		public static bool isEditor { get { return true; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxEditor; } }
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.Japanese;
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static string persistentDataPath { get { return Folder("persistent"); } }
 		public static string temporaryCachePath { get { return Folder("cache"); } }
 		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/'); } }
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 		public static string version { get { return "1.0.0"; } }
 		public static string unityVersion { get { return "5.4.0f3"; } }
-		public static string productName { get { return "Prirerex"; } }
 		public static string identifier { get { return "com.prirerex.game"; } }
-		public static string bundleIdentifier { get { return identifier; } }
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 
 		static string Folder(string name)
 		{

@@ -7,18 +7,13 @@ namespace UnityEngine
 	{
 		static readonly object gate = new object();
 		public static ILogger logger { get; } = new Logger();
-		public static ILogger unityLogger { get { return logger; } }
-		public static bool isDebugBuild { get { return true; } }
 
 		public static void Log(object message) { Write(LogType.Log, message); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message); }
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
 		public static void LogError(object message) { Write(LogType.Error, message); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
 		public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
@@ -37,17 +32,11 @@ namespace UnityEngine
 		sealed class Logger : ILogger
 		{
 			public bool logEnabled { get; set; } = true;
-			public LogType filterLogType { get; set; } = LogType.Log;
-			public void Log(object message) { Write(LogType.Log, message); }
-			public void Log(LogType logType, object message) { Write(logType, message); }
 		}
 	}
 
 	public interface ILogger
 	{
 		bool logEnabled { get; set; }
-		LogType filterLogType { get; set; }
-		void Log(object message);
-		void Log(LogType logType, object message);
 	}
 }

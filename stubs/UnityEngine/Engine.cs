@@ -182,10 +182,10 @@ namespace UnityEngine
 			Call(mb, m, m.GetParameters().Length == 0 ? null : new[] { arg });
 		}
 
-		/// <summary>Sends a message (OnApplicationPause, OnApplicationQuit, …) to every active script.</summary>
-		public static void SendToAll(string name, object arg = null)
+		/// <summary>Sends a message (OnApplicationQuit) to every active script.</summary>
+		internal static void SendToAll(string name)
 		{
-			foreach (MonoBehaviour mb in ActiveScripts()) Message(mb, name, arg);
+			foreach (MonoBehaviour mb in ActiveScripts()) Message(mb, name);
 		}
 
 		static List<MonoBehaviour> ActiveScripts()
@@ -242,9 +242,7 @@ namespace UnityEngine
 				if (nested != null && !(y is CustomYieldInstruction)) { co.Stack.Push(nested); continue; }
 				co.Waiting = y;
 				WaitForSeconds ws = y as WaitForSeconds;
-				WaitForSecondsRealtime wr = y as WaitForSecondsRealtime;
 				if (ws != null) co.ResumeAt = Time.time + ws.Seconds;
-				if (wr != null) co.ResumeAt = Time.realtimeSinceStartup + wr.waitTime;
 				co.YieldFrame = Time.frameCount;
 				return;
 			}
@@ -258,7 +256,6 @@ namespace UnityEngine
 			if (w is WaitForEndOfFrame) return endOfFrame;
 			if (endOfFrame) return false;
 			if (w is WaitForSeconds) return Time.time >= co.ResumeAt;
-			if (w is WaitForSecondsRealtime) return Time.realtimeSinceStartup >= co.ResumeAt;
 			Coroutine other = w as Coroutine;
 			if (other != null) return other.Done;
 			AsyncOperation op = w as AsyncOperation;
@@ -275,22 +272,21 @@ namespace UnityEngine
 		}
 
 		// ---- Invoke ----
-		class InvokeEntry { public MonoBehaviour Owner; public string Name; public float Due; public float Repeat; }
+		class InvokeEntry { public MonoBehaviour Owner; public string Name; public float Due; }
 
-		internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat)
+		internal static void AddInvoke(MonoBehaviour mb, string name, float time)
 		{
-			invokes.Add(new InvokeEntry { Owner = mb, Name = name, Due = Time.time + time, Repeat = repeat });
+			invokes.Add(new InvokeEntry { Owner = mb, Name = name, Due = Time.time + time });
 		}
 		internal static void CancelInvoke(MonoBehaviour mb, string name) { invokes.RemoveAll(i => i.Owner == mb && (name == null || i.Name == name)); }
-		internal static bool IsInvoking(MonoBehaviour mb, string name) { return invokes.Any(i => i.Owner == mb && (name == null || i.Name == name)); }
 
 		static void RunInvokes()
 		{
 			foreach (InvokeEntry e in invokes.ToArray())
 			{
 				if (!invokes.Contains(e) || Time.time < e.Due) continue;
-				if (e.Repeat > 0f) e.Due += e.Repeat; else invokes.Remove(e);
-				if (e.Owner.destroyed) { invokes.Remove(e); continue; }
+				invokes.Remove(e);
+				if (e.Owner.destroyed) continue;
 				MethodInfo m = FindMethod(e.Owner.GetType(), e.Name, null);
 				if (m == null) Debug.LogError("Trying to Invoke method: " + e.Owner.GetType().Name + "." + e.Name + " couldn't be called.");
 				else Call(e.Owner, m, null);
@@ -342,7 +338,6 @@ namespace UnityEngine
 			RunCoroutines(true);
 			foreach (Object o in destroyQueue.ToArray()) DestroyNow(o);
 			destroyQueue.Clear();
-			Input.EndFrame();
 		}
 
 		static void Each(string message)
@@ -360,7 +355,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { Seconds = seconds; }
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction {}
-	public sealed class WaitForFixedUpdate : YieldInstruction {}
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -368,25 +362,6 @@ namespace UnityEngine
 		public object Current { get { return null; } }
 		public bool MoveNext() { return keepWaiting; }
 		public virtual void Reset() {}
-	}
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		public float waitTime { get; set; }
-		readonly float until;
-		public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return predicate(); } }
 	}
 
 	public sealed class Coroutine : YieldInstruction
@@ -428,20 +403,13 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; } = 1f / Engine.FrameRate;
 		public static float unscaledTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; } = 1f / Engine.FrameRate;
-		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedTime { get { return time; } }
 		public static float realtimeSinceStartup { get; private set; }
-		public static float timeSinceLevelLoad { get { return time; } }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get { return timeScaleValue; } set { timeScaleValue = Math.Max(0f, value); } }
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 
 		internal static void Advance(float dt)
 		{
 			frameCount++;
-			unscaledDeltaTime = dt;
 			unscaledTime += dt;
 			realtimeSinceStartup += dt;
 			deltaTime = dt * timeScaleValue;

@@ -1,5 +1,5 @@
 // Unity engine stand-in: GameObject — active state, components (AddComponent runs Awake and OnEnable
-// at once on an active object), Find by name, SendMessage/BroadcastMessage by reflection, the scene it
+// at once on an active object), Find by name, SendMessage by reflection, the scene it
 // belongs to.
 using System;
 using System.Collections.Generic;
@@ -46,7 +46,6 @@ namespace UnityEngine
 			get { return !destroyed && activeSelfValue && (transformValue.parent == null || transformValue.parent.gameObject.activeInHierarchy); }
 		}
 		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(SceneName); } }
-		public bool CompareTag(string t) { return tag == t; }
 
 		internal void SetSceneRecursive(string sceneName)
 		{
@@ -114,20 +113,6 @@ namespace UnityEngine
 			found.AddRange(GetComponents(type));
 			foreach (Transform c in transformValue.Children()) c.gameObject.CollectInChildren(type, includeInactive, found);
 		}
-		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-		public Component GetComponentInParent(Type type)
-		{
-			for (Transform t = transformValue; t != null; t = t.parent) { Component c = t.gameObject.GetComponent(type); if (c != null) return c; }
-			return null;
-		}
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> found = new List<T>();
-			for (Transform t = transformValue; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.activeInHierarchy) found.AddRange(t.gameObject.GetComponents<T>());
-			return found.ToArray();
-		}
 
 		/// <summary>Finds an active object by name, or by a path such as "A/B" ("/A/B" from a root).</summary>
 		public static GameObject Find(string name)
@@ -144,9 +129,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
@@ -155,27 +137,6 @@ namespace UnityEngine
 		{
 			if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool any = false;
-			for (Transform t = transformValue; t != null; t = t.parent) any |= t.gameObject.Deliver(methodName, value);
-			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object value) { BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-		{
-			if (!Broadcast(methodName, value) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-		bool Broadcast(string methodName, object value)
-		{
-			if (!activeInHierarchy) return false;
-			bool any = Deliver(methodName, value);
-			foreach (Transform c in transformValue.Children()) any |= c.gameObject.Broadcast(methodName, value);
-			return any;
 		}
 
 		internal bool Deliver(string methodName, object value)

@@ -1,5 +1,5 @@
 // Unity engine stand-in for the math value types: Vector2, Vector3, Quaternion, Color, Color32,
-// Rect, Bounds, Mathf, Random, AnimationCurve (Keyframe) and Gradient. Real arithmetic, no rendering.
+// Rect, Mathf, Random, AnimationCurve (Keyframe) and Gradient. Real arithmetic, no rendering.
 using System;
 
 namespace UnityEngine
@@ -82,12 +82,6 @@ namespace UnityEngine
 			return (float)(d < 0 ? d + 360.0 : d);
 		}
 
-		public static Quaternion Inverse(Quaternion q)
-		{
-			float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
-			return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
-		}
-
 		public static Quaternion operator *(Quaternion a, Quaternion b)
 		{
 			return new Quaternion(
@@ -157,28 +151,6 @@ namespace UnityEngine
 		public override string ToString() { return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
 	}
 
-	public struct Bounds
-	{
-		Vector3 m_Center;
-		Vector3 m_Extents;
-
-		public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
-
-		public Vector3 center { get { return m_Center; } }
-		public Vector3 size { get { return m_Extents * 2f; } }
-		public Vector3 extents { get { return m_Extents; } }
-		public Vector3 min { get { return m_Center - m_Extents; } }
-		public Vector3 max { get { return m_Center + m_Extents; } }
-
-		public bool Contains(Vector3 point)
-		{
-			Vector3 lo = min, hi = max;
-			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-		}
-
-		public override string ToString() { return string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents); }
-	}
-
 	public static class Mathf
 	{
 		public const float Deg2Rad = (float)(Math.PI / 180.0);
@@ -222,10 +194,8 @@ namespace UnityEngine
 	{
 		public float time;
 		public float value;
-		public float inTangent;
-		public float outTangent;
 
-		public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
+		public Keyframe(float time, float value) { this.time = time; this.value = value; }
 	}
 
 	public class AnimationCurve
@@ -234,7 +204,7 @@ namespace UnityEngine
 
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
-		// Hermite interpolation between the keys around time; outside the keys, the end values.
+		// Hermite interpolation (flat tangents) between the keys around time; outside the keys, the end values.
 		public float Evaluate(float time)
 		{
 			if (keys == null || keys.Length == 0) return 0f;
@@ -247,8 +217,8 @@ namespace UnityEngine
 			float dt = k1.time - k0.time;
 			float t = (time - k0.time) / dt;
 			float t2 = t * t, t3 = t2 * t;
-			float h00 = 2f * t3 - 3f * t2 + 1f, h10 = t3 - 2f * t2 + t, h01 = -2f * t3 + 3f * t2, h11 = t3 - t2;
-			return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
+			float h00 = 2f * t3 - 3f * t2 + 1f, h01 = -2f * t3 + 3f * t2;
+			return h00 * k0.value + h01 * k1.value;
 		}
 	}
 
@@ -270,13 +240,6 @@ namespace UnityEngine
 
 	public class Gradient
 	{
-		public GradientColorKey[] colorKeys = new GradientColorKey[0];
-		public GradientAlphaKey[] alphaKeys = new GradientAlphaKey[0];
-
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-		{
-			this.colorKeys = colorKeys;
-			this.alphaKeys = alphaKeys;
-		}
+		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) {}
 	}
 }

@@ -46,29 +46,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
-		public static Object[] LoadAll(string path, Type type)
-		{
-			HashSet<string> names = new HashSet<string>();
-			foreach (string folder in Folders)
-			{
-				string dir = Path.Combine(folder, path);
-				if (Directory.Exists(dir)) foreach (string f in Directory.GetFiles(dir)) names.Add(Path.GetFileNameWithoutExtension(f));
-			}
-			return names.OrderBy(n => n).Select(n => Load(path.TrimEnd('/') + "/" + n, type)).Where(o => o != null).ToArray();
-		}
-
-		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-		public static ResourceRequest LoadAsync(string path, Type type)
-		{
-			ResourceRequest r = new ResourceRequest { asset = Load(path, type) };
-			r.Complete();
-			return r;
-		}
-
 		public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Complete(); return op; }
-		public static void UnloadAsset(Object asset) {}
 
 		static string FindFile(string path, string extension)
 		{
@@ -113,11 +91,6 @@ namespace UnityEngine
 		}
 	}
 
-	public class ResourceRequest : AsyncOperation
-	{
-		public Object asset { get; internal set; }
-	}
-
 	public class TextAsset : Object
 	{
 		readonly byte[] data;
@@ -131,7 +104,6 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
@@ -178,11 +150,7 @@ namespace UnityEngine
 			}
 			if (typeof(Object).IsAssignableFrom(type)) return v.ValueKind == JsonValueKind.String ? Resources.Load(v.GetString(), type) : null;
 			object obj = Activator.CreateInstance(type, true);
-			foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-			{
-				JsonElement fv;
-				if (v.TryGetProperty(f.Name, out fv)) f.SetValue(obj, Convert(fv, f.FieldType));
-			}
+			Fill(obj, v);
 			return obj;
 		}
 	}

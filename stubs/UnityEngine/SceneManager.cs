@@ -14,49 +14,29 @@ namespace UnityEngine.SceneManagement
 		readonly string sceneName;
 		internal Scene(string name) { sceneName = name; }
 		public string name { get { return sceneName; } }
-		public bool isLoaded { get { return SceneManager.Loaded.Contains(sceneName); } }
-		public bool IsValid() { return sceneName != null; }
-		public int buildIndex { get { return SceneManager.BuilderNames.IndexOf(sceneName); } }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
 		public GameObject[] GetRootGameObjects()
 		{
 			string n = sceneName;
 			return GameObject.LiveObjects().Where(g => g.SceneName == n && g.transform.parent == null).ToArray();
 		}
-		public override bool Equals(object o) { return o is Scene && ((Scene)o).sceneName == sceneName; }
-		public override int GetHashCode() { return sceneName == null ? 0 : sceneName.GetHashCode(); }
-		public static bool operator ==(Scene a, Scene b) { return a.sceneName == b.sceneName; }
-		public static bool operator !=(Scene a, Scene b) { return a.sceneName != b.sceneName; }
 	}
 
 	public static class SceneManager
 	{
 		static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
-		internal static readonly List<string> BuilderNames = new List<string>();
 		internal static readonly List<string> Loaded = new List<string>();
 		static string active = "Untitled";
 		internal static string ActiveSceneName { get { return active; } }
 
-		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static event Action<Scene> sceneUnloaded;
-
 		/// <summary>Registers the builder of a scene (not a Unity member: the host does it).</summary>
-		public static void Register(string sceneName, Action builder)
-		{
-			builders[sceneName] = builder;
-			if (!BuilderNames.Contains(sceneName)) BuilderNames.Add(sceneName);
-		}
+		public static void Register(string sceneName, Action builder) { builders[sceneName] = builder; }
 
 		public static int sceneCount { get { return Loaded.Count; } }
-		public static int sceneCountInBuildSettings { get { return BuilderNames.Count; } }
 		public static Scene GetSceneAt(int index) { return new Scene(Loaded[index]); }
 		public static Scene GetActiveScene() { return new Scene(active); }
-		public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; active = scene.name; return true; }
-		public static Scene GetSceneByName(string name) { return Loaded.Contains(name) ? new Scene(name) : new Scene(null); }
 
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { Load(sceneName, mode); }
-		public static void LoadScene(int index) { LoadScene(BuilderNames[index]); }
 
 		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 		/// <summary>The scene loads in the next frame (or when allowSceneActivation is set back to true).</summary>
@@ -92,7 +72,6 @@ namespace UnityEngine.SceneManagement
 			Engine.BuildingScene = sceneName;
 			try { Engine.WithDeferredAwake(() => { build(); return 0; }); }
 			finally { Engine.BuildingScene = was; }
-			if (sceneLoaded != null) sceneLoaded(new Scene(sceneName), mode);
 		}
 
 		static bool Unload(string sceneName)
@@ -101,7 +80,6 @@ namespace UnityEngine.SceneManagement
 			foreach (GameObject go in GameObject.LiveObjects())
 				if (go.SceneName == sceneName && go.transform.parent == null) Engine.DestroyNow(go);
 			if (active == sceneName) active = Loaded.Count > 0 ? Loaded[0] : "Untitled";
-			if (sceneUnloaded != null) sceneUnloaded(new Scene(sceneName));
 			return true;
 		}
 	}

@@ -43,7 +43,6 @@ namespace UnityEngine
 		public Transform root { get { Transform t = this; while (t.parentValue != null) t = t.parentValue; return t; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
-		public int GetSiblingIndex() { return parentValue == null ? 0 : parentValue.children.IndexOf(this); }
 		public void SetSiblingIndex(int index)
 		{
 			if (parentValue == null) return;
@@ -51,9 +50,6 @@ namespace UnityEngine
 			parentValue.children.Insert(Mathf.Clamp(index, 0, parentValue.children.Count), this);
 		}
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentValue) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (Transform c in Children()) c.SetParent(null); }
 		public IEnumerator GetEnumerator() { return Children().GetEnumerator(); }
 
 		/// <summary>Finds a child by name, or by a path such as "A/B".</summary>
@@ -69,11 +65,10 @@ namespace UnityEngine
 		}
 		public Transform FindChild(string path) { return Find(path); }
 
-		static Vector3 Mul(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-		public Vector3 lossyScale { get { return parentValue == null ? localScale : Mul(parentValue.lossyScale, localScale); } }
+		public Vector3 lossyScale { get { return parentValue == null ? localScale : Vector3.Scale(parentValue.lossyScale, localScale); } }
 		public Vector3 position
 		{
-			get { return parentValue == null ? localPosition : parentValue.position + Mul(parentValue.lossyScale, localPosition); }
+			get { return parentValue == null ? localPosition : parentValue.position + Vector3.Scale(parentValue.lossyScale, localPosition); }
 			set
 			{
 				if (parentValue == null) { localPosition = value; return; }
@@ -81,39 +76,20 @@ namespace UnityEngine
 				localPosition = new Vector3(s.x == 0 ? 0 : d.x / s.x, s.y == 0 ? 0 : d.y / s.y, s.z == 0 ? 0 : d.z / s.z);
 			}
 		}
-		public Quaternion rotation
-		{
-			get { return parentValue == null ? localRotation : parentValue.rotation * localRotation; }
-			set { Quaternion p = parentValue == null ? Quaternion.identity : parentValue.rotation; localRotation = new Quaternion(-p.x, -p.y, -p.z, p.w) * value; }
-		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-		public void Translate(Vector3 v) { localPosition += v; }
-		public void Translate(float x, float y, float z) { localPosition += new Vector3(x, y, z); }
-		public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 	}
 
 	public sealed class RectTransform : Transform
 	{
-		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
-		public Vector2 offsetMin { get; set; }
-		public Vector2 offsetMax { get; set; }
 		public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
 		internal override void CopyRectTo(Transform t)
 		{
 			RectTransform r = t as RectTransform;
 			if (r == null) return;
-			r.anchorMin = anchorMin; r.anchorMax = anchorMax; r.pivot = pivot; r.sizeDelta = sizeDelta; r.offsetMin = offsetMin; r.offsetMax = offsetMax;
+			r.pivot = pivot; r.sizeDelta = sizeDelta;
 		}
-		public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-		{
-			sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-		}
-		public enum Axis { Horizontal, Vertical }
 	}
 }

@@ -78,7 +78,6 @@ namespace UnityEngine
 				return textureValue;
 			}
 		}
-		public Texture2D textureNonReadable { get { return texture; } }
 		AssetBundle bundle;
 		public AssetBundle assetBundle { get { return done && errorText == null ? bundle ?? (bundle = AssetBundle.LoadFromMemory(data)) : null; } }
 		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }

@@ -10,10 +10,6 @@ namespace Cyvanix.AppSteroid.Models
 
 		public string Id { get; protected set; }
 
-		public Member()
-		{
-		}
-
 		/// <summary>
 		/// Parses the json.
 		/// </summary>

@@ -41,7 +41,7 @@ namespace Prirerex
 						continue;
 					}
 					try {
-						fields[i].SetValue(row, ToValue(fields[i].FieldType, cell));
+						fields[i].SetValue(row, Convert.ChangeType(cell, fields[i].FieldType, CultureInfo.InvariantCulture));
 					} catch (Exception e) {
 						Log.Warning("CSV値が異常 type:{0} field:{1} value:{2} e:{3}", typeof(T).Name, fields[i].Name, cell, e.Message);
 					}
@@ -49,23 +49,6 @@ namespace Prirerex
 				result.Add(row);
 			}
 			return result;
-		}
-
-		private static object ToValue(Type type, string cell)
-		{
-			if (type == typeof(string)) {
-				return cell;
-			}
-			if (type.IsEnum) {
-				return Enum.Parse(type, cell, true);
-			}
-			if (type == typeof(bool)) {
-				if (cell == "1" || cell == "0") {
-					return cell == "1";
-				}
-				return bool.Parse(cell);
-			}
-			return Convert.ChangeType(cell, type, CultureInfo.InvariantCulture);
 		}
 	}
 }
