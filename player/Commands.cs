@@ -152,7 +152,7 @@ namespace Player
 			sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "board: score {0}, time {1:0.0}, step {2}; tap X Y at a block:",
 				control.score_control.GetTotalScore(), timer.GetCurrentTime(), control.step));
 			sb.Append("   Y \\ X");
-			for (int x = 0; x < GameSetting.BLOCK_NUM_X; x++) sb.Append(string.Format("{0,9:0}", camera.WorldToScreenPoint(blocks.CreatePosition(x, 0)).x));
+			for (int x = 0; x < GameSetting.BLOCK_NUM_X; x++) sb.Append(string.Format(" {0,10:0}", camera.WorldToScreenPoint(blocks.CreatePosition(x, 0)).x));
 			sb.AppendLine();
 			for (int y = GameSetting.BLOCK_NUM_Y - 1; y >= 0; y--)
 			{
@@ -160,7 +160,7 @@ namespace Player
 				for (int x = 0; x < GameSetting.BLOCK_NUM_X; x++)
 				{
 					Block block = blocks.blocks[x, y];
-					sb.Append(string.Format("{0,9}", block == null ? "." : block.GetColorType().ToString()));
+					sb.Append(string.Format(" {0,10}", block == null ? "." : block.GetColorType().ToString()));
 				}
 				sb.AppendLine();
 			}

@@ -200,17 +200,28 @@ public class FrameworkTests : IDisposable
 		Assert.Equal("begin Leave:Play Deactive:Play Active:Pause Exit:Play Switched:Pause Enter:Pause end "
 			+ "begin Leave:Pause Deactive:Pause Deactive:Game Active:Title Exit:Pause Exit:Game Switched:Title Enter:Title end", string.Join(" ", log));
 		Assert.Same(title, root.currentState);
+	}
 
-		log.Clear();
+	[Fact]
+	public void TaskSwitchesRunTheStagesOfTheNodesTheyActivateAndDeactivate()
+	{
+		List<string> log = new List<string>();
 		TaskRootNode troot = new TaskRootNode();
 		HookTask a = new HookTask("A", log), a1 = new HookTask("A1", log), b = new HookTask("B", log);
 		troot.AddChildNode(a);
 		a.AddChildNode(a1);
 		troot.AddChildNode(b);
 		a1.SetCurrent();
+		Assert.Equal("Active:A Active:A1 Ready:A Ready:A1 Opening:A Opening:A1 Switched:A Switched:A1 Enter:A1", string.Join(" ", log));
 		log.Clear();
 		b.SetCurrent();
-		Assert.Equal("Leave:A1 Deactive:A1 Deactive:A Active:B Exit:A1 Exit:A Switched:B Enter:B", string.Join(" ", log));
+		Assert.Equal("Leave:A1 Closing:A1 Closing:A LeaveStage:A1 LeaveStage:A Deactive:A1 Deactive:A Active:B Ready:B Opening:B Exit:A1 Exit:A Switched:B Enter:B", string.Join(" ", log));
+		Assert.True(a.closingEnd && a.leaveEnd && a1.closingEnd && a1.leaveEnd && b.readyEnd && b.openingEnd);
+		Assert.False(a.readyEnd || a.openingEnd || b.closingEnd || b.leaveEnd);	// cleared when the switch began
+		log.Clear();
+		troot.SetCurrent();
+		Assert.Equal("Leave:B Closing:B LeaveStage:B Deactive:B Exit:B", string.Join(" ", log));
+		Assert.False(b.readyEnd || b.openingEnd);
 	}
 
 	// ---- frame coroutines and timers ----
@@ -355,6 +366,10 @@ public class FrameworkTests : IDisposable
 		public override void OnExit(TaskTransitionInfo info) { log.Add("Exit:" + name); }
 		public override void OnLeaveCurrent(TaskTransitionInfo info) { log.Add("Leave:" + name); }
 		public override void OnEnterCurrent(TaskTransitionInfo info) { log.Add("Enter:" + name); }
+		public override void OnReady(TaskTransitionInfo info) { Assert.False(readyEnd); log.Add("Ready:" + name); base.OnReady(info); }
+		public override void OnOpening(TaskTransitionInfo info) { Assert.False(openingEnd); log.Add("Opening:" + name); base.OnOpening(info); }
+		public override void OnClosing(TaskTransitionInfo info) { Assert.False(closingEnd); log.Add("Closing:" + name); base.OnClosing(info); }
+		public override void OnLeave(TaskTransitionInfo info) { Assert.False(leaveEnd); log.Add("LeaveStage:" + name); base.OnLeave(info); }
 	}
 
 	static System.Collections.IEnumerator Count(string name, List<string> log)

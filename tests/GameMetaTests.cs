@@ -92,6 +92,7 @@ public class GameMetaTests : IDisposable
 		Assert.True(score > 0);
 		int maxChain = int.Parse(Regex.Match(screens["MaxChainOk"], @"MaxChain = (\d+)").Groups[1].Value);
 		Assert.Contains("PlayerLevel = 2", screens["LevelUpOk"]);
+		Assert.True(Logged("[AppsFlyer stand-in] trackRichEvent af_level_achieved {af_level=2, af_score=" + score + "}"));
 		Assert.Contains("Message: \"有貴姫 を手に入れた！\"", screens["CharaGetOk"]);
 		Assert.Contains("Chara <yuki>", screens["CharaGetOk"]);
 		Assert.Contains("Chara <rei>", screens["CharaLevelUpOk"]);
@@ -153,6 +154,7 @@ public class GameMetaTests : IDisposable
 		// The heart goes on a round; after it, a retry without hearts offers the ad again.
 		List<KeyValuePair<string, string>> answered = PlayRoundToResult();
 		Assert.DoesNotContain(answered, a => a.Key == "LevelUpOk");
+		Assert.False(Logged("af_level_achieved"));
 		Assert.Contains("Hearts = ♡♡♡♡♡", answered.Last().Value);
 		Do("click ResultRetry", "wait 1");
 		Assert.Contains("NoLifeOk [button]", commands.Show());

@@ -82,8 +82,16 @@ public class MediaTests
 		Assert.Equal(clip, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "tmp.mp4")));
 		Assert.Equal(MoviePlayer.TappedButton.Close, Call<MoviePlayer.TappedButton>(cb => FASVideo.Play(video, (v, b) => cb(b, null))).Item1);
 
-		Assert.Null(Call<Error>(cb => FAS.Instance.Client.VideoService.UploadVideoToYoutube(file, "oauth-token", title, "my best chain", cb, null)));
+		// The YouTube share: the Google sign-in answers the waiting object with a token, or with "failure".
+		SocialNetworkingService youtube = new GameObject("YoutubeShare").AddComponent<SocialNetworkingService>();
+		youtube.videoPath = file;
+		youtube.title = title;
+		youtube.description = "my best chain";
+		youtube.uploadProgress = p => {};
+		Assert.Equal(SocialNetworkingService.Result.Done, Call<SocialNetworkingService.Result>(cb => { youtube.shareYoutubeCallback = cb; youtube.SendMessage("OnLoginGTMCompleted", "oauth-token"); }));
 		Assert.Contains("\"title\":\"" + title + "\"", Fetch("/upload/youtube/v3/videos"));
+		Assert.Equal(SocialNetworkingService.Result.Error, Call<SocialNetworkingService.Result>(cb => { youtube.shareYoutubeCallback = cb; youtube.SendMessage("OnLoginGTMCompleted", "failure"); }));
+		UnityEngine.Object.Destroy(youtube.gameObject);
 
 		DateTime before = DateTime.UtcNow.AddMinutes(-1);
 		Assert.Null(Call<Error>(cb => FASVideo.DeleteVideo(video.Id, cb)));

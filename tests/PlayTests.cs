@@ -277,6 +277,28 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void UpdatedValueIsReadBackAlsoFromAFileThatHoldsTheKeyTwice()
+	{
+		SignUpAndLogIn("Updater");
+		Ok<List<KeyValue>>(cb => FASStorage.SetObjectForKey(7, "v_level", cb));
+		Ok<List<KeyValue>>(cb => FASStorage.SetObjectForKey(8, "v_level", cb));
+		Assert.Equal(8L, Ok<object>(cb => FASStorage.GetObjectForKey("v_level", cb)));
+
+		// A file written before keys were unique: the key's row twice, the older first.
+		SQLiteDatabase db = new SQLiteDatabase();
+		db.Open(System.IO.Path.Combine(Application.persistentDataPath, "FASData.db"));
+		foreach (string sql in new[] { "drop index kvstore_key;", "insert into kvstore select * from kvstore where key = 'v_level';" })
+		{
+			SQLiteQuery q = new SQLiteQuery(db, sql);
+			q.Step();
+			q.Release();
+		}
+		db.Close();
+		Ok<List<KeyValue>>(cb => FASStorage.SetObjectForKey(9, "v_level", cb));
+		Assert.Equal(9L, Ok<object>(cb => FASStorage.GetObjectForKey("v_level", cb)));
+	}
+
+	[Fact]
 	public void ValueOfATypeTheStoreDoesNotTakeIsRefusedAndNotStored()
 	{
 		SignUpAndLogIn("Refused");

@@ -2404,6 +2404,9 @@ public class MainControl : MonoBehaviour
 		
 		Debug.Log(string.Format("afterPlayerExp:{0} afterPlayerLevel:{1} bPlayerLevelUp:{2}",
 		                        afterPlayerExp, afterPlayerLevel, bPlayerLevelUp));
+		if(bPlayerLevelUp){
+			AFOperator.afManager.SendPlayerLvAndScore(afterPlayerLevel, DataBase.Instance._PlayerInfo.high_score);
+		}
 		
 		
 		//----------------------------------------------------------------------

@@ -264,7 +264,7 @@ public class TimerControl : MonoBehaviour {
     {
         uiFiverGauge.fillAmount = (fiver_time / FIVER_TIME_LIMIT);
 		// Relies on the declaration order of MainControl.STEP. The full-gauge marker shows only in
-		// steps before FIVAR_TIME_START.
+		// steps before FIVER_TIME_CUTIN.
 		if (fiver_time >= FIVER_TIME_LIMIT && (int)control.step <(int)MainControl.STEP.FIVER_TIME_CUTIN) {
             objOnFiver.SetActive(true);
         }else{

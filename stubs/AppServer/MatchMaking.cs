@@ -6,9 +6,9 @@
 // new one; a request with invitees opens an inviting match. A match is complete when it is full, or,
 // while inviting, when no invitation is left open and it has its minimum; "complete" ends a match early
 // only when it has its minimum. A decline disposes the match unless the request sent
-// cancel_on_decline=false. A context update names the next player; the updatedCount it sends must be the
-// current count. The other players get a push (Notifications) for an invitation, a context and a
-// match's completion or disposal.
+// cancel_on_decline=false; a disposed match's requests end with it. A context update names the next
+// player; the updatedCount it sends must be the current count. The other players get a push
+// (Notifications) for an invitation, a context and a match's completion or disposal.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -185,6 +185,7 @@ namespace AppServer
 		static void Dispose(Store store, MatchRecord m, string actor, HttpRequest request)
 		{
 			SetStatus(m, "disposed");
+			store.MatchMakingRequests.RemoveAll(r => r.MatchId == m.Id);
 			foreach (InvitationRecord i in store.MatchMakingInvitations.Where(i => i.MatchId == m.Id && i.Status == "invited")) { i.Status = "expired"; i.UpdatedAt = m.UpdatedAt; }
 			PushMatch(store, m, actor, request);
 		}

@@ -317,6 +317,12 @@ namespace Cyvanix.AppSteroid.Services
 				q = new SQLiteQuery(db, sql);
 				q.Step();
 				q.Release();
+				// One row a key, so replace overwrites it: a file that already holds a key twice keeps its newest row.
+				foreach (string keySql in new string[] { "delete from kvstore where rowid not in (select max(rowid) from kvstore group by key);", "create unique index if not exists kvstore_key on kvstore(key);" }) {
+					q = new SQLiteQuery(db, keySql);
+					q.Step();
+					q.Release();
+				}
 				string json = Cipher.Encrypt (Json.Serialize (obj), FASConfig.Instance.appId);
 
 				//replace '試験対応

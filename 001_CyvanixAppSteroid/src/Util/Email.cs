@@ -11,7 +11,8 @@ namespace Cyvanix.AppSteroid.Util
         }
         public static void Send(string title, string message, string to, string callbackObjectName)
         {
-
+            // The system's mail program composes it; nothing answers to callbackObjectName.
+            Application.OpenURL("mailto:" + System.Uri.EscapeDataString(to) + "?subject=" + System.Uri.EscapeDataString(title) + "&body=" + System.Uri.EscapeDataString(message));
         }
     }
 }

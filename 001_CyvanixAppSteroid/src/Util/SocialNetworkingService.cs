@@ -295,6 +295,13 @@ namespace Cyvanix.AppSteroid.Util
 
     private void UploadVideoToYoutube(string token)
     {
+      FAS.Instance.Client.VideoService.UploadVideoToYoutube(videoPath, token, title, description, (Models.Error error) =>
+      {
+        if (shareYoutubeCallback != null)
+        {
+          shareYoutubeCallback(error == null ? Result.Done : Result.Error);
+        }
+      }, uploadProgress);
     }
 
     /// <summary>

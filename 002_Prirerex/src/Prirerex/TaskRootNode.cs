@@ -55,6 +55,12 @@ namespace Prirerex
 			if( taskTransitionInfo == null ){
 				return;
 			}
+			// Each switch starts with the stage flags of the nodes it activates and deactivates cleared.
+			foreach( var list in new[]{ taskTransitionInfo.activeList, taskTransitionInfo.deactiveList } ){
+				if( list != null ){
+					list.ForEach( s => s.ResetEndFlg() );
+				}
+			}
 
 			switch( taskTransitionInfo.transitionType )
 			{
@@ -106,6 +112,7 @@ namespace Prirerex
 			Log.Assert( taskTransitionInfo.activeFirst != null );
 			CallLeaveCurrent();
 			CallActive();
+			CallReadyOpening();
 			CallSwitched();
 
 			UpdateCurrentTask( taskTransitionInfo.nextCurrent );
@@ -120,6 +127,7 @@ namespace Prirerex
 			Log.Assert( taskTransitionInfo.deactiveFirst != null );
 			CallLeaveCurrent();
 
+			CallClosingLeave();
 			CallDeactive();
 			UpdateCurrentTask( null );
 			CallExit();
@@ -139,8 +147,10 @@ namespace Prirerex
 
 			CallLeaveCurrent();
 
+			CallClosingLeave();
 			CallDeactive();
 			CallActive();
+			CallReadyOpening();
 			UpdateCurrentTask( null );
 			CallExit();
 			CallSwitched();
@@ -160,6 +170,28 @@ namespace Prirerex
 			foreach( var s in taskTransitionInfo.activeList ){
 				s.OnActive(taskTransitionInfo);
 			}
+		}
+		// Ready then opening, each on the activated nodes from the top down.
+		private void CallReadyOpening()
+		{
+			foreach( var s in taskTransitionInfo.activeList ){
+				s.OnReady(taskTransitionInfo);
+			}
+			foreach( var s in taskTransitionInfo.activeList ){
+				s.OnOpening(taskTransitionInfo);
+			}
+		}
+		// Closing then leave, each on the deactivated nodes from the deepest up.
+		private void CallClosingLeave()
+		{
+			taskTransitionInfo.deactiveList.Reverse();
+			foreach( var s in taskTransitionInfo.deactiveList ){
+				s.OnClosing(taskTransitionInfo);
+			}
+			foreach( var s in taskTransitionInfo.deactiveList ){
+				s.OnLeave(taskTransitionInfo);
+			}
+			taskTransitionInfo.deactiveList.Reverse();
 		}
 		private void CallEnterCurrent()
 		{
