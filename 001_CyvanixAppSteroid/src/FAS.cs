@@ -328,9 +328,8 @@ namespace Cyvanix.AppSteroid
 				return;
 			}
 			FASUtility.GetAppPreference (FASConfig.Instance.appId, (AppPreference appPreference, Error error)=>{
-				// Retries only while no preference has been loaded; a failure once a value exists
-				// falls to the else branch, where appPreference may be null.
-				if(error != null && AppPreference == null){
+				// Retries on any failure; the stored preference is kept until a fetch succeeds.
+				if(error != null){
 					StartCoroutine(GetAppPreference(3f));
 				}else{
 					getAppPreferenceRunning = false;
