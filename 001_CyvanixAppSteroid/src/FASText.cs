@@ -54,7 +54,7 @@ namespace Cyvanix.AppSteroid {
 					dictionary.Add(line [0], line [langueageIndex]);
 				}
 				catch{
-					Debug.LogError("FASText Dictionary Error : "+line [0]+" "+line [langueageIndex]);
+					Debug.LogError("FASText Dictionary Error : "+line [0]+" "+(langueageIndex < line.Length ? line [langueageIndex] : ""));
 				}
 			}
 		}
