@@ -190,9 +190,10 @@ namespace Cyvanix.AppSteroid
             }
             Debug.Log(filePath);
             
-            // Only the file name is passed, so Unity resolves it against its own default folder;
-            // the full path is kept for the later move.
-            Application.CaptureScreenshot(IO.Path.GetFileName(filePath));
+            // On Android and iOS only the file name is passed, so Unity resolves it against its own
+            // default folder; elsewhere the full path is passed. The full path is kept for the later move.
+            var isMobile = Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
+            Application.CaptureScreenshot(isMobile ? IO.Path.GetFileName(filePath) : filePath);
 
             var fasClient = FAS.Instance.Client;
             // The coroutine runs on the client's MonoBehaviour, because this static method has no
