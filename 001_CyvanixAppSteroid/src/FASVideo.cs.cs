@@ -315,9 +315,14 @@ namespace Cyvanix.AppSteroid
 
 		public static void DownloadAndCopyToAlbum(string videoUrl, Action callback, Action<float> bytesDownloaded)
 		{
-			// The error argument is not checked before the data is written.
+			// The data is written only when the download returned no error.
 			FAS.Instance.Client.VideoService.DownloadVideo(videoUrl, (data, error) =>
 			{
+				if (error != null || data == null)
+				{
+					callback();
+					return;
+				}
 				// Every download reuses the same tmp.mp4, which is overwritten each time.
 				var filePath = IO.Path.Combine(Application.persistentDataPath, "tmp.mp4");
 				IO.File.WriteAllBytes(filePath, data);
