@@ -129,7 +129,7 @@ namespace Cyvanix.AppSteroid.Models
                     }
                 }
                 match.Groups = new List<Group>();
-                if (dict.Contains("groups")) {
+                if (error == null && dict.Contains("groups")) {
                     var list = (IList)dict["groups"];
                     foreach (IDictionary v in list) {
                         error = null;
