@@ -43,7 +43,7 @@ namespace Cyvanix.AppSteroid.Services
 				client.UserServece.ReLogIn(delegate(Models.Error loginError)
 				{
 					if( loginError==null ) {
-						GetThreadList( page, query, callback );
+						GetThreadList( page, query, callback, save );
 					} else {
 						callback(new List<Thread>(), null, new Error(Error.ErrorCode.NotLogIn));
 					}
