@@ -412,7 +412,7 @@ namespace Cyvanix.AppSteroid.Services
 			// MinValue means no start time, so start_time is omitted. Otherwise it is sent in the
 			// round-trip "O" format, which keeps fractional seconds and the Kind-dependent offset.
 			if(startTime.CompareTo(DateTime.MinValue) != 0){
-				paramList.Add("start_time=" + startTime.ToString("O"));
+				paramList.Add("start_time=" + Uri.EscapeDataString(startTime.ToString("O")));
 			}
 			// Best score is the server default, so only other sort types send sort_by. Any value
 			// other than BestScore is sent as recent_score.
