@@ -561,7 +561,7 @@ namespace Cyvanix.AppSteroid.Services
 		}
 
 		/// <summary>
-		/// The page argument is passed to the retry but is not added to the request URL.
+		/// The page argument is passed to the retry and added to the request URL.
 		/// </summary>
 		public void GetMatchList (uint page, Action<IList<Models.Match>, Models.Error> callback)
 		{
@@ -590,7 +590,7 @@ namespace Cyvanix.AppSteroid.Services
 			headers.Add(FAS.HeaderApplicationId, FASConfig.Instance.appId);
 			headers.Add(FAS.HeaderSDKVersion, FAS.PlatformAndroid + "/" + FAS.Version);
 
-			WWWRequest request = new WWWRequest (FAS.SchemeHttps + "://" + FAS.Host + "/match_making/matches", headers, Method.GET);
+			WWWRequest request = new WWWRequest (FAS.SchemeHttps + "://" + FAS.Host + "/match_making/matches?page=" + page.ToString (), headers, Method.GET);
 			FAS.Instance.WWWRunner.DoRequest (request, delegate (WWWRequest response)
 			{
 				if (response.Status == 200)
