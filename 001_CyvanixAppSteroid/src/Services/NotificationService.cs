@@ -294,13 +294,12 @@ namespace Cyvanix.AppSteroid.Services
     }
 
     /// <summary>
-    /// Returns null when meta or meta.id is missing. A payload that is not a JSON object throws
-    /// here.
+    /// Returns null when meta or meta.id is missing, or when the payload is not a JSON object.
     /// </summary>
     private string GetNotificationMessageID(string message){
-        IDictionary jsonDictionary = (IDictionary)Json.Deserialize(message);
+        IDictionary jsonDictionary = Json.Deserialize(message) as IDictionary;
         IDictionary metaDictionary = null;
-        if (jsonDictionary.Contains("meta"))
+        if (jsonDictionary != null && jsonDictionary.Contains("meta"))
         {
           metaDictionary = (IDictionary)jsonDictionary["meta"];
           if (metaDictionary.Contains("id"))
