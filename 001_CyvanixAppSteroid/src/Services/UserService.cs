@@ -1425,9 +1425,9 @@ namespace Cyvanix.AppSteroid.Services
 		/// <returns>前回の記録から新しくしたユーザリスト。</returns>
 		public List<User> LoadSignedUpUsers()
 		{
-			// The editor reads PlayerPrefs first. Only when those hold no users list does it fall
-			// back to the SQLite file, then copy its rows into PlayerPrefs.
-			if (Application.isEditor)
+			// The editor and the macOS player read PlayerPrefs first. Only when those hold no users
+			// list do they fall back to the SQLite file, then copy its rows into PlayerPrefs.
+			if (Application.isEditor || Application.platform == RuntimePlatform.OSXPlayer)
 			{
 				List<User> users = new List<User>();
 				string jsonText = PlayerPrefs.GetString("FASSignedUpUsers", string.Empty);
