@@ -369,7 +369,7 @@ namespace Cyvanix.AppSteroid.Services
 			request_header.Add(FAS.HeaderSDKVersion, FAS.PlatformAndroid + "/" + FAS.Version);
 
 			WWWRequest request = new WWWRequest(
-				FAS.SchemeHttps + "://" + FAS.Host + "/deleted_resources?page=" + page.ToString () + "&offset_date=" + offsetDate.ToString ("O") + "&resource_type=" + Uri.EscapeDataString (resourceType),
+				FAS.SchemeHttps + "://" + FAS.Host + "/deleted_resources?page=" + page.ToString () + "&offset_date=" + Uri.EscapeDataString (offsetDate.ToString ("O")) + "&resource_type=" + Uri.EscapeDataString (resourceType),
 				request_header, Method.GET);
 			
 			FAS.Instance.WWWRunner.DoRequest (request, delegate(WWWRequest response) {
@@ -409,10 +409,10 @@ namespace Cyvanix.AppSteroid.Services
 				return;
 			}
 
-			// This callback does not return, so execution carries on and the request is still
-			// sent. The caller may then see the callback twice.
+			// An empty path reports InvalidParameters once and sends no request.
 			if (string.IsNullOrEmpty(path)) {
 				callback (new Error (Error.ErrorCode.InvalidParameters));
+				return;
 			}
 			
 			Error error = null;
