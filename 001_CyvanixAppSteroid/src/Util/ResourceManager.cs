@@ -191,7 +191,7 @@ namespace Cyvanix.AppSteroid.Util
 		/// <param name="callback">Callback.</param>
 		public void TextureFromCacheOrDownloadOrMemory(string url, bool autoRelease, int width, int height, bool mipmap, bool readable, TextureLoadedCallback callback)
 		{
-			if (Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsEditor)
+			if (Application.platform != RuntimePlatform.Android)
 			{
 				StartCoroutine(LoadTextureCoroutine(url, autoRelease, mipmap, readable, callback));
 			}
@@ -328,8 +328,7 @@ namespace Cyvanix.AppSteroid.Util
 						}
 						else
 						{
-							yield return new WaitForSeconds(0.5f);
-							StartCoroutine(LoadShrinkedTexture(url, autoRelease, width, height, mipmap, readable, callback));
+							callback(null, true);
 							yield break;
 						}
 					}
@@ -797,6 +796,7 @@ namespace Cyvanix.AppSteroid.Util
 
 					Destroy(details.texture);
 
+					textureTotalMemSizeKB -= details.memSizeKB;
 					textures.Remove(url);
 
 				}
@@ -811,6 +811,7 @@ namespace Cyvanix.AppSteroid.Util
 				{
 					Destroy(details.texture);
 
+					textureTotalMemSizeKB -= details.memSizeKB;
 					maskedTextures.Remove(url);
 				}
 			}
