@@ -87,9 +87,8 @@ namespace Cyvanix.AppSteroid.Util
                     // Only network bytes are written, so a disk hit is not rewritten.
                     ImageCache.Save(fileName, imageLoader.bytes);
                 }
-                // Add throws if the key is present, such as a destroyed entry reloaded after line
-                // 391.
-                textures.Add(url, tex);
+                // Overwrites any existing key, such as a destroyed entry that was reloaded.
+                textures[url] = tex;
                 callback(tex);
             }
             else
