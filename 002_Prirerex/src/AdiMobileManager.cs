@@ -62,14 +62,14 @@ public class AdiMobileManager : MonoBehaviour {
 		_bannerFit = CheckBannerFit();
 		IMobileSdkAdsUnityPlugin.setTestMode(iMobileTestMode);
 		
-		// Only the Android IDs are copied, and this happens on every platform; the iOS fields are
-		// not read here.
-		_IMobPID					= and_IMobPID;
-		_IMobMID					= and_IMobMID;
-		_IMobBanner1SID				= and_IMobBanner1SID;
-		_IMobBanner2SID				= and_IMobBanner2SID;
-		_IMobTextPopupSID			= and_IMobTextPopupSID;
-		_IMobFullscreenInstSID		= and_IMobFullscreenInstSID;
+		// The iOS IDs are copied on iOS; the Android IDs are copied on every other platform.
+		bool isIOS = Application.platform == RuntimePlatform.IPhonePlayer;
+		_IMobPID					= isIOS ? iOS_IMobPID : and_IMobPID;
+		_IMobMID					= isIOS ? iOS_IMobMID : and_IMobMID;
+		_IMobBanner1SID				= isIOS ? iOS_IMobBanner1SID : and_IMobBanner1SID;
+		_IMobBanner2SID				= isIOS ? iOS_IMobBanner2SID : and_IMobBanner2SID;
+		_IMobTextPopupSID			= isIOS ? iOS_IMobTextPopupSID : and_IMobTextPopupSID;
+		_IMobFullscreenInstSID		= isIOS ? iOS_IMobFullscreenInstSID : and_IMobFullscreenInstSID;
 
 		// imSetup is static, so registration runs once per process even if another instance calls
 		// IMSetup.
