@@ -45,8 +45,12 @@ public class AppsFlyerManager : MonoBehaviour {
 
 		AppsFlyer.setAppsFlyerKey(devKey);
 		AppsFlyer.setIsDebug(isDebug);
-		// setAppID is given packageName, not appID.
+		// setAppID is given appID on iOS and packageName elsewhere.
+#if UNITY_IOS
+		AppsFlyer.setAppID(appID);
+#else
 		AppsFlyer.setAppID(packageName);
+#endif
 
 		setup = true;
 	}
