@@ -85,7 +85,9 @@ public class BlockMaker
 	{
 		Block.COLOR_TYPE ret = Block.COLOR_TYPE.NONE;
 		
-		ret = (Block.COLOR_TYPE)UnityEngine.Random.Range((int)Block.NORMAL_COLOR_FIRST, (int)Block.NORMAL_COLOR_LAST+1);
+		do {
+			ret = (Block.COLOR_TYPE)UnityEngine.Random.Range((int)Block.NORMAL_COLOR_FIRST, (int)Block.NORMAL_COLOR_LAST+1);
+		} while( ret == not_color );
 		return ret;
 	}
 	
