@@ -120,6 +120,11 @@ namespace Cyvanix.AppSteroid.UI
                     }
                 );
             }
+            else
+            {
+                this.retryInterval = 2;
+                this._mode = Mode.Start;
+            }
         }
 
         private void GenerateNextBanner ()
