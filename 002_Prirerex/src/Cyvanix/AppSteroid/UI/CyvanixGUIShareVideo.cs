@@ -106,7 +106,7 @@ namespace Cyvanix.AppSteroid.UI
         {
             videoThumbnailImage.texture = thumbnail;
 
-            float rectRatio = rectTransform.rect.height / rectTransform.rect.width;
+            float rectRatio = rectTransform.rect.width / rectTransform.rect.height;
 
             // Both paths crop the thumbnail to fill the image and keep it centred. Wider than the
             // panel ratio crops the sides, otherwise the top and bottom. For a 1280x720 thumbnail
@@ -175,6 +175,7 @@ namespace Cyvanix.AppSteroid.UI
                 {
                 }
                                                        );
+                canvasGroup.interactable = true;
                 return;
             }
 
@@ -185,6 +186,7 @@ namespace Cyvanix.AppSteroid.UI
                 if (Application.isEditor)
                 {
                     OnCompleteUploadVideo(video, null);
+                    return;
                 }
 
                 DialogManager.ShowProgressSpinnerDialog(String.Empty, FASText.Get("Uploading"), true);
