@@ -110,7 +110,7 @@ namespace Cyvanix.AppSteroid.Util{
 			// a link ending at the last character still closes its rectangle.
 			for (int x = 0; x <= uiVertices.Count; x += 6)
 			{
-				if (i == startIndex)
+				if (i == startIndex && x < uiVertices.Count)
 				{
 					xMin = beforeX = uiVertices[x].position.x;
 					currentRect.x = xMin;
