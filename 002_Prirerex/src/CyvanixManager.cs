@@ -160,9 +160,21 @@ public class CyvanixManager : MonoBehaviour {
     //スコア取得
     public void GetUserWholeScore()
     {
-        // GetSineInAccount is asynchronous, so useUser can still be null on the next line when
-        // this branch runs.
-        if (useUser == null) GetSineInAccount();// ログイン確認
+        // GetSineInAccount is asynchronous, so when useUser is null the score query waits for the
+        // account lookup and continues from its callback.
+        if (useUser == null)
+        {
+            Action<User> prevOnGetUser = onGetUser;
+            onGetUser = (user) =>
+            {
+                onGetUser = prevOnGetUser;
+                if (prevOnGetUser != null) prevOnGetUser(user);
+                if (user != null) GetUserWholeScore();
+                else if (onGetHiScore != null) onGetHiScore(-2);
+            };
+            GetSineInAccount();// ログイン確認
+            return;
+        }
 
         // リーダーボードでユーザーのスコア情報を取得
         FASLeaderboard.GetUserScores(leaderboard1ID, useUser.Id, Leaderboard.UsedScoreTypes.BestScore, (scores, meta, error) =>
