@@ -48,7 +48,7 @@ public class DigitControl : MonoBehaviour
             Debug.Log(string.Format("value:{0} disp_number:{1} number_at_digit:{2}", value, disp_number, number_at_digit));
 
             // スプライト再指定（drawZero��false,number_at_digit��0の場合は指定しない）
-            if ((number_at_digit == 0) && (!drawZero)) { disp_number /= 10; continue; }            
+            if ((number_at_digit == 0) && (!drawZero) && (disp_number == 0) && (ii > 0)) { disp_number /= 10; continue; }            
             uiImageDigits[ii].sprite = numSprites[number_at_digit];            
             disp_number /= 10;
         }
