@@ -1,5 +1,6 @@
 using UnityEngine;
 using Prirerex;
+using System.Globalization;
 
 public class GameSetting
 {
@@ -81,45 +82,45 @@ public class GameSetting
 				RENSA_NUM_RULE = int.Parse (value);
 			}
 			if (id == "FALL_VELOCITY") {
-				// float.Parse uses the current culture, so a decimal like "0.05" may fail or
-				// misread on devices that use a comma separator.
-				FALL_VELOCITY = float.Parse (value);
+				// Floats are parsed with the invariant culture, so decimals like "0.05" use a
+				// dot separator on every device.
+				FALL_VELOCITY = float.Parse (value, CultureInfo.InvariantCulture);
 			}
 			if (id == "FALL_TWEAK") {
-				FALL_TWEAK = float.Parse (value);
+				FALL_TWEAK = float.Parse (value, CultureInfo.InvariantCulture);
 			}
 			if (id == "VANISH_TIME") {
-				VANISH_TIME = float.Parse (value);
+				VANISH_TIME = float.Parse (value, CultureInfo.InvariantCulture);
 			}
 			if (id == "RENSA_VANISH_TIME") {
-				RENSA_VANISH_TIME = float.Parse (value);
+				RENSA_VANISH_TIME = float.Parse (value, CultureInfo.InvariantCulture);
 			}
 			if(id == "SKILL_CROSS_VANISH_TIME") {
-				SKILL_CROSS_VANISH_TIME = float.Parse(value);
+				SKILL_CROSS_VANISH_TIME = float.Parse(value, CultureInfo.InvariantCulture);
 			}
 			if (id == "SHUFFLE_TIME") {
-				SHUFFLE_TIME = float.Parse (value);
+				SHUFFLE_TIME = float.Parse (value, CultureInfo.InvariantCulture);
 			}
 			if (id == "SHUFFLE_X") {
-				SHUFFLE_X = float.Parse (value);
+				SHUFFLE_X = float.Parse (value, CultureInfo.InvariantCulture);
 			}
 			if (id == "SHUFFLE_Y") {
-				SHUFFLE_Y = float.Parse (value);
+				SHUFFLE_Y = float.Parse (value, CultureInfo.InvariantCulture);
 			}
 			if (id == "TIME_LIMIT") {
-				TIME_LIMIT = float.Parse (value);
+				TIME_LIMIT = float.Parse (value, CultureInfo.InvariantCulture);
 			}
 			if (id == "FIVER_TIME_LIMIT") {
-				FIVER_TIME_LIMIT = float.Parse(value);
+				FIVER_TIME_LIMIT = float.Parse(value, CultureInfo.InvariantCulture);
 			}
 			if(id == "TAP_SUB_TIME") {
-				TAP_SUB_TIME = float.Parse(value);
+				TAP_SUB_TIME = float.Parse(value, CultureInfo.InvariantCulture);
 			}
 			if(id == "ADD_BONUS_TIME") {
-				ADD_BONUS_TIME = float.Parse(value);
+				ADD_BONUS_TIME = float.Parse(value, CultureInfo.InvariantCulture);
 			}
 			if (id == "ADD_FIVER_TIME") {
-				ADD_FIVER_TIME = float.Parse (value);
+				ADD_FIVER_TIME = float.Parse (value, CultureInfo.InvariantCulture);
 			}
 			if (id == "CONTINUE_JUDGE_N1") {
 				CONTINUE_JUDGE_N1 = int.Parse (value);
@@ -131,7 +132,7 @@ public class GameSetting
 				CONTINUE_JUDGE_N3 = int.Parse (value);
 			}
 			if (id == "CONTINUE_ADD_TIME") {
-				CONTINUE_ADD_TIME = float.Parse (value);
+				CONTINUE_ADD_TIME = float.Parse (value, CultureInfo.InvariantCulture);
 			}
 			if (id == "MAX_SCORE") {
 				MAX_SCORE = int.Parse (value);
@@ -143,7 +144,7 @@ public class GameSetting
 				ENEMY_LOTTERY_SCORE = int.Parse(value);
 			}
 			if(id == "SUB_ENEMY_LOTTERY_PROB") {
-				SUB_ENEMY_LOTTERY_PROB = float.Parse(value);
+				SUB_ENEMY_LOTTERY_PROB = float.Parse(value, CultureInfo.InvariantCulture);
 			}
 			if (id == "AORI_VOICE_1") {
 				AORI_VOICE_1 = int.Parse (value);
