@@ -595,6 +595,8 @@ public class MainControl : MonoBehaviour
 
 				int select_index = GetSelectVoiceIndex(char_type);
 				ret = GetVoiceSelectMag(char_type, select_index);
+				cvd.select_index = select_index;
+				cvd.selectMag = ret;
 
 				Debug.Log(string.Format("キャラ:{0} 選択されたボイス:{1} 倍率:{2}",
 				                        (Block.COLOR_TYPE)cvd.chara_id,
