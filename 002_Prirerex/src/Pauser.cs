@@ -8,9 +8,9 @@ public class Pauser : MonoBehaviour
 
     void Start()
     {
-        // Clearing first leaves only the most recently started Pauser in the list, so Pause and
-        // Resume reach that one alone.
-        targets.Clear();
+        // Entries of destroyed Pausers are dropped first, so Pause and Resume reach every live
+        // Pauser.
+        targets.RemoveAll(t => t == null);
         targets.Add(this);
     }
     void OnDestroy()
