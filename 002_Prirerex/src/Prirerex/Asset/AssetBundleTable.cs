@@ -119,7 +119,9 @@ namespace Prirerex.Asset
 		{
 			// Clear runs first, so a load still in progress is dropped and onLoadEnd(false) fires
 			// before onLoadStart.
+			var waiting = this.readyAction;
 			this.Clear();
+			this.readyAction = waiting;
 		
 			this.endAction = end;
 		
