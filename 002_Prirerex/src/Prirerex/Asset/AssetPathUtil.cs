@@ -250,6 +250,7 @@ namespace Prirerex.Asset
 					{
 						list.RemoveAt(i);
 						list.RemoveAt(i - 1);
+						i--;
 						depth--;
 					}
 					else
