@@ -175,6 +175,7 @@ namespace Prirerex
 					SetTimeout (param, newAr);
 	
 				} catch (Exception e) {
+					CloseResponseStream (param);
 					OnError (param, RequestHttpErrorType.Connection, "GetResponseCallback:"+e.ToString ());
 				}
 			}
@@ -199,12 +200,28 @@ namespace Prirerex
 						SetTimeout (param, newAr);
 						
 					} else {
+						CloseResponseStream (param);
 						ReadComplete (param);
 					}
 					
 				} catch (Exception e) {
+					CloseResponseStream (param);
 					OnError (param, RequestHttpErrorType.Connection, "ReadCallback:"+e.ToString ());
 				}
+			}
+		}
+
+		/// <summary>
+		/// Closes the response stream, which also releases the response and its connection.
+		/// </summary>
+		private static void CloseResponseStream (AsyncParam param)
+		{
+			try {
+				if (param.responseStream != null) {
+					param.responseStream.Close ();
+				}
+			} catch (Exception e) {
+				Log.Warning ("CloseResponseStream:{0}", e.ToString ());
 			}
 		}
 		
