@@ -30,6 +30,10 @@ namespace Prirerex
 		}
 
 		public void ClearAllChildNode() {
+			for( int i=0; i<childNodeList.nodeCount; ++i ){
+				childNodeList[i].parentNode = null;
+			}
+			activeChildNode = null;
 			childNodeList.Clear();
 		}
 
