@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public static class ProbabilityCalclator
@@ -12,11 +13,11 @@ public static class ProbabilityCalclator
     {
         var decimalCount = 0;
         // 少数部の桁数の算出
-        if (percent.ToString().IndexOf(".") > 0)
+        if (percent.ToString(CultureInfo.InvariantCulture).IndexOf(".") > 0)
         {
             // The fraction length sets the scale: 12.5 gives baseVal 10, max 1000 and target 125,
             // a 125-in-1000 chance.
-            decimalCount = percent.ToString().Split('.')[1].Length;
+            decimalCount = percent.ToString(CultureInfo.InvariantCulture).Split('.')[1].Length;
         }
 
         var baseVal = (int)Mathf.Pow(10, decimalCount);
