@@ -355,13 +355,14 @@ public class Skill : MonoBehaviour {
 		colorList.Add(existColorType[2]);
 		colorList.Add(existColorType[3]);
 		colorList.Add(existColorType[4]);
+		colorList.RemoveAll(c => c == 0);
 		colorList.Sort();
 		
-		// After sorting, colorList[0] is the smallest count; if that count is 0 the loop never
-		// matches and select_color stays at 2. With counts {4,0,7,2,9} the minimum is 0, so color
-		// 2 is used.
+		// After dropping zero counts and sorting, colorList[0] is the smallest count of a present
+		// color; if no color is present select_color stays at 2. With counts {4,0,7,2,9} the
+		// minimum present is 2, so color 3 is used.
 		for(int k=0; k<5; k++){
-			if(colorList[0] == 0) continue;
+			if(colorList.Count == 0) break;
 			if(colorList[0] == existColorType[k]){
 				select_color = k;
 				break;
