@@ -198,7 +198,7 @@ public class TimerControl : MonoBehaviour {
         for (int j = 0; j < uiImageScoreDigits.Length; j++)
         {
             int sufferNum = num % 10;
-            if (sufferNum == 0 && !drawZero)
+            if (sufferNum == 0 && !drawZero && num == 0 && j > 0)
             {
                 num /= 10;
                 continue;
@@ -235,7 +235,7 @@ public class TimerControl : MonoBehaviour {
         for (int j = 0; j < uiImageScoreDigitsOff.Length; j++)
         {
             int sufferNum = num % 10;
-            if (sufferNum == 0 && !drawZero)
+            if (sufferNum == 0 && !drawZero && num == 0 && j > 0)
             {
                 num /= 10;
                 continue;
