@@ -113,6 +113,7 @@ public class UITutorial : MonoBehaviour {
 
 		//表示の更新はEnableで行う。ローカライズ変更に合わせるため
 		//０から始めるのでページ数は＋1して表示。総数は画像の枚数から入れている。
+		_nowPage = 0;
 		textNowPage.text = (_nowPage+1).ToString ();
 		textTotalPage.text = sprites.Length.ToString();
 		//表示優先度の入れ替え
@@ -139,6 +140,7 @@ public class UITutorial : MonoBehaviour {
 		//初期化
 		_nowPage = 0;
 		_nowOdd = true;
+		_next = false;
 		//次へ表示も通常の「次へ」右表示に切り替え
 		objNextRight.SetActive(true);
 		objNextLeft.SetActive(false);
