@@ -58,7 +58,7 @@ public class PlayerControl : MonoBehaviour
 		{
 			// 1の位から順に桁だけ取り出す
 			int digit = score % 10;
-			if (digit == 0 && !drawZero) // 0は描画しない場合
+			if (digit == 0 && !drawZero && score == 0 && i > 0) // 0は描画しない場合
 			{
 				score /= 10;
 				continue;
