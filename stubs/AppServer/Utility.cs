@@ -34,10 +34,9 @@ namespace AppServer
 				});
 			});
 
-			// offset_date comes unescaped: a "+" of its offset arrives as a space.
 			app.MapGet("/deleted_resources", (HttpRequest request) => {
 				DateTime since;
-				if (!DateTime.TryParse(request.Query["offset_date"].ToString().Replace(' ', '+'), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out since)) since = DateTime.MinValue;
+				if (!DateTime.TryParse(request.Query["offset_date"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out since)) since = DateTime.MinValue;
 				string type = request.Query["resource_type"];
 				return Social.AsUser(store, request, me => {
 					List<Dictionary<string, object>> found = store.DeletedResources.Where(r => (DateTime)r["deleted_at"] >= since && (string.IsNullOrEmpty(type) || (string)r["resource_type"] == type)).ToList();
