@@ -103,6 +103,7 @@ public class FrameworkTests : IDisposable
 		mapping.AddMapping("/Archive/", "/Resources/");
 		Assert.Equal("/HttpFile/chara/hello", mapping.Convert("/Archive/chara/hello"));
 		Assert.Equal("/Other/x", mapping.Convert("/Other/x"));
+		Assert.Equal("/c", AssetPathUtil.Normalization("/a/b/../../c"));
 
 		AssetResourceSetting setting = AssetResourceSetting.MakeFromMappingParam(new AssetResourceSetting.MappingParam { assetBundleDirectoryURL = "http://h/${Platform}/" });
 		Assert.Equal(MappingType.AssetBundle, setting.mappingType);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -33,6 +34,16 @@ public class GameDataTests
 		Assert.Equal("42", db._PlayerInfo.heart_datetime);
 		Assert.Equal(1, db.GetCharInfo((int)Block.COLOR_TYPE.CHAR_102).voice_get_list[4]);
 		Assert.Contains("PlayerData", File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
+
+		// The settings read the same on a device whose numbers use a decimal comma.
+		CultureInfo before = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo.CurrentCulture = comma;
+		try { GameSetting.LoadSetting(); }
+		finally { CultureInfo.CurrentCulture = before; }
+		Assert.Equal(0.05f, GameSetting.FALL_VELOCITY);
+		Assert.Equal(0.2f, GameSetting.VANISH_TIME);
 	}
 
 	[Fact]

@@ -268,17 +268,20 @@ public class GameRoundTests : IDisposable
 	// ---- the rules under them ----
 
 	[Fact]
-	public void NumbersKeepTheirPlacesWithoutZeroDigitsAndTheColourLookupStopsAtTheColours()
+	public void NumbersKeepTheirPlacesAndTheirZeroDigitsAndTheColourLookupStopsAtTheColours()
 	{
 		StartRound();
 		TimerControl timer = Timer;
 		timer.drawZero = false;
 		timer.SetTimeDisplay(105f);
-		Assert.Equal(new[] { "5", "1" }, new[] { timer.uiImageScoreDigits[0].sprite.name, timer.uiImageScoreDigits[2].sprite.name });
+		Assert.Equal(new[] { "5", "0", "1" }, timer.uiImageScoreDigits.Select(d => d.sprite.name).ToArray());
+		timer.SetTimeDisplay(20f);
+		Assert.Equal(new[] { "0", "2" }, new[] { timer.uiImageScoreDigits[0].sprite.name, timer.uiImageScoreDigits[1].sprite.name });
 		PlayerControl player = UnityEngine.Object.FindObjectOfType<PlayerControl>();
 		player.drawZero = false;
+		player.SetPlayerLevel(111);
 		player.SetPlayerLevel(102);
-		Assert.Equal(new[] { "2", "1" }, new[] { player.uiImageScoreDigits[0].sprite.name, player.uiImageScoreDigits[2].sprite.name });
+		Assert.Equal(new[] { "2", "0", "1" }, player.uiImageScoreDigits.Select(d => d.sprite.name).ToArray());
 
 		BlockControl blocks = UnityEngine.Object.FindObjectOfType<BlockControl>();
 		Assert.Equal(Block.COLOR_TYPE.YELLOW, blocks.getNthEnableColor(4));

@@ -80,6 +80,9 @@ public class MediaTests
 		FASVideo.DownloadAndCopyToAlbum(video.VideoUrl, () => copied = true, p => {});
 		Assert.True(Engine.Run(15f, () => copied));
 		Assert.Equal(clip, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "tmp.mp4")));
+		bool answered = false;
+		FASVideo.DownloadAndCopyToAlbum(server.Url + "/no/such/video.mp4", () => answered = true, p => {});
+		Assert.True(Engine.Run(15f, () => answered), "a failed download is answered too");
 		Assert.Equal(MoviePlayer.TappedButton.Close, Call<MoviePlayer.TappedButton>(cb => FASVideo.Play(video, (v, b) => cb(b, null))).Item1);
 
 		// The YouTube share: the Google sign-in answers the waiting object with a token, or with "failure".
@@ -98,6 +101,8 @@ public class MediaTests
 		Assert.DoesNotContain(List<Video>(cb => FASVideo.GetCurrentUserVideoList(cb)).Item1, v => v.Id == video.Id);
 		var (deleted, deletedMeta) = List<DeletedResource>(cb => FASUtility.GetDeletedResources(1, "video", before, cb));
 		Assert.Contains(deleted, r => r.Id == video.Id && r.Type == "video");
+		// A local time carries a "+" in its offset.
+		Assert.Empty(List<DeletedResource>(cb => FASUtility.GetDeletedResources(1, "video", DateTime.Now.AddMinutes(1), cb)).Item1);
 	}
 
 	[Fact]
@@ -265,6 +270,10 @@ public class MediaTests
 		Assert.False(Call<UserAgreementStatus>(cb => FASUtility.AcceptUserAgreement(cb)).Item1.Updated);
 
 		Assert.Null(Call<Error>(cb => FASUtility.SendPageView("/lobby", "pr_event_1", DateTime.Now, cb)));
+		List<Error> pageViewAnswers = new List<Error>();
+		FASUtility.SendPageView(string.Empty, null, DateTime.Now, pageViewAnswers.Add);
+		Engine.Run(2f, () => pageViewAnswers.Count > 1);
+		Assert.Equal((int)Error.ErrorCode.InvalidParameters, pageViewAnswers.Single().Code);
 		var (apps, meta) = List<App>(cb => FASUtility.GetDeveloperAppList(1, cb));
 		Assert.Equal(new[] { "Prirerex", "Block Garden" }, apps.Select(a => a.Title).ToArray());
 	}
