@@ -147,6 +147,13 @@ public class GameMetaTests : IDisposable
 		ToLobby();
 		Do("click StartButton", "wait 1");
 		Assert.Contains("NoLifeMovie [button]", commands.Show());
+		// An ad the player skips adds no heart and leaves the dialog open.
+		Do("click NoLifeMovie");
+		UnityEngine.Object.DestroyImmediate(GameObject.Find("UnityAdsStandInPlayer"));
+		UnityEngine.Object.FindObjectOfType<AdUnityAdsManager>().uAdsOptions.resultCallback(UnityEngine.Advertisements.ShowResult.Skipped);
+		Do("wait 2");
+		Assert.Contains("NoLifeMovie [button]", commands.Show());
+		Assert.Contains("Hearts = ♡♡♡♡♡", commands.Show());
 		Do("click NoLifeMovie", "wait 2");
 		Assert.True(Logged("[UnityAds stand-in] Show"));
 		Assert.Contains("Hearts = ♥♡♡♡♡", commands.Show());

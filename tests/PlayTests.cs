@@ -127,7 +127,7 @@ public class PlayTests
 		SceneManager.Register("PlayAfterInvitation", () => new GameObject("PlayAfterInvitationMarker"));
 		User guest = SignUpAndLogIn("Guest");
 		User host = SignUpAndLogIn("Host");
-		MatchMakingRequest hosting = Ok<MatchMakingRequest>(cb => FASMatchMaking.CreateMatchMakingRequest(new[] { guest.Id }, "Beat my chain", cb));
+		MatchMakingRequest hosting = Ok<MatchMakingRequest>(cb => FASMatchMaking.CreateMatchMakingRequest(new[] { guest.Id }, "Beat my chain & 3+ combos", cb));
 		Assert.Equal(Match.Statuses.Inviting, hosting.Match.Status);
 		Assert.Equal(MatchMakingInvitation.Statuses.Invited, hosting.Invitations.Single().Status);
 
@@ -137,7 +137,7 @@ public class PlayTests
 		Assert.Single(DeliverPushes());
 		Assert.Contains(hosting.User.Name, WaitFor("DialogMessage").GetComponent<Text>().text);
 		Press("DialogPositiveButton");
-		Assert.Equal(hosting.User.Name + " : Beat my chain", WaitFor("InvitationMessage").GetComponent<Text>().text);
+		Assert.Equal(hosting.User.Name + " : Beat my chain & 3+ combos", WaitFor("InvitationMessage").GetComponent<Text>().text);
 		Match accepted = Ok<Match>(cb => FASMatchMaking.GetMatch(hosting.Match.Id, cb));
 		Assert.Equal(Match.Statuses.Complete, accepted.Status);
 		Assert.Equal(new[] { host.Id, guest.Id }, accepted.Players.Select(p => p.User.Id).ToArray());

@@ -187,9 +187,9 @@ namespace Cyvanix.AppSteroid.Util
 					wcr.isDone = true; 
 				};
 				
-				// The bytes are decoded as UTF-8 and URL-unescaped before sending, so the string
-				// is re-encoded by the client using its UTF-8 Encoding.
-				wc.UploadStringAsync(new Uri(request.Url), WWW.UnEscapeURL(Encoding.UTF8.GetString((byte[])request.Data)));
+				// The bytes are form-urlencoded already: they are decoded as UTF-8 and sent as they
+				// are, re-encoded by the client using its UTF-8 Encoding.
+				wc.UploadStringAsync(new Uri(request.Url), Encoding.UTF8.GetString((byte[])request.Data));
 			}
 			catch(Exception ex)
 			{

@@ -26,11 +26,11 @@ namespace Lobby
             //UnityAdsの動画が再生できる状態かを確認
             if(AdOperator.CheckUAdsSoldOut() != AdOperator.UAdsStatus.OFFLINE) {
                 Debug.Log("ライフゲットの為に動画再生");
-                // The handler replaces any earlier one, and onMoviePlay fires for every end state,
-                // not only a completed view.
+                // The handler replaces any earlier one, and onMoviePlay fires only for a completed
+                // view ("ok"); a skipped or failed ad leaves the dialog open.
                 AdOperator.onUAdsEnd = (state) => {
                     Debug.Log("UnityAds 動画広告終了 state:"+state);
-                    if(onMoviePlay != null) {
+                    if(state == "ok" && onMoviePlay != null) {
                         onMoviePlay();
                     }
                 };
